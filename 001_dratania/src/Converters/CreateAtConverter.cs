@@ -1,0 +1,60 @@
+using System;
+using System.Windows.Data;
+using System.Globalization;
+
+namespace dratania.Converters
+{
+    public class CreateAtConverter : IValueConverter
+    {
+        /// <summary>
+        /// Expects the service's timestamp format, e.g. "Fri Jul 22 23:02:26 +0800 2011"; any other
+        /// text makes ParseExact throw.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            string _value =  value.ToString();
+
+            DateTime now = DateTime.Now;
+            //Fri Jul 22 23:02:26 +0800 2011
+             DateTime _createt = DateTime.ParseExact(_value, "ddd MMM dd HH:mm:ss zzz yyyy",
+                     CultureInfo.InvariantCulture);
+
+             // Relative minutes apply only within the same day of year and the same hour, so 10:59
+             // and 11:01 fall to the "今天" branch. A zero or negative difference shows "1分钟前".
+             if (now.DayOfYear == _createt.DayOfYear && now.Hour == _createt.Hour && now.Minute - _createt.Minute < 30)
+             {
+                 int min = now.Minute - _createt.Minute;
+                 if (min <= 0)
+                 {
+                     _value = "1分钟前";
+                 }
+                 else
+                 {
+                     int tmp = now.Minute - _createt.Minute;
+                    _value = tmp.ToString() + "分钟前";
+                 }
+
+             }
+             else if (now.DayOfYear == _createt.DayOfYear)
+             {
+                 _value = "今天" + _createt.Hour.ToString() + ":" + string.Format("{0:D2}", _createt.Minute);
+             }
+             else
+             {
+
+                 // Older posts show a two-digit year with unpadded month and day, e.g. 2011-07-05
+                 // becomes "11-7-5". Day-of-year alone is compared, so the same date in another
+                 // year counts as today.
+                 _value = _createt.Year.ToString().Substring(2, 2) + "-" + _createt.Month.ToString() + "-" + _createt.Day.ToString();
+             }
+           
+            return _value;
+        }
+
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return "";
+        }
+    }
+}

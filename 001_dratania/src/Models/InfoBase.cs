@@ -1,0 +1,25 @@
+using System;
+using System.ComponentModel;
+using ImageTools;
+namespace dratania.Models
+{
+    /// <summary>
+    /// Base for bindable models, with a property-change event.
+    /// </summary>
+    public class InfoBase : INotifyPropertyChanged
+    {
+
+        #region 属性绑定通知
+        public event PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// Private, so derived classes cannot raise the event through this method.
+        /// </summary>
+        private void NotifyPropertyChanged(String propertyName){
+            if (null != PropertyChanged) {
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+        #endregion
+    }
+
+}
