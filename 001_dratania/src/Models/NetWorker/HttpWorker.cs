@@ -399,7 +399,9 @@ namespace dratania.Models.NetWorker
         // create async webrequest and configure headers
         private HttpWebRequest ConfigureAsyncWebRequest(HttpWorkerRequest workrequest, string method)
         {
-            HttpWebRequest webrequest = (HttpWebRequest)HttpWebRequest.Create(Url);  
+            // DRATANIA_SERVER (e.g. http://127.0.0.1:5080) replaces the scheme, host and port of every request URL.
+            string server = Environment.GetEnvironmentVariable("DRATANIA_SERVER");
+            HttpWebRequest webrequest = (HttpWebRequest)HttpWebRequest.Create(string.IsNullOrEmpty(server) ? Url : server.TrimEnd('/') + new Uri(Url).PathAndQuery);  
             webrequest.Method = method;
             AppendHeaders(webrequest, workrequest);
             return webrequest;
