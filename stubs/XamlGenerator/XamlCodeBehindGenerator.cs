@@ -28,10 +28,11 @@ namespace XamlGenerator
             "System.Windows.Media.Imaging", "System.Windows.Documents", "System.Windows.Navigation",
         };
 
-        // Elements whose content lives in another namescope (or is not in the tree at all).
+        // Elements whose content lives in another namescope. (Named resources of the page itself, such as
+        // storyboards, share the page's namescope, as in the SDK.)
         static readonly HashSet<string> OtherScopeElements = new HashSet<string>
         {
-            "DataTemplate", "ControlTemplate", "ItemsPanelTemplate", "HierarchicalDataTemplate", "Style", "ResourceDictionary",
+            "DataTemplate", "ControlTemplate", "ItemsPanelTemplate", "HierarchicalDataTemplate", "Style",
         };
 
         static readonly DiagnosticDescriptor UnresolvedType = new DiagnosticDescriptor(
@@ -133,8 +134,6 @@ namespace XamlGenerator
                 string local = child.Name.LocalName;
                 if (local.Contains("."))
                 {
-                    // property element: resources are another scope
-                    if (local.EndsWith(".Resources", StringComparison.Ordinal)) continue;
                     Collect(child, compilation, codeBehind, fields, seen, spc, path);
                     continue;
                 }
