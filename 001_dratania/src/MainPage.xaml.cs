@@ -5,9 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using CaldeVia;
 using System.Windows.Media;
-using CaldeVia.TileTools;
 using Microsoft.Phone.Controls;
-using dratania.Uitls;
 using dratania.Models;
 using dratania.ViewModels;
 using dratania.Pages;
@@ -784,7 +782,7 @@ namespace dratania
             NavigationService.Navigate(new Uri("/Pages/ThemeManagePage.xaml", UriKind.Relative));
         }
 
-        private void _pivot_Tap(object sender, GestureEventArgs e)
+        private void _pivot_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             // A tap anywhere on the pivot closes an open group popup.
             if (!TimeLineList.IsHitTestVisible)
@@ -795,7 +793,7 @@ namespace dratania
                 TimeLineList.IsHitTestVisible = true;
             }
         }
-        private void TextBlock_Tap(object sender, GestureEventArgs e)
+        private void TextBlock_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             if (TimeLineList.Items != null && TimeLineList.Items.Count > 0)
             {
@@ -805,7 +803,7 @@ namespace dratania
             // tap handler does not also act on it.
             e.Handled = true;
         }
-        private void TextBlock_Tap_1(object sender, GestureEventArgs e)
+        private void TextBlock_Tap_1(object sender, System.Windows.Input.GestureEventArgs e)
         {
             if (MentionList.Visibility == Visibility.Visible)
             {

@@ -138,7 +138,7 @@ namespace dratania.APIs
                     System.Text.Encoding.UTF8.GetString(
                     workerresponse.RawBytes, 0, workerresponse.RawBytes.Length));
 
-                if (Error.GetStateCode(tempJObject) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(tempJObject) != APIError.StateAPI.Error)
                 {
                     workerresponse.RawAsJarray = (JArray)tempJObject["comments"];
 

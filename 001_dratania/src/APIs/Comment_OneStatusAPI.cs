@@ -124,7 +124,7 @@ namespace dratania.APIs
                 JObject tempJObject = JObject.Parse(System.Text.Encoding.UTF8.GetString(
                     workerresponse.RawBytes,
                     0, workerresponse.RawBytes.Length));
-                if (Error.GetStateCode(tempJObject) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(tempJObject) != APIError.StateAPI.Error)
                 {
                     // A missing "comments" array makes HasValues throw, which sends the reply to
                     // the error path.

@@ -118,7 +118,7 @@ namespace dratania.APIs
                 workerresponse.ResponseStatus = ResponseStatus.Completed;
                 JObject tempJObject = JObject.Parse(System.Text.Encoding.UTF8.GetString(
                     workerresponse.RawBytes,0, workerresponse.RawBytes.Length));
-                if (Error.GetStateCode(tempJObject) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(tempJObject) != APIError.StateAPI.Error)
                 {
                     workerresponse.RawAsJarray = (JArray)tempJObject["reposts"];
                     if (workerresponse.RawAsJarray.HasValues)

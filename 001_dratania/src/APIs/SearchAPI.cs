@@ -64,6 +64,13 @@ namespace dratania.APIs
         {
             base.RestState();
         }
+        /// <summary>
+        /// Asks for the current page, which is page 1 until a reply moves it on.
+        /// </summary>
+        public override void Working_default()
+        {
+            Get_More();
+        }
         #endregion
         #region 实现接口IMoreInfo_API
         /// <summary>
@@ -104,7 +111,7 @@ namespace dratania.APIs
                 workerresponse.RawAsString = Encoding.UTF8.GetString(
                     workerresponse.RawBytes, 0, workerresponse.RawBytes.Length);
                 workerresponse.RawAsJobject = JObject.Parse(workerresponse.RawAsString);
-                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.Error)
                 {
                     // A wrong array name gives null and HasValues throws, so the error path runs.
                     workerresponse.RawAsJarray = (JArray)workerresponse.RawAsJobject[_dataArrayTpye];

@@ -78,7 +78,7 @@ namespace dratania.APIs
                 //改成JSON
                 workerresponse.RawAsJobject = JObject.Parse(workerresponse.RawAsString);
 
-                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.Error)
                 {
                     // If the reply has no "favorites" array the cast gives null, HasValues then
                     // throws, and the catch reports an error.

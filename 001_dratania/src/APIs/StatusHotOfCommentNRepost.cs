@@ -33,7 +33,7 @@ namespace dratania.APIs
                 workerresponse.RawAsJarray
                     = JArray.Parse(workerresponse.RawAsString);
 
-                if (Error.GetStateCode(workerresponse.RawAsJtoken) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(workerresponse.RawAsJtoken) != APIError.StateAPI.Error)
                 {
                     if (workerresponse.RawAsJarray.HasValues)
                     {

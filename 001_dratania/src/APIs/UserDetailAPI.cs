@@ -76,7 +76,7 @@ namespace dratania.APIs
                 workerresponse.ResponseStatus = ResponseStatus.Completed;
                 workerresponse.RawAsJobject = JObject.Parse( System.Text.Encoding.UTF8.GetString(
                     workerresponse.RawBytes, 0, workerresponse.RawBytes.Length));
-                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.Error)
                 {
                     // The assignment and the null test happen in one step; without a "users" array
                     // the whole object is passed on as a single profile.

@@ -78,7 +78,7 @@ namespace dratania.APIs
                 workerresponse.ResponseStatus = ResponseStatus.Completed;
                 workerresponse.RawAsJobject = JObject.Parse(System.Text.Encoding.UTF8.GetString(
                     workerresponse.RawBytes, 0, workerresponse.RawBytes.Length));
-                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.InternalError)
+                if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.Error)
                 {
                     // The whole object is the profile, so it is passed on as a token with no
                     // paging state.

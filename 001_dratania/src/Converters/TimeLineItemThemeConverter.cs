@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Data;
-using dratania.Resources;
 
 namespace dratania.Converters
 {

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Elnonix.JsonModel;
 using Newtonsoft.Json.Linq;
 
 namespace dratania.Models {

@@ -6,12 +6,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using dratania.Models.API;
-using dratania.Models.Common;
 using dratania.Models.NetWorker;
 using Newtonsoft.Json.Linq;
 using dratania.APIs;
-using dratania.Resources;
 
 
 namespace dratania.Models

@@ -5,8 +5,6 @@ using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json.Linq;
-using dratania.Models.Common;
-using dratania.Resources;
 
 
 namespace dratania.Models

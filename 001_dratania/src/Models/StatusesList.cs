@@ -8,7 +8,6 @@ using System.Windows.Resources;
 using System.IO.IsolatedStorage;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
-using Elnonix.JsonModel;
 using Newtonsoft.Json;
 using dratania.APIs;
 using Microsoft.Phone.Shell;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using dratania.Models;
 using dratania.ViewModels.Behaviors.ListBoxSet;
-using dratania.Models.Interface;
 using System.ComponentModel;
 using ImageTools.IO.Gif;
 using ImageTools.IO;

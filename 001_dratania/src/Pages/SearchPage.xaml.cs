@@ -42,7 +42,7 @@ namespace dratania.Pages
         {
             // Focus is deferred to Loaded because the text box cannot take focus before it is in
             // the visual tree.
-            if (_vm.Mode == SearchViewModel.SearchMode.Search || 
+            if (_vm.Mode == SearchViewModel.SearchMode.Common || 
                 (_vm.Mode == SearchViewModel.SearchMode.Mention && !_isBack))
                 tbSearch.Focus();
         }
@@ -65,7 +65,7 @@ namespace dratania.Pages
 
             // Only search and topic modes run a query on arrival; mention mode waits for the user
             // to type.
-            if (_vm.Mode == SearchViewModel.SearchMode.Search || _vm.Mode == SearchViewModel.SearchMode.Topic)
+            if (_vm.Mode == SearchViewModel.SearchMode.Common || _vm.Mode == SearchViewModel.SearchMode.Topic)
                 if (e.NavigationMode != NavigationMode.Back)
                 {
                     _isBack = false;
@@ -187,7 +187,7 @@ namespace dratania.Pages
                 }
                 else
                 {
-                    if (_vm.Mode == SearchViewModel.SearchMode.Search && pivot.SelectedIndex == 0)
+                    if (_vm.Mode == SearchViewModel.SearchMode.Common && pivot.SelectedIndex == 0)
                     {
                         IGetStatus status = current.SelectedValue as IGetStatus;
                         // The cached image is the one already shown in the list, so the detail
@@ -219,7 +219,7 @@ namespace dratania.Pages
                         this.NavigationService.Navigate(new Uri("/Pages/StatusDetaiPage.xaml", UriKind.Relative));
                     }
 
-                    if (_vm.Mode == SearchViewModel.SearchMode.Search && pivot.SelectedIndex == 1)
+                    if (_vm.Mode == SearchViewModel.SearchMode.Common && pivot.SelectedIndex == 1)
                     {
                         IGetUser user = current.SelectedValue as IGetUser;
 

@@ -9,7 +9,6 @@ using Microsoft.Phone.Controls;
 using System.Windows.Resources;
 using System.Windows;
 using System.Windows.Threading;
-using dratania.Util;
 using System.Windows.Controls;
 using CaldeVia;
 using dratania.APIs;
