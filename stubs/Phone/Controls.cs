@@ -462,6 +462,7 @@ namespace System.Windows.Controls
         void ForwardFail(object s, ExceptionRoutedEventArgs e) => ImageFailed?.Invoke(this, e);
     }
 
+    [ContentProperty("Content")]
     public class UserControl : Control
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, (d, e) =>
@@ -843,8 +844,16 @@ namespace System.Windows.Controls.Primitives
 
         public event SelectionChangedEventHandler SelectionChanged;
 
-        /// <summary>Pivot and ListPicker always keep an item selected when they have items.</summary>
+        /// <summary>Pivot and ListPicker always keep an item selected when they have items: the ListPicker as soon as
+        /// items come (even while its XAML is read), the Pivot once it is shown.</summary>
         internal virtual bool SelectsFirst => false;
+        internal virtual bool SelectsFirstWhileParsing => false;
+
+        internal override void OnGoingLive()
+        {
+            base.OnGoingLive();
+            if (SelectsFirst && SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0;
+        }
 
         void OnSelectedIndexChanged(int oldIndex, int newIndex)
         {
@@ -894,7 +903,7 @@ namespace System.Windows.Controls.Primitives
             int idx = sel == null ? -1 : Items.IndexOf(sel);
             if (sel != null && idx < 0) SelectedIndex = -1;
             else if (idx != SelectedIndex) { syncing = true; SelectedIndex = idx; syncing = false; }
-            if (SelectsFirst && SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0;
+            if (SelectsFirst && (isLive || SelectsFirstWhileParsing) && SelectedIndex < 0 && Items.Count > 0) SelectedIndex = 0;
         }
     }
 

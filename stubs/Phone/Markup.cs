@@ -32,7 +32,7 @@ namespace System.Windows.Markup
         /// <summary>Builds the object described by a XAML string.</summary>
         public static object Load(string xaml)
         {
-            var doc = XDocument.Parse(xaml);
+            var doc = XDocument.Parse(xaml, LoadOptions.SetLineInfo);
             var ctx = new XamlReaderCore.Ctx { Assembly = Application.AppAssembly };
             return XamlReaderCore.Build(doc.Root, ctx, null);
         }
@@ -106,7 +106,7 @@ namespace System.Windows.Markup
             var (asm, path) = Application.ResolveResource(uri, component?.GetType().Assembly);
             using var s = Application.OpenResource(uri, component?.GetType().Assembly)
                 ?? throw new XamlParseException("No XAML resource " + path + " in " + asm?.GetName().Name);
-            var doc = XDocument.Load(s);
+            var doc = XDocument.Load(s, LoadOptions.SetLineInfo);
             var ctx = new Ctx { Component = component, Assembly = asm, ScopeRoot = component as FrameworkElement };
             try { Build(doc.Root, ctx, component); }
             catch (XamlParseException) { throw; }
@@ -117,7 +117,7 @@ namespace System.Windows.Markup
         {
             var (asm, path) = Application.ResolveResource(uri, null);
             using var s = Application.OpenResource(uri, null) ?? throw new XamlParseException("No XAML resource " + path);
-            var doc = XDocument.Load(s);
+            var doc = XDocument.Load(s, LoadOptions.SetLineInfo);
             Build(doc.Root, new Ctx { Assembly = asm, Component = Application.Current }, rd);
         }
 

@@ -50,6 +50,7 @@ namespace Microsoft.Phone.Controls
             Current = this;
             // the frame is the root of what the phone shows: elements under it are live (templates, Loaded)
             isLive = true;
+            ApplyTemplate();
         }
 
         /// <summary>Host API: the last frame created (the app's RootFrame).</summary>
@@ -243,6 +244,7 @@ namespace Microsoft.Phone.Controls
         public ListPickerMode ListPickerMode { get; internal set; }
         public int ItemCountThreshold { get; set; } = 5;
         internal override bool SelectsFirst => true;
+        internal override bool SelectsFirstWhileParsing => true;
         protected override DependencyObject GetContainerForItemOverride() => new ListPickerItem();
         protected override bool IsItemItsOwnContainerOverride(object item) => item is ListPickerItem;
     }
