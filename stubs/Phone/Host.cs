@@ -101,6 +101,8 @@ namespace Microsoft.Phone
             System.Device.Location.GeoCoordinateWatcher.started.Clear();
             PhoneApplicationService.Forget();
             pendingChooser = null;
+            FocusManager.focused = null;
+            ShellTile.ResetTiles();
             Position = null;
             ExitRequested = false;
         }

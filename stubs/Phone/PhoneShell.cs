@@ -158,6 +158,7 @@ namespace Microsoft.Phone.Shell
         }
 
         public void Update(ShellTileData data) { Data = data; }
+        internal static void ResetTiles() { tiles.RemoveRange(1, tiles.Count - 1); }
         public void Delete() { if (tiles.IndexOf(this) > 0) tiles.Remove(this); }
     }
 

@@ -98,6 +98,7 @@ namespace System.Windows.Threading
         public static void Reset()
         {
             lock (gate) { queue.Clear(); timers.Clear(); }
+            uiThread = null;
         }
 
         internal static void AddTimer(DispatcherTimer t) { lock (gate) if (!timers.Contains(t)) timers.Add(t); signal.Set(); }
