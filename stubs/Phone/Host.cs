@@ -176,9 +176,11 @@ namespace Microsoft.Phone
             }
         }
 
-        /// <summary>A hold: Hold on the element (bubbling; an attached ContextMenu opens) and GestureListener.Hold.</summary>
+        /// <summary>A hold on the element's first innermost child (as a finger on a list row lands on its content):
+        /// Hold bubbles from there (an attached ContextMenu on the way opens) and GestureListener.Hold.</summary>
         public static void Hold(UIElement element)
         {
+            while (element.treeChildren.Count > 0) element = element.treeChildren[0];
             var e = new System.Windows.Input.GestureEventArgs { OriginalSource = element };
             element.RaiseHold(e);
             var ge = new Microsoft.Phone.Controls.GestureEventArgs { OriginalSource = element };
