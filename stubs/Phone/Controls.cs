@@ -606,6 +606,10 @@ namespace System.Windows.Controls
 
         void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // element items belong to this control even before it is shown (menu items see the menu's DataContext)
+            if (e.NewItems != null)
+                foreach (var it in e.NewItems)
+                    if (it is FrameworkElement fe && fe.Parent == null) { fe.logicalParent = this; fe.InheritedContextChanged(); }
             if (itemsHost != null)
             {
                 switch (e.Action)

@@ -88,6 +88,17 @@ namespace System.Windows.Data
             return be;
         }
 
+        /// <summary>Binds a dependency property of an object that is no element (a transform, a brush, an attached
+        /// property holder); the anchor element gives the DataContext and tells of its changes.</summary>
+        internal static BindingExpression AttachAnchored(DependencyObject target, DependencyProperty dp, FrameworkElement anchor, Binding binding)
+        {
+            var be = new BindingExpression(target, dp, null, anchor, binding);
+            target.SetBindingExpression(dp, be);
+            anchor?.AddClrBinding(be);
+            be.Refresh();
+            return be;
+        }
+
         /// <summary>Binds a plain property; the anchor element gives the DataContext and tells of its changes.</summary>
         internal static BindingExpression AttachClr(object target, PropertyInfo property, FrameworkElement anchor, Binding binding)
         {

@@ -504,7 +504,7 @@ namespace System.Windows.Markup
             {
                 if (dp != null && obj is FrameworkElement) BindingExpression.Attach((DependencyObject)obj, dp, b);
                 else if (pi != null) BindingExpression.AttachClr(obj, pi, ctx.Anchor(), b);
-                else if (dp != null && obj is DependencyObject d) { BindingExpression.AttachClr(obj, null, ctx.Anchor(), b); }
+                else if (dp != null && obj is DependencyObject d) BindingExpression.AttachAnchored(d, dp, ctx.Anchor(), b);
                 return;
             }
 
