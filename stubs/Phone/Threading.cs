@@ -42,6 +42,7 @@ namespace System.Windows.Threading
         {
             uiThread = Thread.CurrentThread;
             int n = 0;
+            var ticked = new HashSet<DispatcherTimer>();   // each timer ticks at most once per call
             while (true)
             {
                 Action a = null;
@@ -52,7 +53,7 @@ namespace System.Windows.Threading
                     {
                         DateTime now = DateTime.UtcNow;
                         foreach (var t in timers)
-                            if (t.due <= now) { t.due = now + (t.Interval > TimeSpan.Zero ? t.Interval : TimeSpan.FromMilliseconds(1)); var tt = t; a = tt.RaiseTick; break; }
+                            if (t.due <= now && ticked.Add(t)) { t.due = now + (t.Interval > TimeSpan.Zero ? t.Interval : TimeSpan.FromMilliseconds(1)); var tt = t; a = tt.RaiseTick; break; }
                     }
                 }
                 if (a == null) return n;
