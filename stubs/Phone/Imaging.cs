@@ -88,7 +88,7 @@ namespace System.Windows.Media.Imaging
             set
             {
                 uriSource = value;
-                if (value == null) return;
+                if (value == null) { width = height = 0; pixels = new int[0]; return; }
                 if (value.IsAbsoluteUri && (value.Scheme == Uri.UriSchemeHttp || value.Scheme == Uri.UriSchemeHttps)) Download(value);
                 else LoadPackaged(value);
             }
