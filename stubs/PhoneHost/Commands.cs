@@ -1,0 +1,230 @@
+// Stand-in for the phone itself (the start): the typed commands — the touch screen, keys and sensors —
+// each run on the UI thread, followed by the queued work until the app is idle.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using Microsoft.Phone;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+
+namespace PhoneHost
+{
+    public sealed partial class Phone
+    {
+        /// <summary>The commands, for help lines.</summary>
+        public const string Help = "show | tap NAME|TEXT | type NAME TEXT | select NAME INDEX | hold NAME INDEX | menu HEADER | pull NAME top|bottom"
+            + " | scroll NAME OFFSET | key NAME KEY | back | photo PATH | position LAT LON | quit";
+
+        /// <summary>Runs one command line and returns what it printed (also written to Output).</summary>
+        public string Do(string line)
+        {
+            var sink = new StringWriter();
+            var tee = Output as TeeWriter;
+            if (tee != null) tee.Capture = sink;
+            try { Run(line); }
+            finally { if (tee != null) tee.Capture = null; }
+            return sink.ToString();
+        }
+
+        void Run(string line)
+        {
+            line = (line ?? "").Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return;
+            string verb = First(line, out string rest).ToLowerInvariant();
+            try
+            {
+                bool wait = true;
+                OnUiThreadOrThrow(() => wait = Command(verb, rest));
+                if (wait) RunUntilIdle();
+            }
+            catch (Exception e) { Error(e); RunUntilIdle(); }
+        }
+
+        void OnUiThreadOrThrow(Action a)
+        {
+            Exception failed = null;
+            Deployment.Current.Dispatcher.BeginInvoke(() => { try { a(); } catch (Exception e) { failed = e; } });
+            RunQueued();
+            if (failed != null) throw failed;
+        }
+
+        /// <summary>One command on the UI thread; false when there is nothing to wait for.</summary>
+        bool Command(string verb, string rest)
+        {
+            switch (verb)
+            {
+                case "show": Show(); return false;
+                case "tap": Tap(rest); return true;
+                case "type":
+                {
+                    string name = First(rest, out string text);
+                    var box = Named(name) as Control;
+                    if (!(box is TextBox) && !(box is PasswordBox)) throw new ArgumentException("no text box " + name);
+                    PhoneInput.Type(box, text);
+                    return true;
+                }
+                case "select":
+                {
+                    string name = First(rest, out string index);
+                    if (!(Named(name) is Selector s)) throw new ArgumentException("no list " + name);
+                    s.SelectedIndex = int.Parse(index);
+                    return true;
+                }
+                case "hold":
+                {
+                    string name = First(rest, out string index);
+                    var list = Named(name) as ItemsControl ?? throw new ArgumentException("no list " + name);
+                    var item = list.ItemContainerGenerator.ContainerFromIndex(int.Parse(index)) as UIElement ?? throw new ArgumentException("no item " + index + " in " + name);
+                    PhoneInput.Hold(HoldTarget(item));
+                    ShowMenus();
+                    return true;
+                }
+                case "menu":
+                {
+                    var mi = ContextMenu.OpenMenus.SelectMany(m => Descendants(m)).OfType<MenuItem>().FirstOrDefault(m => Text(m.Header) == rest)
+                        ?? throw new ArgumentException("no open menu item " + rest);
+                    PhoneInput.Tap(mi);
+                    return true;
+                }
+                case "pull":
+                {
+                    string name = First(rest, out string edge);
+                    var list = Named(name) as Control ?? throw new ArgumentException("no list " + name);
+                    PhoneInput.Pull(list, edge.Equals("top", StringComparison.OrdinalIgnoreCase));
+                    return true;
+                }
+                case "scroll":
+                {
+                    string name = First(rest, out string offset);
+                    var e = Named(name) as UIElement;
+                    var sv = e as ScrollViewer ?? Descendants(e).OfType<ScrollViewer>().FirstOrDefault() ?? throw new ArgumentException("nothing scrolls in " + name);
+                    sv.ScrollToVerticalOffset(double.Parse(offset, CultureInfo.InvariantCulture));
+                    return true;
+                }
+                case "key":
+                {
+                    string name = First(rest, out string key);
+                    var e = Named(name) as UIElement ?? throw new ArgumentException("no element " + name);
+                    PhoneInput.Key(e, (Key)Enum.Parse(typeof(Key), key, true));
+                    return true;
+                }
+                case "back":
+                    PhoneDevice.PressBack();
+                    if (Exited) Output.WriteLine("exit: the app closed");
+                    return true;
+                case "photo":
+                    if (!PhoneDevice.ChooserPending) throw new InvalidOperationException("no photo chooser is open");
+                    PhoneDevice.CompleteChooser(rest.Length == 0 ? null : rest);
+                    return true;
+                case "position":
+                {
+                    string lat = First(rest, out string lon);
+                    PhoneDevice.SetPosition(double.Parse(lat, CultureInfo.InvariantCulture), double.Parse(lon, CultureInfo.InvariantCulture));
+                    return true;
+                }
+                case "quit":
+                    PhoneDevice.Close();
+                    IsolatedStorageSettingsSave();
+                    Output.WriteLine("exit: the app closed");
+                    return true;
+                case "help": Output.WriteLine(Help); return false;
+                default: throw new ArgumentException("unknown command " + verb + " (" + Help + ")");
+            }
+        }
+
+        static void IsolatedStorageSettingsSave() => System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Save();
+
+        static string First(string s, out string rest)
+        {
+            s = s.Trim();
+            int sp = s.IndexOf(' ');
+            rest = sp < 0 ? "" : s.Substring(sp + 1).Trim();
+            return sp < 0 ? s : s.Substring(0, sp);
+        }
+
+        // ------------------------------------------------------------------ finding things on the screen
+
+        /// <summary>What the screen shows: the page, then open popups and context menus.</summary>
+        IEnumerable<UIElement> Roots()
+        {
+            if (Page != null) yield return Page;
+            foreach (var p in Popup.OpenPopups) yield return p;
+        }
+
+        /// <summary>An element by x:Name: the page's names first, then any named element on the screen (templates too).</summary>
+        object Named(string name)
+        {
+            if (Page?.FindName(name) is object o) return o;
+            return Roots().SelectMany(r => Descendants(r)).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name)
+                ?? throw new ArgumentException("nothing named " + name + " on " + Page?.GetType().Name);
+        }
+
+        static IEnumerable<UIElement> Descendants(UIElement root)
+        {
+            if (root == null) yield break;
+            int n = VisualTreeHelper.GetChildrenCount(root);
+            for (int i = 0; i < n; i++)
+            {
+                if (!(VisualTreeHelper.GetChild(root, i) is UIElement c)) continue;
+                yield return c;
+                foreach (var d in Descendants(c)) yield return d;
+            }
+        }
+
+        /// <summary>The visible part of the tree: collapsed elements and pivot items not selected are skipped.</summary>
+        static IEnumerable<UIElement> Visible(UIElement root)
+        {
+            int n = VisualTreeHelper.GetChildrenCount(root);
+            for (int i = 0; i < n; i++)
+            {
+                if (!(VisualTreeHelper.GetChild(root, i) is UIElement c) || c.Visibility == Visibility.Collapsed) continue;
+                if (c is PivotItem pi && ItemsControl.ItemsControlFromItemContainer(pi) is Pivot pv && pv.SelectedItem != pi
+                    && pv.ItemContainerGenerator.ContainerFromIndex(pv.SelectedIndex) != pi) continue;
+                yield return c;
+                foreach (var d in Visible(c)) yield return d;
+            }
+        }
+
+        /// <summary>tap NAME|TEXT: a named element; an app-bar button or menu item by text; an open context menu item;
+        /// a button, list item or text on the screen by its text (exact, then containing).</summary>
+        void Tap(string what)
+        {
+            var menuItem = ContextMenu.OpenMenus.SelectMany(m => Descendants(m)).OfType<MenuItem>().FirstOrDefault(m => Text(m.Header) == what);
+            if (menuItem != null) { PhoneInput.Tap(menuItem); return; }
+            if (Page?.FindName(what) is UIElement named) { PhoneInput.Tap(named); return; }
+            var bar = Page?.ApplicationBar;
+            if (bar != null && bar.IsVisible)
+            {
+                var item = bar.Buttons.OfType<ApplicationBarMenuItem>().Concat(bar.IsMenuEnabled ? bar.MenuItems.OfType<ApplicationBarMenuItem>() : new ApplicationBarMenuItem[0])
+                    .FirstOrDefault(b => b.Text == what);
+                if (item != null) { PhoneInput.Click(item); return; }
+            }
+            var visible = Roots().SelectMany(r => Visible(r)).ToList();
+            var hit = visible.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == what)
+                ?? visible.FirstOrDefault(e => Tappable(e) && ElementText(e) == what)
+                ?? visible.FirstOrDefault(e => e is TextBlock t && t.Text == what)
+                ?? visible.FirstOrDefault(e => Tappable(e) && ElementText(e).Contains(what))
+                ?? visible.FirstOrDefault(e => e is TextBlock t && t.Text.Contains(what))
+                ?? throw new ArgumentException("nothing to tap: " + what);
+            PhoneInput.Tap(hit);
+        }
+
+        static bool Tappable(UIElement e) => e is ButtonBase || e is ListBoxItem || e is ListPickerItem || e is MenuItem || e is ToggleSwitch;
+
+        /// <summary>Hold lands on the innermost element of the item, so it bubbles through the template's ContextMenu owner.</summary>
+        static UIElement HoldTarget(UIElement item)
+        {
+            var owner = new[] { item }.Concat(Descendants(item)).FirstOrDefault(e => ContextMenuService.GetContextMenu(e) != null) ?? item;
+            var e2 = owner;
+            while (VisualTreeHelper.GetChildrenCount(e2) > 0 && VisualTreeHelper.GetChild(e2, 0) is UIElement c) e2 = c;
+            return e2;
+        }
+    }
+}
