@@ -20,7 +20,6 @@ namespace PhoneHost
 {
     public sealed partial class Phone : IPhoneDevice, IDisposable
     {
-        static bool appCreatedBefore;
         readonly string previousServerSetting;
         readonly bool ownsServer;
         string clipboard;
@@ -83,8 +82,7 @@ namespace PhoneHost
         /// <summary>Power on: creates App, raises Launching, opens the manifest's default page, runs until idle.</summary>
         public void Start()
         {
-            if (appCreatedBefore) FreshProcessState();
-            appCreatedBefore = true;
+            FreshProcessState();
             PhoneDevice.Reset();
             PhoneDevice.Current = this;
             clipboard = PhoneDevice.ClipboardText;
@@ -108,8 +106,8 @@ namespace PhoneHost
             return (string)task.Attribute("NavigationPage");
         }
 
-        /// <summary>A process start forgets all static state; in one process, the app's own static fields are
-        /// put back to their first values (re-running type initializers where there are some).</summary>
+        /// <summary>A process start forgets all static state; in one process (tests, a restart), the app's own
+        /// static fields are put back to their first values (re-running type initializers where there are some).</summary>
         static void FreshProcessState()
         {
             foreach (var t in typeof(dratania.App).Assembly.GetTypes())
