@@ -210,6 +210,7 @@ namespace PhoneHost
             var hit = visible.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == what)
                 ?? visible.FirstOrDefault(e => Tappable(e) && ElementText(e) == what)
                 ?? visible.FirstOrDefault(e => e is TextBlock t && t.Text == what)
+                ?? visible.FirstOrDefault(e => e is ButtonBase b && b.Tag is string tag && tag == what)
                 ?? visible.FirstOrDefault(e => Tappable(e) && ElementText(e).Contains(what))
                 ?? visible.FirstOrDefault(e => e is TextBlock t && t.Text.Contains(what))
                 ?? throw new ArgumentException("nothing to tap: " + what);

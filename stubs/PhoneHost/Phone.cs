@@ -188,7 +188,9 @@ namespace PhoneHost
         {
             Output.WriteLine("message: " + (string.IsNullOrEmpty(caption) ? "" : caption + ": ") + OneLine(text)
                 + (button == MessageBoxButton.OKCancel ? "  [ok/cancel]" : "  [ok]"));
-            string answer = (ReadAnswer() ?? "ok").Trim();
+            string answer;
+            while ((answer = ReadAnswer()?.Trim()) != null && !answer.Equals("ok", StringComparison.OrdinalIgnoreCase) && !answer.Equals("cancel", StringComparison.OrdinalIgnoreCase))
+                Output.WriteLine("message: answer ok or cancel");
             bool cancel = button == MessageBoxButton.OKCancel && answer.Equals("cancel", StringComparison.OrdinalIgnoreCase);
             return cancel ? MessageBoxResult.Cancel : MessageBoxResult.OK;
         }

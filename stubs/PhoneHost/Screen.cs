@@ -88,7 +88,7 @@ namespace PhoneHost
                     Output.WriteLine(pad + label + "check \"" + ElementText(tgb) + "\" " + (tgb.IsChecked == true ? "on" : "off"));
                     return true;
                 case ButtonBase b:
-                    Output.WriteLine(pad + label + "button \"" + ElementText(b) + "\"" + (b.IsEnabled ? "" : " (disabled)"));
+                    Output.WriteLine(pad + label + "button \"" + ElementText(b) + "\"" + (ElementText(b).Length == 0 && b.Tag != null ? " tag " + Text(b.Tag) : "") + (b.IsEnabled ? "" : " (disabled)"));
                     return true;
                 case ListPicker lp:
                     Output.WriteLine(pad + label + "picker " + Text(lp.Header) + ": " + string.Join(" | ", Items(lp).Select((t, i) => (i == lp.SelectedIndex ? "*" : "") + t)));
@@ -108,7 +108,7 @@ namespace PhoneHost
                     Output.WriteLine(pad + label + "progress" + (p.IsIndeterminate ? " (working)" : " " + p.Value));
                     return true;
                 case Image img when label.Length > 0:
-                    Output.WriteLine(pad + label + "image " + (img.Source is System.Windows.Media.Imaging.BitmapImage bi ? bi.UriSource?.OriginalString : img.Source?.GetType().Name));
+                    Output.WriteLine(pad + label + "image " + ImageName(img));
                     return true;
                 case ScrollViewer sv when label.Length > 0:
                     Output.WriteLine(pad + label + "scroll " + sv.VerticalOffset);
@@ -128,10 +128,21 @@ namespace PhoneHost
             {
                 var container = ic.ItemContainerGenerator.ContainerFromIndex(i) as UIElement;
                 string t = container == null ? "" : ElementText(container);
-                list[i] = t.Length > 0 ? t : Text(ic.Items[i]);
+                list[i] = t.Length > 0 ? t : container == null ? Text(ic.Items[i]) : Untitled(container);
             }
             return list;
         }
+
+        /// <summary>An item without text: the tag of its button, else its picture.</summary>
+        static string Untitled(UIElement container)
+        {
+            var all = new[] { container }.Concat(Visible(container)).OfType<FrameworkElement>().ToList();
+            if (all.FirstOrDefault(e => e is ButtonBase && e.Tag != null) is FrameworkElement b) return "tag " + Text(b.Tag);
+            if (all.OfType<Image>().FirstOrDefault(x => x.Source != null) is Image img) return "image " + ImageName(img);
+            return "";
+        }
+
+        static string ImageName(Image img) => img.Source is System.Windows.Media.Imaging.BitmapImage bi ? bi.UriSource?.OriginalString : img.Source?.GetType().Name;
 
         /// <summary>The visible texts inside an element (TextBlocks, text boxes, rich text), joined by " | ".</summary>
         static string ElementText(UIElement e)
