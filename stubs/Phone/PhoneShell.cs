@@ -137,29 +137,68 @@ namespace Microsoft.Phone.Shell
         public string BackContent { get; set; }
     }
 
-    /// <summary>Pinned tiles, kept in memory for the host to list and open (the app tile is always first).</summary>
+    /// <summary>Pinned tiles, saved in the user isolated store ("__ShellTiles") so they outlive a restart; the host lists
+    /// them (ActiveTiles, Data) and opens one by navigating to its NavigationUri. The application tile is always first.</summary>
     public sealed class ShellTile
     {
-        static readonly List<ShellTile> tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), new StandardTileData()) };
+        const string FileName = "__ShellTiles";
+        static List<ShellTile> tiles;
 
         ShellTile(Uri uri, ShellTileData data) { NavigationUri = uri; Data = data; }
 
         public Uri NavigationUri { get; }
         /// <summary>Host API: what the tile shows.</summary>
         public ShellTileData Data { get; private set; }
-        public static IEnumerable<ShellTile> ActiveTiles => tiles.ToArray();
+        public static IEnumerable<ShellTile> ActiveTiles => Tiles.ToArray();
+
+        static List<ShellTile> Tiles
+        {
+            get
+            {
+                if (tiles != null) return tiles;
+                tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), new StandardTileData()) };
+                using var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
+                if (store.FileExists(FileName))
+                {
+                    using var r = new StreamReader(store.OpenFile(FileName, FileMode.Open, FileAccess.Read));
+                    string line;
+                    while ((line = r.ReadLine()) != null)
+                    {
+                        var f = line.Split('\t');
+                        if (f.Length < 3) continue;
+                        tiles.Add(new ShellTile(new Uri(f[0], UriKind.RelativeOrAbsolute), new StandardTileData
+                        {
+                            Title = f[1].Length == 0 ? null : f[1],
+                            BackgroundImage = f[2].Length == 0 ? null : new Uri(f[2], UriKind.RelativeOrAbsolute),
+                        }));
+                    }
+                }
+                return tiles;
+            }
+        }
+
+        static void Save()
+        {
+            using var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
+            using var w = new StreamWriter(store.OpenFile(FileName, FileMode.Create, FileAccess.Write));
+            foreach (var t in Tiles.Skip(1))
+                w.WriteLine(t.NavigationUri.OriginalString + "\t" + t.Data?.Title + "\t" + (t.Data as StandardTileData)?.BackgroundImage?.OriginalString);
+        }
 
         public static void Create(Uri navigationUri, ShellTileData initialData)
         {
-            if (tiles.Any(t => t.NavigationUri.OriginalString == navigationUri.OriginalString))
+            if (Tiles.Any(t => t.NavigationUri.OriginalString == navigationUri.OriginalString))
                 throw new InvalidOperationException("Tiles can only be created once per URI.");
-            tiles.Add(new ShellTile(navigationUri, initialData));
+            Tiles.Add(new ShellTile(navigationUri, initialData));
+            Save();
             PhoneDevice.Current.ShowTask("Tile", new Dictionary<string, string> { ["Uri"] = navigationUri.OriginalString, ["Title"] = initialData?.Title });
         }
 
-        public void Update(ShellTileData data) { Data = data; }
-        internal static void ResetTiles() { tiles.RemoveRange(1, tiles.Count - 1); }
-        public void Delete() { if (tiles.IndexOf(this) > 0) tiles.Remove(this); }
+        public void Update(ShellTileData data) { Data = data; if (Tiles.IndexOf(this) > 0) Save(); }
+        public void Delete() { if (Tiles.IndexOf(this) > 0) { Tiles.Remove(this); Save(); } }
+
+        /// <summary>Forgets the in-memory list; the next use reads the store again (a restart).</summary>
+        internal static void ResetTiles() => tiles = null;
     }
 
     public sealed class SystemTray : DependencyObject
