@@ -214,15 +214,15 @@ namespace Microsoft.Phone.Controls
                 menu.Owner = d;
                 menu.logicalParent = d;          // the menu sees its owner's DataContext
                 menu.InheritedContextChanged();
-                if (owner != null && !hooked.Contains(owner))
+                if (owner != null && !(bool)owner.GetValue(HookedProperty))
                 {
-                    hooked.Add(owner);
+                    owner.SetValue(HookedProperty, true);
                     owner.Hold += (s, args) => { var m = GetContextMenu(owner); if (m != null) { m.IsOpen = true; args.Handled = true; } };
                 }
             }
         }
 
-        static readonly HashSet<UIElement> hooked = new HashSet<UIElement>();
+        static readonly DependencyProperty HookedProperty = DependencyProperty.RegisterAttached("ContextMenuHoldHooked", typeof(bool), typeof(ContextMenuService), null);
     }
 
     public class PerformanceProgressBar : ProgressBar
