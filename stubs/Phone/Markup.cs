@@ -316,7 +316,7 @@ namespace System.Windows.Markup
             if (single)
             {
                 var value = Build(items[0], ctx, null);
-                if (current is ResourceDictionary rd && value is ResourceDictionary newRd && !(obj is Application && rd.Count == 0 && false))
+                if (current is ResourceDictionary rd && value is ResourceDictionary newRd)
                 {
                     // <X.Resources><ResourceDictionary>...</ResourceDictionary></X.Resources>
                     foreach (var kv in newRd) rd[kv.Key] = kv.Value;
@@ -408,7 +408,6 @@ namespace System.Windows.Markup
             string name = null;
             for (var x = t; x != null && name == null; x = x.BaseType)
                 name = x.GetCustomAttributes(typeof(ContentPropertyAttribute), false).OfType<ContentPropertyAttribute>().FirstOrDefault()?.Name;
-            if (name == null && typeof(Application).IsAssignableFrom(t)) name = null;
             lock (contentProps) contentProps[t] = name;
             return name;
         }
@@ -533,7 +532,6 @@ namespace System.Windows.Markup
             int dot = pname.IndexOf('.');
             if (dot > 0)
             {
-                int colon = pname.IndexOf(':');
                 target = ResolveTypeName(pname.Substring(0, dot), el, ctx);
                 pname = pname.Substring(dot + 1);
             }
