@@ -151,10 +151,21 @@ namespace System.Windows.Navigation
             old?.CallNavigatedFrom(args);
             currentPage = page;
             Source = uri;
-            frame.Content = page;
-            frame.RaiseNavigated(args);
-            Navigated?.Invoke(frame, args);
-            page.CallNavigatedTo(args);
+            // the page becomes the frame's Content at once, but joins the shown tree (templates, the Pivot's first
+            // selection, Loaded) only after Navigated and OnNavigatedTo, as on the phone
+            frame.holdPresentation = true;
+            try
+            {
+                frame.Content = page;
+                frame.RaiseNavigated(args);
+                Navigated?.Invoke(frame, args);
+                page.CallNavigatedTo(args);
+            }
+            finally
+            {
+                frame.holdPresentation = false;
+                frame.PresentWithoutTemplate();
+            }
         }
 
         internal static IDictionary<string, string> ParseQuery(Uri uri)

@@ -64,6 +64,14 @@ namespace Microsoft.Phone.Controls
 
         internal NavigationService NavigationService => service;
 
+        /// <summary>While set, a new page is the frame's Content but not yet shown (it joins the shown tree after OnNavigatedTo, as on the phone).</summary>
+        internal bool holdPresentation;
+
+        internal override void PresentWithoutTemplate()
+        {
+            if (!holdPresentation) base.PresentWithoutTemplate();
+        }
+
         /// <summary>The back key: the page's OnBackKeyPress may cancel it; otherwise go back, or report that the app closes.</summary>
         internal bool PressBack()
         {
