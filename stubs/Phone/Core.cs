@@ -124,6 +124,8 @@ namespace System.Windows
         internal void SetValueCore(DependencyProperty dp, object value)
         {
             value = Markup.XamlValues.Coerce(value, dp.PropertyType);
+            if (!Markup.XamlValues.Fits(value, dp.PropertyType))
+                throw new ArgumentException("A " + (value?.GetType().Name ?? "null") + " cannot be the value of " + dp + " (" + dp.PropertyType.Name + ").");
             object old = GetValue(dp);
             local[dp] = value;
             Changed(dp, old);
@@ -139,8 +141,10 @@ namespace System.Windows
         internal void SetStyleValue(DependencyProperty dp, object value)
         {
             object old = GetValue(dp);
+            value = Markup.XamlValues.Coerce(value, dp.PropertyType);
+            if (!Markup.XamlValues.Fits(value, dp.PropertyType)) { Markup.XamlReaderCore.Warn("Style setter: a " + value?.GetType().Name + " does not fit " + dp); return; }
             styleValues ??= new Dictionary<DependencyProperty, object>();
-            styleValues[dp] = Markup.XamlValues.Coerce(value, dp.PropertyType);
+            styleValues[dp] = value;
             Changed(dp, old);
         }
 

@@ -195,6 +195,12 @@ namespace System.Windows.Data
                 if (binding.StringFormat != null && value != null) value = string.Format(CultureInfo.CurrentCulture, binding.StringFormat.Contains("{") ? binding.StringFormat : "{0:" + binding.StringFormat + "}", value);
             }
             if (value == DependencyProperty.UnsetValue) value = dp?.DefaultValue;
+            if (!Markup.XamlValues.Fits(Markup.XamlValues.Coerce(value, TargetType), TargetType))
+            {
+                // as in Silverlight, a value of the wrong type is a binding error: the target keeps its default
+                Markup.XamlReaderCore.Warn("Binding " + binding.Path?.Path + ": a " + value.GetType().Name + " does not fit " + (dp?.ToString() ?? clrProperty.Name));
+                value = dp?.DefaultValue;
+            }
             updating = true;
             try
             {

@@ -777,6 +777,13 @@ namespace System.Windows.Markup
             throw new FormatException("Unknown colour " + s);
         }
 
+        /// <summary>True when a property of type <paramref name="t"/> can hold <paramref name="value"/>.</summary>
+        internal static bool Fits(object value, Type t)
+        {
+            if (value == null) return !t.IsValueType || Nullable.GetUnderlyingType(t) != null;
+            return t.IsInstanceOfType(value) || (Nullable.GetUnderlyingType(t)?.IsInstanceOfType(value) ?? false);
+        }
+
         /// <summary>Makes a value fit a property type: text is converted, numbers changed, Color → brush, Uri → image.</summary>
         internal static object Coerce(object value, Type t)
         {
