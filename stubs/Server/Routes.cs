@@ -31,11 +31,8 @@ namespace Server
                 // timelines
                 ["/2/statuses/friends_timeline.json"] = r => Timeline(r, S.Live.Where(s => s.Uid == r.Me.Id || S.IsFollowing(r.Me.Id, s.Uid))),
                 ["/2/statuses/bilateral_timeline.json"] = r => Timeline(r, S.Live.Where(s => s.Uid == r.Me.Id || S.IsFollowing(r.Me.Id, s.Uid) && S.IsFollowing(s.Uid, r.Me.Id))),
-                ["/2/statuses/mentions.json"] = r =>
-                {
-                    S.Bump(r.Me.Id, "mention_status", -S.UnreadOf(r.Me.Id, "mention_status"));
-                    return StatusPage(r, "statuses", S.Live.Where(s => s.Uid != r.Me.Id && Mentions(s.Text, r.Me)));
-                },
+                // the unread mention count is cleared by remind/set_count, as for the other counters
+                ["/2/statuses/mentions.json"] = r => StatusPage(r, "statuses", S.Live.Where(s => s.Uid != r.Me.Id && Mentions(s.Text, r.Me))),
                 ["/2/statuses/user_timeline.json"] = r => { var u = UserArg(r, true); return Timeline(r, S.Live.Where(s => s.Uid == u.Id)); },
                 ["/2/friendships/groups/timeline.json"] = r =>
                 {
@@ -264,7 +261,11 @@ namespace Server
                         Channel(3, "热门评论", "comment", "", ""),
                         Channel(4, "晴天", "topic", "晴天", ""))
                 },
-                ["/v1/adinfo"] = r => new JObject { ["response"] = new JObject { ["bannerAD"] = new JArray() } },
+                ["/v1/adinfo"] = r => new JObject { ["response"] = new JObject { ["bannerAD"] = new JArray(new JObject
+                {
+                    ["name"] = "Elnonix 微博客户端", ["url"] = "http://elnonix.example/",
+                    ["image_small"] = Store.BaseUrl + "/channel/ad_small.jpg", ["image_large"] = Store.BaseUrl + "/channel/ad_large.jpg"
+                }) } },
                 ["/v1/feedback"] = r => { S.Feedback.Add(new Dictionary<string, string>(r.Args)); return new JObject { ["response"] = "ok" }; },
 
                 // places and the map picture

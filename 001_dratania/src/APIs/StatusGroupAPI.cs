@@ -21,6 +21,7 @@ namespace dratania.APIs
             if (!_running)
             {
                 _running = true;
+                isLast = true;
                 // With LastID at "0" nothing has been loaded yet, so the plain URL is used;
                 // otherwise only newer items are asked for.
                 if (LastID == "0")

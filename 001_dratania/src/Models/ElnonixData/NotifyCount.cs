@@ -9,5 +9,13 @@ namespace dratania.Models.ElnonixData
         public string mention_status { get; set; }
         public string cmt { get; set; }
         public string dm { get; set; }
+
+        /// <summary>
+        /// @我、评论和私信的未读数之和，首页的新消息提示用
+        /// </summary>
+        public string message
+        {
+            get { return (mention_status.ToInt32() + cmt.ToInt32() + dm.ToInt32()).ToString(); }
+        }
     }
 }
