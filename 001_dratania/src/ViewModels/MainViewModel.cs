@@ -42,6 +42,7 @@ namespace dratania
         private API _feedback;
         private bool _mentionLoaded;
         private bool _commentLoaded;
+        private string _pivotItem;              // 当前选中的 PivotItem，消息页显示时才清未读
         #endregion
 
         public MainViewModel()
@@ -272,6 +273,7 @@ namespace dratania
             Titel01 = LanguageResource.title01_homepage;
             _mentionLoaded = false;
             _commentLoaded = false;
+            _pivotItem = null;
             IsDataLoaded = false;
         }
 
@@ -280,6 +282,7 @@ namespace dratania
         /// </summary>
         public void InvokeAPI(string key)
         {
+            _pivotItem = key;
             switch (key)
             {
                 case "timeline":
@@ -597,14 +600,14 @@ namespace dratania
         /// </summary>
         private void ClearUnread(string type, InfoBoard board)
         {
+            if (_pivotItem != "message")
+                return;
             ShowUnread(board, null);
             if (NotifyCount != null && HasUnread(type == "cmt" ? NotifyCount.cmt : NotifyCount.mention_status))
             {
                 PostStringAPI setCount = new PostStringAPI(null, null, "https://rm.api.weibo.com/2/remind/set_count.json");
                 setCount.PostData = "access_token=" + Account.Decode(App.Accounts.CurrentUser.Token) + "&type=" + type;
                 setCount.Working_default();
-                if (type == "cmt") NotifyCount.cmt = "0"; else NotifyCount.mention_status = "0";
-                NotifyPropertyChanged("NotifyCount");
             }
         }
 
