@@ -86,7 +86,7 @@ namespace dratania.ViewModels
         }
 
         /// <summary>
-        /// A tag of "del" deletes the single message whose id is passed; an empty tag deletes the
+        /// A tag of "del" deletes the single message whose id is passed; "delAll" deletes the
         /// whole conversation, and id then carries the contact's uid.
         /// </summary>
         public void DelDM(string tag, string id)
@@ -98,7 +98,7 @@ namespace dratania.ViewModels
                 _delDM.PostData = "access_token=" + Account.Decode(App.Accounts.CurrentUser.Token) + "&id=" + encode_id;
                 _delDM.Working_default();
             }
-            if (tag == "")
+            if (tag == "delAll")
             {
                 _delAll = new PostStringAPI(_progressBar, OnDelALLDMCompleted, "https://api.weibo.com/2/direct_messages/destroy_batch.json");
                 string encode_uid = Extension.UrlEncode(id);
@@ -199,11 +199,13 @@ namespace dratania.ViewModels
         {
             if (response.ResponseStatus == ResponseStatus.Completed && _delAll.Error.StateCode == APIError.StateAPI.Completed)
             {
-                // Unlike the other callbacks this one changes the prompt and the list without the
-                // dispatcher, so it relies on being called on the UI thread.
-                _prompt.MessageContent = "删除成功!";
-                _prompt.isShowed = true;
-                Messages.Clear();
+                // Like the other callbacks, the prompt and the list are changed on the UI thread.
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    _prompt.MessageContent = "删除成功!";
+                    _prompt.isShowed = true;
+                    Messages.Clear();
+                });
             }
             _delAll.RestState();
         }

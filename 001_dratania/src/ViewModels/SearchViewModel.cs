@@ -126,6 +126,8 @@ namespace dratania.ViewModels
                 _lb_Status = statusList;
                 _lb_Status.ToBottom = _searchStatus.Get_More;
             }
+            NotifyPropertyChanged("MentionedListVisibility");
+            NotifyPropertyChanged("StatusListVisibility");
         }
 
         public void Search(int pivotIndex, string key, bool isclearData)
@@ -175,6 +177,7 @@ namespace dratania.ViewModels
                             if ((tmpdata = FileHelper.LoadSetting("MyMentionedUser" + App.Accounts.CurrentUser.Uid) as string) != null)
                             {
                                 this.MentionedUsers = new MentionedUserList(JArray.Parse(tmpdata));
+                                NotifyPropertyChanged("MentionedUsers");
                             }
                         }
                         if(this.Users.Count==0)
