@@ -36,7 +36,7 @@ namespace dratania.Pages
             (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).IconUri = new Uri(@"\Theme\" + App.MyTheme.Name + @"\detail_button_comment.png", UriKind.RelativeOrAbsolute);
             (this.ApplicationBar.Buttons[3] as ApplicationBarIconButton).Text = LanguageResource.comment_title;
             (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IconUri = new Uri(@"\Theme\" + App.MyTheme.Name + @"\detail_button_forward.png", UriKind.RelativeOrAbsolute);
-            (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).Text = LanguageResource.forward_title;
+            (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).Text = LanguageResource.repost_title;
             (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri(@"\Theme\" + App.MyTheme.Name + @"\detail_button_unfav.png", UriKind.RelativeOrAbsolute);
             (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).Text = LanguageResource.favorites_title;
             this.ApplicationBar.BackgroundColor = App.MyTheme.AppBarBrush;
@@ -101,7 +101,7 @@ namespace dratania.Pages
                 {
                     //初始化按钮为unfav
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri(@"\Theme\" + App.MyTheme.Name + @"\detail_button_fav.png", UriKind.RelativeOrAbsolute);
-                    (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).Text = LanguageResource.unfavorites_title;
+                    (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).Text = LanguageResource.cancel_favorite_title;
                 }                
                 if (_vm.StatusDetail.retweeted_status != null)
                 {
@@ -121,8 +121,8 @@ namespace dratania.Pages
         #region ui_event_deal
         /// <summary>
         /// The status is pushed before the switch so CommentNRepost can peek it as the status being
-        /// answered. Dispatch goes by the button's label, so only a label equal to one of these
-        /// literals leads anywhere.
+        /// answered. Dispatch goes by the button's label, compared with the resource texts the
+        /// constructor sets.
         /// </summary>
         private void appbarButton_Click(object sender, EventArgs e)
         {
@@ -131,17 +131,17 @@ namespace dratania.Pages
             App.ViewModel.StackRawStatus.Push(_vm.StatusDetail);
             switch (iconbutton.Text)
             {
-                case "评论":
+                case string t when t == LanguageResource.comment_title:
                     {
                         (PhoneApplicationService.Current.State)["commentNrepost"] = _vm.CommentNRepostTran;
                         NavigationService.Navigate(new Uri("/Pages/CommentNRepost.xaml?original=status&todo=comment", UriKind.RelativeOrAbsolute));
                     }; break;
-                case "转发":
+                case string t when t == LanguageResource.repost_title:
                     {
                         (PhoneApplicationService.Current.State)["commentNrepost"] = _vm.CommentNRepostTran;
                         NavigationService.Navigate(new Uri("/Pages/CommentNRepost.xaml?original=status&todo=repost", UriKind.RelativeOrAbsolute));
                     };break;
-                case "刷新":
+                case string t when t == LanguageResource.refresh_title:
                     {
                         _vm.RefreshCommentRepostCount();
                     } ;break;
@@ -211,7 +211,7 @@ namespace dratania.Pages
                 {
                     //改变收藏按钮的text , 传到cancelID中（在详情页上同时这condition才成立
                    (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri(@"\Theme\" + App.MyTheme.Name + @"\detail_button_fav.png", UriKind.RelativeOrAbsolute);
-                   (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).Text = LanguageResource.unfavorites_title;
+                   (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).Text = LanguageResource.cancel_favorite_title;
                     // On a page opened from favorites, a pending "cancelid" tells the favorites
                     // list to drop this status when the user returns. Favoriting again withdraws
                     // it.

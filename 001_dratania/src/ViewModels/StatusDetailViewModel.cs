@@ -139,6 +139,7 @@ namespace dratania.ViewModels
 
             Comments = new CommentList();
             Reposts = new StatusesList();
+            NotifyPropertyChanged("Comments"); NotifyPropertyChanged("Reposts");
             // Every request object is rebuilt on each Init, so the callbacks always point at the
             // current post.
             _favoriteThisStatus = new PostStringAPI(ProgressBar, OnFavoriteCompleted, "https://api.weibo.com/2/favorites/create.json");
