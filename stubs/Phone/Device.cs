@@ -207,6 +207,9 @@ namespace System.IO.IsolatedStorage
 
         public static IsolatedStorageSettings SiteSettings => ApplicationSettings;
 
+        /// <summary>The phone saves the settings itself when the app is deactivated or closes.</summary>
+        internal static void SaveIfLoaded() => appSettings?.Save();
+
         public object this[string key]
         {
             get => values.TryGetValue(key, out var v) ? v : throw new KeyNotFoundException(key);

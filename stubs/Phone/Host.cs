@@ -72,9 +72,31 @@ namespace Microsoft.Phone
 
         /// <summary>Raises PhoneApplicationService.Launching (after the host created App).</summary>
         public static void Launch() { ExitRequested = false; PhoneApplicationService.Current.RaiseLaunching(); }
-        public static void Deactivate() => PhoneApplicationService.Current.RaiseDeactivated();
-        public static void Activate(bool instancePreserved) => PhoneApplicationService.Current.RaiseActivated(instancePreserved);
-        public static void Close() { PhoneApplicationService.Current.RaiseClosing(); ExitRequested = true; }
+        /// <summary>The app goes to the background: the page's OnNavigatedFrom (to "app://external/"), Deactivated, and the
+        /// settings are saved (the phone saves IsolatedStorageSettings itself then).</summary>
+        public static void Deactivate()
+        {
+            var page = PhoneApplicationFrame.Current?.NavigationService.CurrentPage;
+            page?.CallNavigatedFrom(new System.Windows.Navigation.NavigationEventArgs(null, new Uri("app://external/"), System.Windows.Navigation.NavigationMode.New));
+            PhoneApplicationService.Current.RaiseDeactivated();
+            System.IO.IsolatedStorage.IsolatedStorageSettings.SaveIfLoaded();
+        }
+
+        /// <summary>The app comes back: Activated, then the page's OnNavigatedTo (mode Back).</summary>
+        public static void Activate(bool instancePreserved)
+        {
+            PhoneApplicationService.Current.RaiseActivated(instancePreserved);
+            var ns = PhoneApplicationFrame.Current?.NavigationService;
+            ns?.CurrentPage?.CallNavigatedTo(new System.Windows.Navigation.NavigationEventArgs(ns.CurrentPage, ns.Source, System.Windows.Navigation.NavigationMode.Back));
+        }
+
+        /// <summary>The app closes: Closing, the settings are saved, ExitRequested is set.</summary>
+        public static void Close()
+        {
+            PhoneApplicationService.Current.RaiseClosing();
+            System.IO.IsolatedStorage.IsolatedStorageSettings.SaveIfLoaded();
+            ExitRequested = true;
+        }
 
         /// <summary>Navigates the app's frame (PhoneApplicationFrame.Current) to a page URI such as "/MainPage.xaml".</summary>
         public static void Navigate(string uri) => PhoneApplicationFrame.Current.Navigate(new Uri(uri, UriKind.RelativeOrAbsolute));
