@@ -98,13 +98,18 @@ namespace CaldeVia
         }
 
         /// <summary>
-        /// Only stores the texts. They are parsed on the next Loaded, so this must be called before
-        /// the control loads.
+        /// Stores the texts. They are parsed on the next Loaded; once the control has loaded (a
+        /// repost opened in place) they replace the shown texts at once.
         /// </summary>
         public void InitStatusText(string statusText, string retweetText)
         {
             _statusText = statusText;
             _retweetText = retweetText;
+            if (_loaded_State)
+            {
+                StatusText_par.Inlines.Clear(); RetweetText_par.Inlines.Clear();
+                _loaded_State = false; HeadContainStatusListBox_Loaded(this, null);
+            }
         }
 
         private void parseText(string Rawtext, int start, Paragraph paragraph)
