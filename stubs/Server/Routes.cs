@@ -259,7 +259,8 @@ namespace Server
                         Channel(1, "好友微博", "weibo", "", string.Join(",", S.Users.Select(u => u.Id))),
                         Channel(2, "热门转发", "repost", "", ""),
                         Channel(3, "热门评论", "comment", "", ""),
-                        Channel(4, "晴天", "topic", "晴天", ""))
+                        Channel(4, "晴天", "topic", "晴天", ""),
+                        Channel(5, "官方博客", "web", "http://blog.example/", ""))
                 },
                 ["/v1/adinfo"] = r => new JObject { ["response"] = new JObject { ["bannerAD"] = new JArray(new JObject
                 {

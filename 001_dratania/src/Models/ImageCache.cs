@@ -193,7 +193,9 @@ namespace dratania.Models
                         // filled from an encoded stream; transparency and GIF animation frames are
                         // lost.
                         rawImage.SaveJpeg(myMemoryStream, width, height, 0, 100);
-                        // SetSource reads the stream here, before the using block disposes it.
+                        // SetSource reads the stream from its position, so it is rewound first;
+                        // it reads it here, before the using block disposes it.
+                        myMemoryStream.Seek(0, SeekOrigin.Begin);
                         img.SetSource(myMemoryStream);
                     }
                     return img;

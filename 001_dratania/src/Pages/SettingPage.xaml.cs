@@ -90,6 +90,8 @@ namespace dratania.Pages
                 }
                 App.MyTheme.SetLanguage();
                 this.NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
+                // The back key is taken over by that navigation; with the stack cleared it would close the app.
+                e.Cancel = true;
             }
             base.OnBackKeyPress(e);
         }
