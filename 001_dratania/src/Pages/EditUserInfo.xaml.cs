@@ -50,6 +50,7 @@ namespace dratania.Pages
                 string content = FileHelper.LoadSetting("AccountUserInfo" + App.Accounts.CurrentUser.Uid) as string;
                 JToken jObj = JToken.Parse(content);
                 jObj["screen_name"] = _newName;
+                jObj["name"] = _newName;
                 jObj["description"] = _des;
                 FileHelper.SaveDataToSetting("AccountUserInfo" + App.Accounts.CurrentUser.Uid, jObj);
                 // The callback may run off the UI thread, so going back is queued on the

@@ -57,6 +57,8 @@ namespace dratania.Pages
                 parameters.Add(new Models.NetWorker.HttpParameter() { Name = "access_token=".Remove("access_token=".Length - 1), Value = Account.Decode(App.Accounts.CurrentUser.Token) });
                 _editAvatar = new PostFileAPI(progressBar, OnEditAvatarCompleted,
                 "https://api.weibo.com/2/account/avatar/upload.json", App.ImageCache.ImageByte, "image", parameters);
+                // Taken once, so a later Back (from EditUserInfo) does not upload it again.
+                App.ImageCache = null;
                 // The upload runs asynchronously and reports back through OnEditAvatarCompleted.
                 _editAvatar.Working_default();
             }
