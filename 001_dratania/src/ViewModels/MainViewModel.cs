@@ -253,9 +253,11 @@ namespace dratania
             foreach (StatusAPI api in new StatusAPI[] { _friendsTimeline, _bilateralTimeline, _groupTimeline, _mentionMe })
             {
                 api.CancelWork();
+                api.RestState();
                 api.ResetAll();
             }
             _commentMe.CancelWork();
+            _commentMe.RestState();
             _commentMe.ResetAll();
             _commentMe.ClearRawArray();
             _currentTimeline = _friendsTimeline;
@@ -268,6 +270,7 @@ namespace dratania
             StackRawStatus.Clear();
             StackRawUser.Clear();
             NotifyCount = null;
+            ShowMentions = ShowComments = ShowDirctMSG = Visibility.Collapsed;
             MyInfo = null;
             _myInfo = null;
             Titel01 = LanguageResource.title01_homepage;
@@ -327,7 +330,7 @@ namespace dratania
                     if (refresh || HasUnread(NotifyCount == null ? null : NotifyCount.mention_status))
                     {
                         _mentionMe.Working_default();
-                        ClearUnread("mention_status", MentionUnreadCount);
+                        refresh &= !ClearUnread("mention_status", MentionUnreadCount);
                     }
                     break;
                 case "comment":
@@ -340,7 +343,7 @@ namespace dratania
                     if (refresh || HasUnread(NotifyCount == null ? null : NotifyCount.cmt))
                     {
                         _commentMe.Working_default();
-                        ClearUnread("cmt", CmtUnreadCount);
+                        refresh &= !ClearUnread("cmt", CmtUnreadCount);
                     }
                     break;
                 case "direct":
@@ -596,19 +599,21 @@ namespace dratania
         }
 
         /// <summary>
-        /// 看过的消息清零：本地的提示和服务器的计数
+        /// 看过的消息清零：本地的提示和服务器的计数，清零后再取未读数；返回是否清了服务器的计数
         /// </summary>
-        private void ClearUnread(string type, InfoBoard board)
+        private bool ClearUnread(string type, InfoBoard board)
         {
             if (_pivotItem != "message")
-                return;
+                return false;
             ShowUnread(board, null);
             if (NotifyCount != null && HasUnread(type == "cmt" ? NotifyCount.cmt : NotifyCount.mention_status))
             {
-                PostStringAPI setCount = new PostStringAPI(null, null, "https://rm.api.weibo.com/2/remind/set_count.json");
+                PostStringAPI setCount = new PostStringAPI(null, r => _unreadCount.Working_default(), "https://rm.api.weibo.com/2/remind/set_count.json");
                 setCount.PostData = "access_token=" + Account.Decode(App.Accounts.CurrentUser.Token) + "&type=" + type;
                 setCount.Working_default();
+                return true;
             }
+            return false;
         }
 
         private void OnAdsCompleted(HttpWorkerResponse response)
