@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Phone;
@@ -20,7 +21,7 @@ namespace PhoneHost
     {
         /// <summary>The commands, for help lines.</summary>
         public const string Help = "show | tap NAME|TEXT | type NAME TEXT | select NAME INDEX | hold NAME INDEX | menu HEADER | pull NAME top|bottom"
-            + " | scroll NAME OFFSET | key NAME KEY | back | photo PATH | position LAT LON | quit";
+            + " | scroll NAME OFFSET | key NAME KEY | back | photo PATH | position LAT LON | tiles | tile N | quit";
 
         /// <summary>Runs one command line and returns what it printed (also written to Output).</summary>
         public string Do(string line)
@@ -40,6 +41,7 @@ namespace PhoneHost
             string verb = First(line, out string rest).ToLowerInvariant();
             try
             {
+                if (verb == "tile") { OpenTile(int.Parse(rest)); return; }
                 bool wait = true;
                 OnUiThreadOrThrow(() => wait = Command(verb, rest));
                 if (wait) RunUntilIdle();
@@ -80,9 +82,13 @@ namespace PhoneHost
                 case "hold":
                 {
                     string name = First(rest, out string index);
-                    var list = Named(name) as ItemsControl ?? throw new ArgumentException("no list " + name);
-                    var item = list.ItemContainerGenerator.ContainerFromIndex(int.Parse(index)) as UIElement ?? throw new ArgumentException("no item " + index + " in " + name);
-                    PhoneInput.Hold(HoldTarget(item));
+                    if (index.Length == 0) PhoneInput.Hold(Named(name) as UIElement ?? throw new ArgumentException("no element " + name));
+                    else
+                    {
+                        var list = Named(name) as ItemsControl ?? throw new ArgumentException("no list " + name);
+                        var item = list.ItemContainerGenerator.ContainerFromIndex(int.Parse(index)) as UIElement ?? throw new ArgumentException("no item " + index + " in " + name);
+                        PhoneInput.Hold(HoldTarget(item));
+                    }
                     ShowMenus();
                     return true;
                 }
@@ -134,9 +140,23 @@ namespace PhoneHost
                     IsolatedStorageSettingsSave();
                     Output.WriteLine("exit: the app closed");
                     return true;
+                case "tiles":
+                    foreach (var (t, i) in ShellTile.ActiveTiles.Select((t, i) => (t, i)))
+                        Output.WriteLine("tile " + i + ": " + t.Data?.Title + " " + t.NavigationUri.OriginalString);
+                    return false;
                 case "help": Output.WriteLine(Help); return false;
                 default: throw new ArgumentException("unknown command " + verb + " (" + Help + ")");
             }
+        }
+
+        /// <summary>A tap on a Start screen tile: the running app closes, and the app starts again at the tile's
+        /// page (tile 0, the app's own tile: the default page).</summary>
+        void OpenTile(int index)
+        {
+            var tile = ShellTile.ActiveTiles.ElementAtOrDefault(index) ?? throw new ArgumentException("no tile " + index);
+            string uri = index == 0 ? null : tile.NavigationUri.OriginalString;
+            if (!Exited) OnUiThreadOrThrow(() => { PhoneDevice.Close(); IsolatedStorageSettingsSave(); });
+            Start(uri);
         }
 
         static void IsolatedStorageSettingsSave() => System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Save();
@@ -184,7 +204,7 @@ namespace PhoneHost
             int n = VisualTreeHelper.GetChildrenCount(root);
             for (int i = 0; i < n; i++)
             {
-                if (!(VisualTreeHelper.GetChild(root, i) is UIElement c) || c.Visibility == Visibility.Collapsed) continue;
+                if (!(VisualTreeHelper.GetChild(root, i) is UIElement c) || Hidden(c)) continue;
                 if (c is PivotItem pi && ItemsControl.ItemsControlFromItemContainer(pi) is Pivot pv && pv.SelectedItem != pi
                     && pv.ItemContainerGenerator.ContainerFromIndex(pv.SelectedIndex) != pi) continue;
                 yield return c;
@@ -207,6 +227,9 @@ namespace PhoneHost
                 if (item != null) { PhoneInput.Click(item); return; }
             }
             var visible = Roots().SelectMany(r => Visible(r)).ToList();
+            var links = visible.OfType<RichTextBox>().SelectMany(r => r.Blocks.OfType<Paragraph>().SelectMany(p => Links(p.Inlines))).ToList();
+            var link = links.FirstOrDefault(l => LinkText(l) == what) ?? links.FirstOrDefault(l => LinkText(l).Contains(what));
+            if (link != null) { PhoneInput.Click(link); return; }
             var hit = visible.OfType<FrameworkElement>().FirstOrDefault(e => e.Name == what)
                 ?? visible.FirstOrDefault(e => Tappable(e) && ElementText(e) == what)
                 ?? visible.FirstOrDefault(e => e is TextBlock t && t.Text == what)
@@ -215,6 +238,22 @@ namespace PhoneHost
                 ?? visible.FirstOrDefault(e => e is TextBlock t && t.Text.Contains(what))
                 ?? throw new ArgumentException("nothing to tap: " + what);
             PhoneInput.Tap(hit);
+        }
+
+        static IEnumerable<Hyperlink> Links(InlineCollection inlines)
+        {
+            foreach (var i in inlines)
+            {
+                if (i is Hyperlink h) yield return h;
+                else if (i is Span span) foreach (var l in Links(span.Inlines)) yield return l;
+            }
+        }
+
+        static string LinkText(Hyperlink h)
+        {
+            var sb = new System.Text.StringBuilder();
+            Inlines(h.Inlines, sb);
+            return sb.ToString();
         }
 
         static bool Tappable(UIElement e) => e is ButtonBase || e is ListBoxItem || e is ListPickerItem || e is MenuItem || e is ToggleSwitch;

@@ -20,6 +20,7 @@ namespace PhoneHost
 {
     public sealed partial class Phone : IPhoneDevice, IDisposable
     {
+        static readonly System.Globalization.CultureInfo startCulture = Thread.CurrentThread.CurrentCulture, startUICulture = Thread.CurrentThread.CurrentUICulture;
         readonly string previousServerSetting;
         readonly bool ownsServer;
         string clipboard;
@@ -79,8 +80,9 @@ namespace PhoneHost
             field.SetValue(null, root);
         }
 
-        /// <summary>Power on: creates App, raises Launching, opens the manifest's default page, runs until idle.</summary>
-        public void Start()
+        /// <summary>Power on: creates App, raises Launching, opens the manifest's default page (or <paramref name="page"/>,
+        /// as a Start screen tile does), runs until idle.</summary>
+        public void Start(string page = null)
         {
             FreshProcessState();
             PhoneDevice.Reset();
@@ -92,7 +94,7 @@ namespace PhoneHost
                 var appType = typeof(dratania.App);
                 Activator.CreateInstance(appType);
                 PhoneDevice.Launch();
-                PhoneDevice.Navigate("/" + DefaultPage(appType.Assembly).TrimStart('/'));
+                PhoneDevice.Navigate(page ?? "/" + DefaultPage(appType.Assembly).TrimStart('/'));
             });
             RunUntilIdle();
         }
@@ -110,6 +112,8 @@ namespace PhoneHost
         /// static fields are put back to their first values (re-running type initializers where there are some).</summary>
         static void FreshProcessState()
         {
+            Thread.CurrentThread.CurrentCulture = startCulture;
+            Thread.CurrentThread.CurrentUICulture = startUICulture;
             foreach (var t in typeof(dratania.App).Assembly.GetTypes())
             {
                 if (t.IsGenericTypeDefinition || t.Name.Contains('<') || typeof(DependencyObject).IsAssignableFrom(t)) continue;
@@ -130,7 +134,8 @@ namespace PhoneHost
         }
 
         /// <summary>Runs queued work and due timers until nothing is queued, no request or picture download is
-        /// under way and nothing new came for a short settle time; false after Timeout.</summary>
+        /// under way, no finished request still waits for its reply to reach the UI thread (at most 2 s), and
+        /// nothing new came for a short settle time; false after Timeout.</summary>
         public bool RunUntilIdle()
         {
             var settle = TimeSpan.FromMilliseconds(150);
@@ -138,10 +143,12 @@ namespace PhoneHost
             var quiet = Stopwatch.StartNew();
             while (sw.Elapsed < Timeout)
             {
-                if (RunQueued() > 0) { quiet.Restart(); continue; }
+                // the queue was drained last time round, so work queued now came from another thread: a reply
+                bool fromWorker = Dispatcher.HasPendingWork;
+                if (RunQueued() > 0) { if (fromWorker) NetWatch.Replied(); quiet.Restart(); continue; }
                 var next = Dispatcher.NextTimerDue;
                 bool timerSoon = next != null && next.Value - DateTime.UtcNow < TimeSpan.FromMilliseconds(300);
-                if (NetWatch.InFlight > 0 || Dispatcher.BackgroundWorkCount > 0 || ThreadPool.PendingWorkItemCount > 0 || timerSoon)
+                if (NetWatch.InFlight > 0 || NetWatch.AwaitingReply || Dispatcher.BackgroundWorkCount > 0 || ThreadPool.PendingWorkItemCount > 0 || timerSoon)
                 {
                     quiet.Restart();
                     Dispatcher.WaitForWork(TimeSpan.FromMilliseconds(10));
@@ -210,11 +217,21 @@ namespace PhoneHost
     }
 
     /// <summary>Counts HTTP requests under way (the app's HttpWebRequests run on HttpClient, which reports
-    /// each request's start and stop to its diagnostic listener).</summary>
+    /// each request's start and stop to its diagnostic listener), and the finished ones whose reply (read on a
+    /// worker thread, then handed to the UI thread) has not yet been followed by UI-thread work.</summary>
     static class NetWatch
     {
-        static int inFlight, started;
+        static int inFlight, started, unreplied;
+        static long lastStop;
         public static int InFlight => Volatile.Read(ref inFlight);
+        public static bool AwaitingReply => Volatile.Read(ref unreplied) > 0 && Environment.TickCount64 - Volatile.Read(ref lastStop) < 2000;
+
+        /// <summary>A worker thread handed work to the UI thread: one reply arrived.</summary>
+        public static void Replied()
+        {
+            int u;
+            do u = Volatile.Read(ref unreplied); while (u > 0 && Interlocked.CompareExchange(ref unreplied, u - 1, u) != u);
+        }
 
         public static void Start()
         {
@@ -225,7 +242,12 @@ namespace PhoneHost
                     l.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
                     {
                         if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
-                        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
+                        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                        {
+                            Interlocked.Increment(ref unreplied);
+                            Volatile.Write(ref lastStop, Environment.TickCount64);
+                            Interlocked.Decrement(ref inFlight);
+                        }
                     }), (name, a, b) => true);
             }));
         }

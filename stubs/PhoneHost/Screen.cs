@@ -48,12 +48,16 @@ namespace PhoneHost
             int n = VisualTreeHelper.GetChildrenCount(e);
             for (int i = 0; i < n; i++)
             {
-                if (!(VisualTreeHelper.GetChild(e, i) is UIElement c) || c.Visibility == Visibility.Collapsed) continue;
+                if (!(VisualTreeHelper.GetChild(e, i) is UIElement c) || Hidden(c)) continue;
                 if (c is PivotItem pi && ItemsControl.ItemsControlFromItemContainer(pi) is Pivot pv && pv.ItemContainerGenerator.ContainerFromIndex(pv.SelectedIndex) != pi) continue;
+                if (c is ItemsPresenter || e is ItemsControl owner && !(e is Pivot) && ItemsControl.ItemsControlFromItemContainer(c) == owner) continue;
                 if (!Line(c, depth)) Element(c, depth);
-                else if (c is PivotItem || c is PanoramaItem || c is ScrollViewer) Element(c, depth + 1);
+                else if (c is PivotItem || c is PanoramaItem) Element(c, depth + 1);
             }
         }
+
+        /// <summary>Not seen: collapsed or fully transparent.</summary>
+        static bool Hidden(UIElement c) => c.Visibility == Visibility.Collapsed || c.Opacity == 0;
 
         /// <summary>One line for an element that shows something; true when its content is already told
         /// (buttons, text boxes, lists) or when it is a section walked by the caller.</summary>
@@ -65,7 +69,7 @@ namespace PhoneHost
             switch (c)
             {
                 case Pivot pv:
-                    Output.WriteLine(pad + label + "pivot " + Text(pv.Title) + ": " + string.Join(" | ", Enumerable.Range(0, pv.Items.Count).Select(i =>
+                    Output.WriteLine(pad + label + "pivot" + (Text(pv.Title) is string title && title.Length > 0 ? " " + title : "") + ": " + string.Join(" | ", Enumerable.Range(0, pv.Items.Count).Select(i =>
                         (i == pv.SelectedIndex ? "*" : "") + Text((pv.ItemContainerGenerator.ContainerFromIndex(i) as PivotItem)?.Header ?? pv.Items[i]))));
                     Element(pv, depth + 1);
                     return true;
@@ -97,6 +101,7 @@ namespace PhoneHost
                     var items = Items(ic);
                     Output.WriteLine(pad + label + "list (" + items.Length + " items)" + (ic is Selector s && s.SelectedIndex >= 0 ? " selected " + s.SelectedIndex : ""));
                     for (int i = 0; i < items.Length; i++) Output.WriteLine(pad + "  [" + i + "] " + items[i]);
+                    Element(ic, depth + 1);   // what its template shows besides the items
                     return true;
                 case TextBlock t:
                     if (t.Text.Length > 0 || label.Length > 0) Output.WriteLine(pad + label + "text \"" + OneLine(t.Text) + "\"");
@@ -109,9 +114,6 @@ namespace PhoneHost
                     return true;
                 case Image img when label.Length > 0:
                     Output.WriteLine(pad + label + "image " + ImageName(img));
-                    return true;
-                case ScrollViewer sv when label.Length > 0:
-                    Output.WriteLine(pad + label + "scroll " + sv.VerticalOffset);
                     return true;
                 case Control ctl when label.Length > 0 && !(ctl is UserControl):
                     Output.WriteLine(pad + label + ctl.GetType().Name + (ElementText(ctl) is string s2 && s2.Length > 0 ? " \"" + s2 + "\"" : ""));

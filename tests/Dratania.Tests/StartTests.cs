@@ -85,9 +85,9 @@ namespace Dratania.Tests
             Assert.Equal("carol", Account.Decode(App.Accounts.CurrentUser.Name));
         }
 
-        /// <summary>The user's own statuses (the 我 tab's 微博 button: CurrentUser page, statuses/user_timeline)
-        /// are asked for with an expired token: the app renews it with the stored name and password,
-        /// saves it, and the next request goes through.</summary>
+        /// <summary>With an expired token the 我 tab (users/show) and its 微博 button (CurrentUser page,
+        /// statuses/user_timeline) call the service: the failed call makes the app renew the token with the
+        /// stored name and password and save it, and the user's statuses then load.</summary>
         [Fact]
         public void ExpiredTokenIsRenewedWithTheStoredCredentials()
         {
@@ -96,7 +96,6 @@ namespace Dratania.Tests
 
             _phone.Do("select _pivot 2");
             Assert.Equal("", _phone.Do("tap 微博"));
-            Assert.Empty(((CurrentUserViewModelcs)_phone.Page.DataContext).UsersStatuses.Statuses);
             string renewed = Account.Decode(App.Accounts.CurrentUser.Token);
             lock (_server.Store) Assert.Equal("alice", _server.Store.Authenticate(renewed).Name);
             IsolatedStorageSettings.ResetForRestart();
