@@ -178,8 +178,11 @@ namespace Microsoft.Phone
         {
             var e = new System.Windows.Input.GestureEventArgs { OriginalSource = element };
             element.RaiseTap(e);
-            var ge = new Microsoft.Phone.Controls.GestureEventArgs { OriginalSource = element };
-            for (DependencyObject d = element; d != null && !ge.Handled; d = (d as FrameworkElement)?.Parent)
+            // On a list row the finger lands on its content (innermost first child), so the item template's GestureListener hears it.
+            UIElement from = element;
+            if (element is ListBoxItem) while (from.treeChildren.Count > 0) from = from.treeChildren[0];
+            var ge = new Microsoft.Phone.Controls.GestureEventArgs { OriginalSource = from };
+            for (DependencyObject d = from; d != null && !ge.Handled; d = (d as FrameworkElement)?.Parent)
                 GestureService.Peek(d)?.RaiseTap(d, ge);
             for (DependencyObject d = element; d != null; d = (d as FrameworkElement)?.Parent)
             {

@@ -93,6 +93,12 @@ namespace Dratania.Tests
             _phone.Do("tap 关注");
             Assert.Contains("button \"取消关注\"", _phone.Do("show"));
             lock (_server.Store) Assert.True(_server.Store.IsFollowing(Seed("alice").Id, Seed("bob").Id));
+
+            _phone.Do("select _pivot 2");
+            _phone.Do("tap Dave");                      // a follower opens in place
+            screen = _phone.Do("show");
+            Assert.Contains("*资料", screen);
+            Assert.Contains("text \"男 四川 成都\"", screen);
         }
 
         // ---- job 33: my following, followers, favourites and statuses; open one, unfavourite, delete ------------
@@ -110,6 +116,9 @@ namespace Dratania.Tests
             Assert.Contains("friendsList list (2 items)", screen);
             _phone.Do("select _pivot 1");
             Assert.Contains("followersList list (2 items)", _phone.Do("show"));
+            _phone.Do("tap Carol");
+            Assert.Contains("text \"女 广东 广州\"", _phone.Do("show"));   // a follower's profile
+            _phone.Do("back");
 
             _phone.Do("select _pivot 2");
             Assert.Contains("[0] Bob | @Bob:好的 @Alice 周六见 #晴天#", _phone.Do("show"));
