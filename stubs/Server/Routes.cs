@@ -288,7 +288,7 @@ namespace Server
             };
 
             // pictures the server hands out: avatars (/avatar/50|180/<uid>_<version>.jpg), status pictures, channel icons
-            Func<Request, object> picture = r => S.Pictures.TryGetValue(Last(r.Path), out var b) ? b : null;
+            Func<Request, object> picture = r => { lock (PictureRequests) PictureRequests.Add(r.Path); return S.Pictures.TryGetValue(Last(r.Path), out var b) ? b : null; };
             _prefixRoutes = new Dictionary<string, Func<Request, object>>
             {
                 ["/avatar/"] = r => { var u = S.ById(long.TryParse(Last(r.Path).Split('_')[0], out var v) ? v : 0); return u == null ? null : u.Avatar ?? S.BlankJpeg; },
@@ -296,6 +296,9 @@ namespace Server
                 ["/channel/"] = r => S.BlankJpeg,
             };
         }
+
+        /// <summary>The paths of the status pictures asked for (which size a viewer took).</summary>
+        public readonly List<string> PictureRequests = new List<string>();
 
         static readonly string[] Counters = { "status", "follower", "cmt", "dm", "mention_status", "mention_cmt", "group", "private_group", "notice", "invite", "badge", "photo", "msgbox" };
 

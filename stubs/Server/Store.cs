@@ -249,9 +249,11 @@ namespace Server
             };
             if (s.Pic != null)
             {
-                j["thumbnail_pic"] = BaseUrl + "/thumbnail/" + s.Pic + ".jpg";
-                j["bmiddle_pic"] = BaseUrl + "/bmiddle/" + s.Pic + ".jpg";
-                j["original_pic"] = BaseUrl + "/large/" + s.Pic + ".jpg";
+                // a GIF keeps its extension, as on the service (the app tells GIFs by ".gif" in the URL)
+                string ext = Pictures.TryGetValue(s.Pic, out var b) && b.Length > 3 && b[0] == 'G' && b[1] == 'I' && b[2] == 'F' ? ".gif" : ".jpg";
+                j["thumbnail_pic"] = BaseUrl + "/thumbnail/" + s.Pic + ext;
+                j["bmiddle_pic"] = BaseUrl + "/bmiddle/" + s.Pic + ext;
+                j["original_pic"] = BaseUrl + "/large/" + s.Pic + ext;
                 j["pic_urls"] = new JArray(new JObject { ["thumbnail_pic"] = j["thumbnail_pic"] });
             }
             if (withRoot && s.Root != 0)

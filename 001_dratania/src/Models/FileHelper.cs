@@ -450,11 +450,11 @@ namespace dratania.Models
 
             if (userf.DirectoryExists(path))
             {
-                string[] filenames = userf.GetFileNames(path + "\\*.*");
+                string[] filenames = userf.GetFileNames(System.IO.Path.Combine(path, "*.*"));
 
                 foreach (string filename in filenames)
                 {
-                    userf.DeleteFile(path + "\\" + filename);
+                    userf.DeleteFile(System.IO.Path.Combine(path, filename));
                 }
             }
             userf.Dispose();
