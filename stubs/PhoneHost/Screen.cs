@@ -115,6 +115,8 @@ namespace PhoneHost
                 case Image img when label.Length > 0:
                     Output.WriteLine(pad + label + "image " + ImageName(img));
                     return true;
+                case ScrollViewer:
+                    return false;
                 case Control ctl when label.Length > 0 && !(ctl is UserControl):
                     Output.WriteLine(pad + label + ctl.GetType().Name + (ElementText(ctl) is string s2 && s2.Length > 0 ? " \"" + s2 + "\"" : ""));
                     return true;

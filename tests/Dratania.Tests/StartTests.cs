@@ -6,7 +6,6 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using dratania;
 using dratania.Models;
-using dratania.ViewModels;
 using PhoneHost;
 using Server;
 using Xunit;
@@ -103,7 +102,7 @@ namespace Dratania.Tests
 
             _phone.Do("back");
             _phone.Do("tap 微博");
-            Assert.Equal(2, ((CurrentUserViewModelcs)_phone.Page.DataContext).UsersStatuses.Statuses.Count);
+            Assert.Contains("statusList list (2 items)", _phone.Do("show"));
         }
     }
 }
