@@ -482,11 +482,21 @@ namespace System.Windows.Controls
         public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
         public double VerticalOffset { get; private set; }
         public double HorizontalOffset { get; private set; }
-        public double ScrollableHeight { get; internal set; }
+        public double ScrollableHeight => Math.Max(0, ExtentHeight - ViewportHeight);
         public double ScrollableWidth { get; internal set; }
-        public double ViewportHeight => ActualHeight;
-        public double ExtentHeight { get; internal set; }
-        public void ScrollToVerticalOffset(double offset) => VerticalOffset = Math.Max(0, offset);
+        /// <summary>The nearest set Height from here up (the list's), else the screen's.</summary>
+        public double ViewportHeight
+        {
+            get
+            {
+                for (var e = this as FrameworkElement; e != null; e = e.treeParent as FrameworkElement)
+                    if (!double.IsNaN(e.Height)) return e.Height;
+                return Application.Current?.Host.Content.ActualHeight ?? 800;
+            }
+        }
+        public double ExtentHeight => treeChildren.Count == 0 ? 0 : treeChildren.Max(c => c.MeasuredHeight());
+        /// <summary>Scrolls within the content, then raises LayoutUpdated, as the layout pass after a scroll does.</summary>
+        public void ScrollToVerticalOffset(double offset) { VerticalOffset = Math.Max(0, Math.Min(offset, ScrollableHeight)); RaiseLayoutUpdated(); }
         public void ScrollToHorizontalOffset(double offset) => HorizontalOffset = Math.Max(0, offset);
         public static void SetVerticalScrollBarVisibility(DependencyObject element, ScrollBarVisibility v) => element.SetValue(VerticalScrollBarVisibilityProperty, v);
         public static ScrollBarVisibility GetVerticalScrollBarVisibility(DependencyObject element) => (ScrollBarVisibility)element.GetValue(VerticalScrollBarVisibilityProperty);

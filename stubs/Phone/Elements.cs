@@ -38,7 +38,19 @@ namespace System.Windows
         public Projection Projection { get => (Projection)GetValue(ProjectionProperty); set => SetValue(ProjectionProperty, value); }
         public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
         public CacheMode CacheMode { get => (CacheMode)GetValue(CacheModeProperty); set => SetValue(CacheModeProperty, value); }
-        public Size DesiredSize => default;
+        /// <summary>Nothing is laid out, so only heights are measured: the set Height; else what the children come to
+        /// (a vertical StackPanel adds them up, any other element takes the tallest); collapsed elements and popups none.</summary>
+        public Size DesiredSize => new Size(0, MeasuredHeight());
+
+        internal double MeasuredHeight()
+        {
+            if (Visibility == Visibility.Collapsed || this is System.Windows.Controls.Primitives.Popup) return 0;
+            if (this is FrameworkElement fe && !double.IsNaN(fe.Height)) return fe.Height;
+            bool stack = this is StackPanel sp && sp.Orientation == Orientation.Vertical;
+            double height = 0;
+            foreach (var c in treeChildren) height = stack ? height + c.MeasuredHeight() : Math.Max(height, c.MeasuredHeight());
+            return height;
+        }
         public Size RenderSize => default;
 
         public event EventHandler<GestureEventArgs> Tap;
@@ -77,15 +89,19 @@ namespace System.Windows
         internal void RaiseKeyUp(KeyEventArgs e) { for (var el = this; el != null && !e.Handled; el = el.treeParent as UIElement) el.KeyUp?.Invoke(el, e); }
         internal void RaiseGotFocus(RoutedEventArgs e) => GotFocus?.Invoke(this, e);
         internal void RaiseLostFocus(RoutedEventArgs e) => LostFocus?.Invoke(this, e);
-        internal void RaiseMouseMove(MouseEventArgs e) { OnMouseMoveCore(e); MouseMove?.Invoke(this, e); }
-        internal void RaiseManipulationStarted(ManipulationStartedEventArgs e) { OnManipulationStartedCore(e); ManipulationStarted?.Invoke(this, e); }
-        internal void RaiseManipulationDelta(ManipulationDeltaEventArgs e) { OnManipulationDeltaCore(e); ManipulationDelta?.Invoke(this, e); }
+        // mouse and manipulation events bubble from the touched element to its parents, as Silverlight's routed events do
+        internal void RaiseMouseMove(MouseEventArgs e) { for (var el = this; el != null; el = el.treeParent as UIElement) { el.OnMouseMoveCore(e); el.MouseMove?.Invoke(el, e); } }
+        internal void RaiseManipulationStarted(ManipulationStartedEventArgs e) { for (var el = this; el != null; el = el.treeParent as UIElement) { el.OnManipulationStartedCore(e); el.ManipulationStarted?.Invoke(el, e); } }
+        internal void RaiseManipulationDelta(ManipulationDeltaEventArgs e) { for (var el = this; el != null; el = el.treeParent as UIElement) { el.OnManipulationDeltaCore(e); el.ManipulationDelta?.Invoke(el, e); } }
         internal void RaiseManipulationCompleted(ManipulationCompletedEventArgs e)
         {
-            OnManipulationCompletedCore(e);
-            ManipulationCompleted?.Invoke(this, e);
-            foreach (var (ev, h) in routedHandlers.ToArray())
-                if (ev == ManipulationCompletedEvent) h.DynamicInvoke(this, e);
+            for (var el = this; el != null; el = el.treeParent as UIElement)
+            {
+                el.OnManipulationCompletedCore(e);
+                el.ManipulationCompleted?.Invoke(el, e);
+                foreach (var (ev, h) in el.routedHandlers.ToArray())
+                    if (ev == ManipulationCompletedEvent) h.DynamicInvoke(el, e);
+            }
         }
         internal virtual void OnMouseMoveCore(MouseEventArgs e) { }
         internal virtual void OnManipulationStartedCore(ManipulationStartedEventArgs e) { }
@@ -217,6 +233,7 @@ namespace System.Windows
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
         public event EventHandler LayoutUpdated;
+        internal void RaiseLayoutUpdated() => LayoutUpdated?.Invoke(this, EventArgs.Empty);
         public event SizeChangedEventHandler SizeChanged;
         internal void RaiseLoaded() => Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
         internal void RaiseUnloaded() => Unloaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
