@@ -41,21 +41,27 @@ namespace PhoneHost
             string verb = First(line, out string rest).ToLowerInvariant();
             try
             {
-                if (verb == "tile") { OpenTile(int.Parse(rest)); return; }
+                if (verb == "tile") { OpenTile(Int(rest)); return; }
+                if (Exited && verb != "tiles") throw new CommandError("the app is closed (tile N starts it)");
                 bool wait = true;
                 OnUiThreadOrThrow(() => wait = Command(verb, rest));
                 if (wait) RunUntilIdle();
             }
-            catch (Exception e) { Error(e); RunUntilIdle(); }
+            catch (CommandError e) { Output.WriteLine("error: " + e.Message); }
         }
 
+        /// <summary>Runs the action on the UI thread; a CommandError (the host's own) is thrown here, anything
+        /// else the app throws is unhandled on the UI thread (Application.UnhandledException, then the app ends).</summary>
         void OnUiThreadOrThrow(Action a)
         {
-            Exception failed = null;
-            Deployment.Current.Dispatcher.BeginInvoke(() => { try { a(); } catch (Exception e) { failed = e; } });
+            CommandError failed = null;
+            Deployment.Current.Dispatcher.BeginInvoke(() => { try { a(); } catch (CommandError e) { failed = e; } });
             RunQueued();
             if (failed != null) throw failed;
         }
+
+        static int Int(string s) => int.TryParse(s, out int v) ? v : throw new CommandError("not a number: " + s);
+        static double Num(string s) => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double v) ? v : throw new CommandError("not a number: " + s);
 
         /// <summary>One command on the UI thread; false when there is nothing to wait for.</summary>
         bool Command(string verb, string rest)
@@ -68,25 +74,25 @@ namespace PhoneHost
                 {
                     string name = First(rest, out string text);
                     var box = Named(name) as Control;
-                    if (!(box is TextBox) && !(box is PasswordBox)) throw new ArgumentException("no text box " + name);
+                    if (!(box is TextBox) && !(box is PasswordBox)) throw new CommandError("no text box " + name);
                     PhoneInput.Type(box, text);
                     return true;
                 }
                 case "select":
                 {
                     string name = First(rest, out string index);
-                    if (!(Named(name) is Selector s)) throw new ArgumentException("no list " + name);
-                    s.SelectedIndex = int.Parse(index);
+                    if (!(Named(name) is Selector s)) throw new CommandError("no list " + name);
+                    s.SelectedIndex = Int(index);
                     return true;
                 }
                 case "hold":
                 {
                     string name = First(rest, out string index);
-                    if (index.Length == 0) PhoneInput.Hold(Named(name) as UIElement ?? throw new ArgumentException("no element " + name));
+                    if (index.Length == 0) PhoneInput.Hold(Named(name) as UIElement ?? throw new CommandError("no element " + name));
                     else
                     {
-                        var list = Named(name) as ItemsControl ?? throw new ArgumentException("no list " + name);
-                        var item = list.ItemContainerGenerator.ContainerFromIndex(int.Parse(index)) as UIElement ?? throw new ArgumentException("no item " + index + " in " + name);
+                        var list = Named(name) as ItemsControl ?? throw new CommandError("no list " + name);
+                        var item = list.ItemContainerGenerator.ContainerFromIndex(Int(index)) as UIElement ?? throw new CommandError("no item " + index + " in " + name);
                         PhoneInput.Hold(HoldTarget(item));
                     }
                     ShowMenus();
@@ -95,14 +101,14 @@ namespace PhoneHost
                 case "menu":
                 {
                     var mi = ContextMenu.OpenMenus.SelectMany(m => Descendants(m)).OfType<MenuItem>().FirstOrDefault(m => Text(m.Header) == rest)
-                        ?? throw new ArgumentException("no open menu item " + rest);
+                        ?? throw new CommandError("no open menu item " + rest);
                     PhoneInput.Tap(mi);
                     return true;
                 }
                 case "pull":
                 {
                     string name = First(rest, out string edge);
-                    var list = Named(name) as Control ?? throw new ArgumentException("no list " + name);
+                    var list = Named(name) as Control ?? throw new CommandError("no list " + name);
                     PhoneInput.Pull(list, edge.Equals("top", StringComparison.OrdinalIgnoreCase));
                     return true;
                 }
@@ -110,15 +116,15 @@ namespace PhoneHost
                 {
                     string name = First(rest, out string offset);
                     var e = Named(name) as UIElement;
-                    var sv = e as ScrollViewer ?? Descendants(e).OfType<ScrollViewer>().FirstOrDefault() ?? throw new ArgumentException("nothing scrolls in " + name);
-                    sv.ScrollToVerticalOffset(double.Parse(offset, CultureInfo.InvariantCulture));
+                    var sv = e as ScrollViewer ?? Descendants(e).OfType<ScrollViewer>().FirstOrDefault() ?? throw new CommandError("nothing scrolls in " + name);
+                    sv.ScrollToVerticalOffset(Num(offset));
                     return true;
                 }
                 case "key":
                 {
                     string name = First(rest, out string key);
-                    var e = Named(name) as UIElement ?? throw new ArgumentException("no element " + name);
-                    PhoneInput.Key(e, (Key)Enum.Parse(typeof(Key), key, true));
+                    var e = Named(name) as UIElement ?? throw new CommandError("no element " + name);
+                    PhoneInput.Key(e, Enum.TryParse(key, true, out Key k) ? k : throw new CommandError("no key " + key));
                     return true;
                 }
                 case "back":
@@ -126,13 +132,13 @@ namespace PhoneHost
                     if (Exited) Output.WriteLine("exit: the app closed");
                     return true;
                 case "photo":
-                    if (!PhoneDevice.ChooserPending) throw new InvalidOperationException("no photo chooser is open");
+                    if (!PhoneDevice.ChooserPending) throw new CommandError("no photo chooser is open");
                     PhoneDevice.CompleteChooser(rest.Length == 0 ? null : rest);
                     return true;
                 case "position":
                 {
                     string lat = First(rest, out string lon);
-                    PhoneDevice.SetPosition(double.Parse(lat, CultureInfo.InvariantCulture), double.Parse(lon, CultureInfo.InvariantCulture));
+                    PhoneDevice.SetPosition(Num(lat), Num(lon));
                     return true;
                 }
                 case "quit":
@@ -145,7 +151,7 @@ namespace PhoneHost
                         Output.WriteLine("tile " + i + ": " + t.Data?.Title + " " + t.NavigationUri.OriginalString);
                     return false;
                 case "help": Output.WriteLine(Help); return false;
-                default: throw new ArgumentException("unknown command " + verb + " (" + Help + ")");
+                default: throw new CommandError("unknown command " + verb + " (" + Help + ")");
             }
         }
 
@@ -153,7 +159,7 @@ namespace PhoneHost
         /// page (tile 0, the app's own tile: the default page).</summary>
         void OpenTile(int index)
         {
-            var tile = ShellTile.ActiveTiles.ElementAtOrDefault(index) ?? throw new ArgumentException("no tile " + index);
+            var tile = ShellTile.ActiveTiles.ElementAtOrDefault(index) ?? throw new CommandError("no tile " + index);
             string uri = index == 0 ? null : tile.NavigationUri.OriginalString;
             if (!Exited) OnUiThreadOrThrow(() => { PhoneDevice.Close(); IsolatedStorageSettingsSave(); });
             Start(uri);
@@ -183,7 +189,7 @@ namespace PhoneHost
         {
             if (Page?.FindName(name) is object o) return o;
             return Roots().SelectMany(r => Descendants(r)).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name)
-                ?? throw new ArgumentException("nothing named " + name + " on " + Page?.GetType().Name);
+                ?? throw new CommandError("nothing named " + name + " on " + Page?.GetType().Name);
         }
 
         static IEnumerable<UIElement> Descendants(UIElement root)
@@ -236,7 +242,7 @@ namespace PhoneHost
                 ?? visible.FirstOrDefault(e => e is ButtonBase b && b.Tag is string tag && tag == what)
                 ?? visible.FirstOrDefault(e => Tappable(e) && ElementText(e).Contains(what))
                 ?? visible.FirstOrDefault(e => e is TextBlock t && t.Text.Contains(what))
-                ?? throw new ArgumentException("nothing to tap: " + what);
+                ?? throw new CommandError("nothing to tap: " + what);
             PhoneInput.Tap(hit);
         }
 
@@ -266,5 +272,11 @@ namespace PhoneHost
             while (VisualTreeHelper.GetChildrenCount(e2) > 0 && VisualTreeHelper.GetChild(e2, 0) is UIElement c) e2 = c;
             return e2;
         }
+    }
+
+    /// <summary>A command the host cannot carry out (no such element, a wrong number...): printed, the app goes on.</summary>
+    sealed class CommandError : Exception
+    {
+        public CommandError(string message) : base(message) { }
     }
 }

@@ -40,7 +40,8 @@ namespace PhoneHost
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(20);
 
         /// <summary>True after quit, or after the back key left the first page.</summary>
-        public bool Exited => PhoneDevice.ExitRequested;
+        public bool Exited => PhoneDevice.ExitRequested || crashed;
+        bool crashed;
 
         /// <summary>The page on screen.</summary>
         public PhoneApplicationPage Page => PhoneDevice.CurrentPage;
@@ -86,6 +87,7 @@ namespace PhoneHost
         {
             FreshProcessState();
             PhoneDevice.Reset();
+            crashed = false;
             PhoneDevice.Current = this;
             clipboard = PhoneDevice.ClipboardText;
             pictures = Pictures();
@@ -141,7 +143,7 @@ namespace PhoneHost
             var settle = TimeSpan.FromMilliseconds(150);
             var sw = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
-            while (sw.Elapsed < Timeout)
+            while (sw.Elapsed < Timeout && !crashed)
             {
                 // the queue was drained last time round, so work queued now came from another thread: a reply
                 bool fromWorker = Dispatcher.HasPendingWork;
@@ -155,25 +157,27 @@ namespace PhoneHost
                     continue;
                 }
                 if (quiet.Elapsed >= settle) { ReportSideEffects(); return true; }
-                Dispatcher.WaitForWork(settle - quiet.Elapsed);
+                Dispatcher.WaitForWork(settle - quiet.Elapsed > TimeSpan.Zero ? settle - quiet.Elapsed : TimeSpan.Zero);
             }
             ReportSideEffects();
-            Output.WriteLine("busy: the app did not settle within " + Timeout.TotalSeconds + " s");
+            if (!crashed) Output.WriteLine("busy: the app did not settle within " + Timeout.TotalSeconds + " s");
             return false;
         }
 
         int RunQueued()
         {
             try { return Dispatcher.RunPending(); }
-            catch (Exception e) { Error(e); return 1; }
+            catch (Exception e) { Crash(e); return 1; }
         }
 
-        void Error(Exception e)
+        /// <summary>An exception the app left unhandled on the UI thread ends the app, as on the phone.</summary>
+        void Crash(Exception e)
         {
             if (e is TargetInvocationException t && t.InnerException != null) e = t.InnerException;
-            Output.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
             var at = e.StackTrace?.Split('\n').FirstOrDefault(l => l.Contains("dratania") || l.Contains("CaldeVia"));
-            if (at != null) Output.WriteLine("error:  " + at.Trim());
+            if (at != null) Output.WriteLine("error: " + at.Trim());
+            Output.WriteLine("exit: the app closed (unhandled " + e.GetType().Name + ": " + OneLine(e.Message) + ")");
+            crashed = true;
         }
 
         /// <summary>Clipboard and saved pictures have no shell screen; they are printed when they change.</summary>

@@ -99,7 +99,9 @@ namespace PhoneHost
                     return true;
                 case ItemsControl ic when !(ic is MenuBase):
                     var items = Items(ic);
-                    Output.WriteLine(pad + label + "list (" + items.Length + " items)" + (ic is Selector s && s.SelectedIndex >= 0 ? " selected " + s.SelectedIndex : ""));
+                    double offset = Descendants(ic).OfType<ScrollViewer>().FirstOrDefault()?.VerticalOffset ?? 0;
+                    Output.WriteLine(pad + label + "list (" + items.Length + " items)" + (ic is Selector s && s.SelectedIndex >= 0 ? " selected " + s.SelectedIndex : "")
+                        + (offset > 0 ? " offset " + offset : ""));
                     for (int i = 0; i < items.Length; i++) Output.WriteLine(pad + "  [" + i + "] " + items[i]);
                     Element(ic, depth + 1);   // what its template shows besides the items
                     return true;
