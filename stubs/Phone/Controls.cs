@@ -345,7 +345,8 @@ namespace System.Windows.Controls
 
         bool syncing;
         public TextBlock() { Inlines = new InlineCollection(); Inlines.Changed += () => { if (!syncing) { syncing = true; Text = Inlines.PlainText; syncing = false; } }; }
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+        /// <summary>Never null: null reads back as "", as in Silverlight.</summary>
+        public string Text { get => (string)GetValue(TextProperty) ?? ""; set => SetValue(TextProperty, value); }
         public Brush Foreground { get => (Brush)GetValue(ForegroundProperty); set => SetValue(ForegroundProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontFamily FontFamily { get => (FontFamily)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
@@ -619,7 +620,7 @@ namespace System.Windows.Controls
             // element items belong to this control even before it is shown (menu items see the menu's DataContext)
             if (e.NewItems != null)
                 foreach (var it in e.NewItems)
-                    if (it is FrameworkElement fe && fe.Parent == null) { fe.logicalParent = this; fe.InheritedContextChanged(); }
+                    if (it is FrameworkElement fe && fe.Parent == null) Adopt(fe);
             if (itemsHost != null)
             {
                 switch (e.Action)

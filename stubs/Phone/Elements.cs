@@ -225,6 +225,42 @@ namespace System.Windows
             set => resources = value;
         }
 
+        /// <summary>Change callback of a property holding an element shown by the owner outside its children (a Pivot
+        /// item's Header, a Pivot's Title): the element sees the owner's DataContext.</summary>
+        internal static void AdoptLogicalChild(DependencyObject owner, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.OldValue is FrameworkElement o) ((FrameworkElement)owner).Release(o);
+            if (e.NewValue is FrameworkElement n) ((FrameworkElement)owner).Adopt(n);
+        }
+
+        /// <summary>Elements this one owns outside the element tree (headers, menus, items before they are shown);
+        /// they get its DataContext changes.</summary>
+        List<FrameworkElement> adopted;
+
+        internal void Adopt(FrameworkElement child)
+        {
+            if (child.treeParent != null) return;
+            child.logicalParent = this;
+            (adopted ??= new List<FrameworkElement>()).Add(child);
+            child.InheritedContextChanged();
+        }
+
+        internal void Release(FrameworkElement child)
+        {
+            if (child.logicalParent != this) return;
+            child.logicalParent = null;
+            adopted?.Remove(child);
+            child.InheritedContextChanged();
+        }
+
+        internal override void OnInheritedContextChangedExtra()
+        {
+            if (adopted == null) return;
+            foreach (var c in adopted.ToArray())
+                if (c.treeParent == null && c.logicalParent == this) c.InheritedContextChanged();
+                else adopted.Remove(c);
+        }
+
         /// <summary>The logical parent (the tree parent, or the owner of a menu/popup).</summary>
         public DependencyObject Parent => treeParent ?? logicalParent;
 

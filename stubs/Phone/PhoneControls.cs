@@ -87,7 +87,7 @@ namespace Microsoft.Phone.Controls
     /// <summary>A Pivot: its items are PivotItems; one is always selected when there are any.</summary>
     public class Pivot : Selector
     {
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Pivot), null);
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Pivot), new PropertyMetadata(null, FrameworkElement.AdoptLogicalChild));
         public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(Pivot), null);
         public static readonly DependencyProperty TitleTemplateProperty = DependencyProperty.Register("TitleTemplate", typeof(DataTemplate), typeof(Pivot), null);
         public Pivot() { }
@@ -111,14 +111,14 @@ namespace Microsoft.Phone.Controls
 
     public class PivotItem : ContentControl
     {
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(PivotItem), null);
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(PivotItem), new PropertyMetadata(null, FrameworkElement.AdoptLogicalChild));
         public PivotItem() { }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
     }
 
     public class Panorama : Selector
     {
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Panorama), null);
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Panorama), new PropertyMetadata(null, FrameworkElement.AdoptLogicalChild));
         public Panorama() { }
         public object Title { get => GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public object DefaultItem { get => SelectedItem; set => SelectedItem = value; }
@@ -129,7 +129,7 @@ namespace Microsoft.Phone.Controls
 
     public class PanoramaItem : ContentControl
     {
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(PanoramaItem), null);
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(PanoramaItem), new PropertyMetadata(null, FrameworkElement.AdoptLogicalChild));
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public Orientation Orientation { get; set; }
     }
@@ -138,7 +138,7 @@ namespace Microsoft.Phone.Controls
 
     public class HeaderedItemsControl : ItemsControl
     {
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(HeaderedItemsControl), null);
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(HeaderedItemsControl), new PropertyMetadata(null, FrameworkElement.AdoptLogicalChild));
         public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(HeaderedItemsControl), null);
         public HeaderedItemsControl() { }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
@@ -216,12 +216,11 @@ namespace Microsoft.Phone.Controls
         static void OnContextMenuChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var owner = d as UIElement;
-            if (e.OldValue is ContextMenu old) { old.Owner = null; old.logicalParent = null; }
+            if (e.OldValue is ContextMenu old) { old.Owner = null; (d as FrameworkElement)?.Release(old); }
             if (e.NewValue is ContextMenu menu)
             {
                 menu.Owner = d;
-                menu.logicalParent = d;          // the menu sees its owner's DataContext
-                menu.InheritedContextChanged();
+                (d as FrameworkElement)?.Adopt(menu);   // the menu sees its owner's DataContext
                 if (owner != null && !(bool)owner.GetValue(HookedProperty))
                 {
                     owner.SetValue(HookedProperty, true);
@@ -243,7 +242,7 @@ namespace Microsoft.Phone.Controls
     /// <summary>A picker over its items; one is always selected when there are any.</summary>
     public class ListPicker : Selector
     {
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ListPicker), null);
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ListPicker), new PropertyMetadata(null, FrameworkElement.AdoptLogicalChild));
         public static readonly DependencyProperty FullModeItemTemplateProperty = DependencyProperty.Register("FullModeItemTemplate", typeof(DataTemplate), typeof(ListPicker), null);
         public ListPicker() { }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
@@ -266,7 +265,7 @@ namespace Microsoft.Phone.Controls
     public class ToggleSwitch : ContentControl
     {
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleSwitch), new PropertyMetadata(false, (d, e) => ((ToggleSwitch)d).OnIsCheckedChanged((bool?)e.NewValue)));
-        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ToggleSwitch), null);
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ToggleSwitch), new PropertyMetadata(null, FrameworkElement.AdoptLogicalChild));
         public static readonly DependencyProperty SwitchForegroundProperty = DependencyProperty.Register("SwitchForeground", typeof(Brush), typeof(ToggleSwitch), null);
         public ToggleSwitch() { }
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }

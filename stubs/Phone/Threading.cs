@@ -92,6 +92,7 @@ namespace System.Windows.Threading
         public static bool WaitForWork(TimeSpan timeout)
         {
             if (HasPendingWork) return true;
+            if (timeout < TimeSpan.Zero) timeout = TimeSpan.Zero;
             return signal.WaitOne(timeout) || HasPendingWork;
         }
 
