@@ -42,7 +42,6 @@ namespace PhoneHost
             try
             {
                 if (verb == "tile") { OpenTile(Int(rest)); return; }
-                if (Exited && verb != "tiles") throw new CommandError("the app is closed (tile N starts it)");
                 bool wait = true;
                 OnUiThreadOrThrow(() => wait = Command(verb, rest));
                 if (wait) RunUntilIdle();
