@@ -776,7 +776,23 @@ namespace System.Windows.Controls
         public IList SelectedItems => SelectedItem == null ? new List<object>() : new List<object> { SelectedItem };
         protected override DependencyObject GetContainerForItemOverride() => new ListBoxItem();
         protected override bool IsItemItsOwnContainerOverride(object item) => item is ListBoxItem;
-        public void ScrollIntoView(object item) { }
+        /// <summary>Scrolls the list's ScrollViewer so the item's row is at the top (the rows above it, measured).</summary>
+        public void ScrollIntoView(object item)
+        {
+            int index = Items.IndexOf(item);
+            var sv = FirstScrollViewer(this);
+            if (index < 0 || sv == null) return;
+            double offset = 0;
+            for (int i = 0; i < index; i++) offset += (ItemContainerGenerator.ContainerFromIndex(i) as UIElement)?.MeasuredHeight() ?? 0;
+            sv.ScrollToVerticalOffset(offset);
+        }
+
+        static ScrollViewer FirstScrollViewer(UIElement e)
+        {
+            foreach (var c in e.treeChildren)
+                if ((c as ScrollViewer ?? FirstScrollViewer(c)) is ScrollViewer sv) return sv;
+            return null;
+        }
     }
 
     public class ListBoxItem : ContentControl

@@ -8,11 +8,13 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Windows;
 using dratania;
 using dratania.APIs;
 using dratania.Models;
 using dratania.Models.ElnonixData;
 using dratania.Models.NetWorker;
+using Microsoft.Phone.Controls;
 using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Server;
@@ -298,6 +300,30 @@ namespace Dratania.Tests
             _phone.Answers.Enqueue("ok");
             _phone.Do("back");
             Assert.True(_phone.Exited);
+        }
+
+        [Fact]
+        public void HeaderTapsScrollTheListsToTheTop()
+        {
+            for (int i = 1; i <= 20; i++) Say("bob", "@Alice 第" + i + "条");
+            SignIn("alice");
+            _phone.Do("scroll TimeLineList 600");
+            Assert.Contains(" offset ", _phone.Do("show"));
+            TapHeader("timeline");
+            Assert.DoesNotContain("offset", _phone.Do("show"));
+
+            _phone.Do("select _pivot 1");
+            _phone.Do("scroll MentionList 600");
+            Assert.Contains(" offset ", _phone.Do("show"));
+            TapHeader("message");
+            Assert.DoesNotContain("offset", _phone.Do("show"));
+        }
+
+        /// <summary>A tap on a pivot item's header text (the host's tap by text does not reach header elements yet).</summary>
+        void TapHeader(string pivotItem)
+        {
+            Microsoft.Phone.PhoneInput.Tap((UIElement)((PivotItem)_phone.Page.FindName(pivotItem)).Header);
+            _phone.RunUntilIdle();
         }
 
         [Fact]
