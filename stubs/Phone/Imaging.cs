@@ -111,15 +111,18 @@ namespace System.Windows.Media.Imaging
 
         void Download(Uri uri)
         {
+            // counted for the host's idle wait until the result is queued; a download that outlives a reset of
+            // the dispatcher (a new power-on) is dropped
+            int session = Dispatcher.session;
             Interlocked.Increment(ref Dispatcher.backgroundWork);
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 byte[] data = null; Exception error = null;
                 try { data = http.GetByteArrayAsync(uri).GetAwaiter().GetResult(); }
                 catch (Exception ex) { error = ex; }
+                if (session != Dispatcher.session) return;
                 Dispatcher.UIDispatcher.BeginInvoke(() =>
                 {
-                    Interlocked.Decrement(ref Dispatcher.backgroundWork);
                     if (uri != uriSource) return;
                     if (error == null)
                     {
@@ -128,6 +131,7 @@ namespace System.Windows.Media.Imaging
                     if (error == null) DownloadProgress?.Invoke(this, new DownloadProgressEventArgs(100));
                     Finish(error);
                 });
+                Interlocked.Decrement(ref Dispatcher.backgroundWork);
             });
         }
 

@@ -15,6 +15,7 @@ namespace System.Windows.Threading
         static readonly AutoResetEvent signal = new AutoResetEvent(false);
         static Thread uiThread;
         internal static int backgroundWork;
+        internal static int session;
 
         /// <summary>Host API: how many stand-in downloads (BitmapImage http sources) are still running.</summary>
         public static int BackgroundWorkCount => Volatile.Read(ref backgroundWork);
@@ -101,6 +102,8 @@ namespace System.Windows.Threading
         {
             lock (gate) { queue.Clear(); timers.Clear(); }
             uiThread = null;
+            Interlocked.Increment(ref session);
+            Volatile.Write(ref backgroundWork, 0);
         }
 
         internal static void AddTimer(DispatcherTimer t) { lock (gate) if (!timers.Contains(t)) timers.Add(t); signal.Set(); }
