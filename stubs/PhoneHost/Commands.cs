@@ -20,7 +20,7 @@ namespace PhoneHost
     public sealed partial class Phone
     {
         /// <summary>The commands, for help lines.</summary>
-        public const string Help = "show | tap NAME|TEXT | type NAME TEXT | select NAME INDEX | hold NAME INDEX | menu HEADER | pull NAME top|bottom"
+        public const string Help = "show | tap NAME|TEXT | type NAME TEXT | select NAME INDEX | hold NAME [INDEX] | menu HEADER | pull NAME top|bottom"
             + " | scroll NAME OFFSET | key NAME KEY | back | photo PATH | position LAT LON | tiles | tile N | quit";
 
         /// <summary>Runs one command line and returns what it printed (also written to Output).</summary>
