@@ -39,7 +39,7 @@ namespace PhoneHost
         /// <summary>How long a command may keep the app busy.</summary>
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(20);
 
-        /// <summary>True after quit, or after the back key left the first page.</summary>
+        /// <summary>True after quit, after the back key left the first page, or after an exception the app left unhandled.</summary>
         public bool Exited => PhoneDevice.ExitRequested || crashed;
         bool crashed;
 
