@@ -153,6 +153,7 @@ namespace Dratania.Tests
             _phone.Do("tap 写微博");
             _phone.Do("type tbContent draft one");
             Assert.Contains("message: 保存到草稿箱吗?", _phone.Do("back"));
+            System.Threading.Thread.Sleep(1100); // a draft's id is its save time in whole seconds
             _phone.Do("tap 写微博");
             _phone.Do("type tbContent draft two");
             _phone.Do("back");
