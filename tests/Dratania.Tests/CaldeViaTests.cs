@@ -53,24 +53,12 @@ namespace Dratania.Tests
     }
 
     [Collection("App")]
-    public class CaldeViaTests : IDisposable
+    public class CaldeViaTests : HostTest
     {
-        readonly StandInServer _server = StandInServer.Start();
-        readonly string _store = Phone.NewStoreFolder();
-        readonly Phone _phone;
-
-        public CaldeViaTests()
-        {
-            _phone = new Phone(new StringWriter(), _store, _server);
-            _phone.Start();
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (var p in Popup.OpenPopups) p.IsOpen = false;
-            _phone.Dispose();
-            _server.Dispose();
-            try { Directory.Delete(_store, true); } catch (IOException) { }
+            base.Dispose();
         }
 
         /// <summary>The XAML block of the README's "CaldeVia example" section.</summary>

@@ -25,33 +25,8 @@ using Xunit;
 namespace Dratania.Tests
 {
     [Collection("App")]
-    public class ChannelThemeSettingTests : IDisposable
+    public class ChannelThemeSettingTests : HostTest
     {
-        readonly StandInServer _server = StandInServer.Start();
-        readonly string _store = Phone.NewStoreFolder();
-        Phone _phone;
-
-        public ChannelThemeSettingTests()
-        {
-            _phone = new Phone(new StringWriter(), _store, _server);
-            _phone.Start();
-        }
-
-        public void Dispose()
-        {
-            _phone.Dispose();
-            _server.Dispose();
-            try { Directory.Delete(_store, true); } catch (IOException) { }
-        }
-
-        void SignIn(string name)
-        {
-            _phone.Do("type tbName " + name);
-            _phone.Do("type tbPassWord " + name + "123");
-            _phone.Do("tap 登录");
-            Assert.StartsWith("page: MainPage", _phone.Do("show"));
-        }
-
         void More(string button)
         {
             _phone.Do("select _pivot 3");

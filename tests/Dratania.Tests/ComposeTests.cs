@@ -15,26 +15,13 @@ using Xunit;
 namespace Dratania.Tests
 {
     [Collection("App")]
-    public class ComposeTests : IDisposable
+    public class ComposeTests : HostTest
     {
-        readonly StandInServer _server = StandInServer.Start();
-        readonly string _store = Phone.NewStoreFolder();
-        readonly Phone _phone;
-
         public ComposeTests()
         {
-            _phone = new Phone(new StringWriter(), _store, _server);
-            _phone.Start();
             _phone.Do("type tbName alice");
             _phone.Do("type tbPassWord alice123");
             _phone.Do("tap 登录");
-        }
-
-        public void Dispose()
-        {
-            _phone.Dispose();
-            _server.Dispose();
-            try { Directory.Delete(_store, true); } catch (IOException) { }
         }
 
         Server.Status LastOfAlice()

@@ -23,45 +23,9 @@ using Xunit;
 namespace Dratania.Tests
 {
     [Collection("App")]
-    public class MainPageTests : IDisposable
+    public class MainPageTests : HostTest
     {
-        readonly StandInServer _server = StandInServer.Start();
-        readonly string _store = Phone.NewStoreFolder();
-        Phone _phone;
-
-        public MainPageTests()
-        {
-            _phone = new Phone(new StringWriter(), _store, _server);
-            _phone.Start();
-        }
-
-        public void Dispose()
-        {
-            _phone.Dispose();
-            _server.Dispose();
-            try { Directory.Delete(_store, true); } catch (IOException) { }
-        }
-
-        void SignIn(string name)
-        {
-            _phone.Do("type tbName " + name);
-            _phone.Do("type tbPassWord " + name + "123");
-            _phone.Do("tap 登录");
-            Assert.StartsWith("page: MainPage", _phone.Do("show"));
-        }
-
-        /// <summary>A seed user acting on the service directly: a password grant, then one form post.</summary>
-        JToken As(string name, string path, string form)
-        {
-            using var http = new HttpClient();
-            JToken Post(string p, string f) => JToken.Parse(http.PostAsync(_server.BaseUrl + p,
-                new StringContent(f, Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result);
-            string token = (string)Post("/oauth2/access_token", "grant_type=password&username=" + name + "&password=" + name + "123")["access_token"];
-            return Post(path, "access_token=" + token + "&" + form);
-        }
-
         string Say(string name, string text) => (string)As(name, "/2/statuses/update.json", "status=" + Uri.EscapeDataString(text))["idstr"];
-        long Uid(string name) => _server.Store.Users.First(u => u.Name == name).Id;
 
         // ---- job 4: home timeline, newer and older by pull, refresh button ----------------------------
 

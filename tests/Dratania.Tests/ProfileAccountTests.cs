@@ -18,33 +18,8 @@ using Xunit;
 namespace Dratania.Tests
 {
     [Collection("App")]
-    public class ProfileAccountTests : IDisposable
+    public class ProfileAccountTests : HostTest
     {
-        readonly StandInServer _server = StandInServer.Start();
-        readonly string _store = Phone.NewStoreFolder();
-        readonly Phone _phone;
-
-        public ProfileAccountTests()
-        {
-            _phone = new Phone(new StringWriter(), _store, _server);
-            _phone.Start();
-        }
-
-        public void Dispose()
-        {
-            _phone.Dispose();
-            _server.Dispose();
-            try { Directory.Delete(_store, true); } catch (IOException) { }
-        }
-
-        void SignIn(string name)
-        {
-            _phone.Do("type tbName " + name);
-            _phone.Do("type tbPassWord " + name + "123");
-            _phone.Do("tap 登录");
-            Assert.StartsWith("page: MainPage", _phone.Do("show"));
-        }
-
         User Seed(string name) => _server.Store.ByName(name);
 
         /// <summary>Adds <paramref name="count"/> new users who follow <paramref name="whom"/>.</summary>

@@ -19,25 +19,8 @@ using Xunit;
 namespace Dratania.Tests
 {
     [Collection("App")]
-    public class SearchMessageTests : IDisposable
+    public class SearchMessageTests : HostTest
     {
-        readonly StandInServer _server = StandInServer.Start();
-        readonly string _store = Phone.NewStoreFolder();
-        readonly Phone _phone;
-
-        public SearchMessageTests()
-        {
-            _phone = new Phone(new StringWriter(), _store, _server);
-            _phone.Start();
-        }
-
-        public void Dispose()
-        {
-            _phone.Dispose();
-            _server.Dispose();
-            try { Directory.Delete(_store, true); } catch (IOException) { }
-        }
-
         void SignIn(string name, string password)
         {
             _phone.Do("type tbName " + name);
@@ -46,17 +29,6 @@ namespace Dratania.Tests
             Assert.StartsWith("page: MainPage", _phone.Do("show"));
         }
 
-        /// <summary>A seed user acting on the service directly: a password grant, then one form post.</summary>
-        JToken As(string name, string path, string form)
-        {
-            using var http = new HttpClient();
-            JToken Post(string p, string f) => JToken.Parse(http.PostAsync(_server.BaseUrl + p,
-                new StringContent(f, Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result);
-            string token = (string)Post("/oauth2/access_token", "grant_type=password&username=" + name + "&password=" + name + "123")["access_token"];
-            return Post(path, "access_token=" + token + "&" + form);
-        }
-
-        long Uid(string name) => _server.Store.Users.First(u => u.Name == name).Id;
 
         // ---- job 30: search statuses and users, next page by pull, open a result -----------------------
 

@@ -15,25 +15,8 @@ using Xunit;
 namespace Dratania.Tests
 {
     [Collection("App")]
-    public class StartTests : IDisposable
+    public class StartTests : HostTest
     {
-        readonly StandInServer _server = StandInServer.Start();
-        readonly string _store = Phone.NewStoreFolder();
-        readonly Phone _phone;
-
-        public StartTests()
-        {
-            _phone = new Phone(new StringWriter(), _store, _server);
-            _phone.Start();
-        }
-
-        public void Dispose()
-        {
-            _phone.Dispose();
-            _server.Dispose();
-            try { Directory.Delete(_store, true); } catch (IOException) { }
-        }
-
         string SignIn(string name, string password)
         {
             return _phone.Do("type tbName " + name) + _phone.Do("type tbPassWord " + password) + _phone.Do("tap 登录");
