@@ -21,22 +21,13 @@ namespace Dratania.Tests
     [Collection("App")]
     public class SearchMessageTests : HostTest
     {
-        void SignIn(string name, string password)
-        {
-            _phone.Do("type tbName " + name);
-            _phone.Do("type tbPassWord " + password);
-            _phone.Do("tap 登录");
-            Assert.StartsWith("page: MainPage", _phone.Do("show"));
-        }
-
-
         // ---- job 30: search statuses and users, next page by pull, open a result -----------------------
 
         [Fact]
         public void SearchFindsStatusesPagedByPullAndUsersAndOpensResults()
         {
             for (int i = 1; i <= 20; i++) As("bob", "/2/statuses/update.json", "status=" + Uri.EscapeDataString("写代码 第" + i + "天"));
-            SignIn("alice", "alice123");
+            SignIn("alice");
             _phone.Do("tap 搜索");
 
             Assert.Equal("", _phone.Do("key tbSearch Enter"));   // the empty box sends nothing
@@ -70,7 +61,7 @@ namespace Dratania.Tests
         public void TopicOpensItsStatusesFromTheChannelsPageAndFromAStatus()
         {
             As("carol", "/2/statuses/update.json", "status=" + Uri.EscapeDataString("#热门话题# 早茶"));
-            SignIn("alice", "alice123");
+            SignIn("alice");
             _phone.Do("select _pivot 3");
             _phone.Do("tap 频道");
             _phone.Do("select Channels 0");
@@ -97,7 +88,7 @@ namespace Dratania.Tests
         public void PickerListsFollowingFiltersBySuggestionAndPinyinAndHandsThePickBack()
         {
             As("bob", "/2/account/profile/basic_update.json", "screen_name=" + Uri.EscapeDataString("王小明"));
-            SignIn("alice", "alice123");
+            SignIn("alice");
             _phone.Do("tap 写微博");
             _phone.Do("tap @");
             _phone.Do("select pivot 1");
@@ -122,7 +113,7 @@ namespace Dratania.Tests
         [Fact]
         public void NewMessageGoesToThePickedUser()
         {
-            SignIn("alice", "alice123");
+            SignIn("alice");
             _phone.Do("select _pivot 1");
             _phone.Do("tap 私信");
             _phone.Do("tap 新的私信");
@@ -149,7 +140,7 @@ namespace Dratania.Tests
         {
             As("bob", "/2/direct_messages/new.json", "uid=" + Uid("alice") + "&text=" + Uri.EscapeDataString("在吗"));
             As("bob", "/2/direct_messages/new.json", "uid=" + Uid("alice") + "&text=" + Uri.EscapeDataString("周六见"));
-            SignIn("alice", "alice123");
+            SignIn("alice");
             _phone.Do("select _pivot 1");
             _phone.Do("tap 私信");
             _phone.Do("select DirectList 0");
