@@ -46,7 +46,7 @@ namespace PhoneHost
         /// <summary>The page on screen.</summary>
         public PhoneApplicationPage Page => PhoneDevice.CurrentPage;
 
-        /// <summary>The phone. <paramref name="storeFolder"/>: the folder that holds the isolated store (null: the usual one);
+        /// <summary>The phone. <paramref name="storeFolder"/>: the folder that holds the isolated store and the saved pictures (null: the usual ones);
         /// <paramref name="server"/>: a running stand-in server to use; otherwise one is started in-process unless
         /// DRATANIA_SERVER is set.</summary>
         public Phone(TextWriter output = null, string storeFolder = null, StandInServer server = null)
@@ -58,6 +58,7 @@ namespace PhoneHost
             Server = server;
             if (server != null) Environment.SetEnvironmentVariable("DRATANIA_SERVER", server.BaseUrl);
             if (storeFolder != null) UseStore(storeFolder);
+            if (storeFolder != null) PhoneDevice.PicturesFolder = Path.Combine(Path.GetFullPath(storeFolder), "Pictures");
             NetWatch.Start();
         }
 
@@ -131,12 +132,13 @@ namespace PhoneHost
 
         void OnUiThread(Action a)
         {
+            AppWork.Mark();
             Deployment.Current.Dispatcher.BeginInvoke(a);
             Dispatcher.RunPending();
         }
 
         /// <summary>Runs queued work and due timers until nothing is queued, no request or picture download is
-        /// under way, no finished request still waits for its reply to reach the UI thread (at most 2 s), and
+        /// under way, no other thread runs work the app started (a request body being written, a reply being read), no finished request still waits for its reply to reach the UI thread (at most 2 s), and
         /// nothing new came for a short settle time; false after Timeout.</summary>
         public bool RunUntilIdle()
         {
@@ -150,7 +152,7 @@ namespace PhoneHost
                 if (RunQueued() > 0) { if (fromWorker) NetWatch.Replied(); quiet.Restart(); continue; }
                 var next = Dispatcher.NextTimerDue;
                 bool timerSoon = next != null && next.Value - DateTime.UtcNow < TimeSpan.FromMilliseconds(300);
-                if (NetWatch.InFlight > 0 || NetWatch.AwaitingReply || Dispatcher.BackgroundWorkCount > 0 || ThreadPool.PendingWorkItemCount > 0 || timerSoon)
+                if (NetWatch.InFlight > 0 || NetWatch.AwaitingReply || Dispatcher.BackgroundWorkCount > 0 || ThreadPool.PendingWorkItemCount > 0 || AppWork.Threads > 0 || timerSoon)
                 {
                     quiet.Restart();
                     Dispatcher.WaitForWork(TimeSpan.FromMilliseconds(10));
@@ -166,6 +168,7 @@ namespace PhoneHost
 
         int RunQueued()
         {
+            AppWork.Mark();
             try { return Dispatcher.RunPending(); }
             catch (Exception e) { Crash(e); return 1; }
         }
@@ -217,6 +220,31 @@ namespace PhoneHost
             if (Server != null && Environment.GetEnvironmentVariable("DRATANIA_SERVER") == Server.BaseUrl)
                 Environment.SetEnvironmentVariable("DRATANIA_SERVER", previousServerSetting);
             if (ownsServer) Server.Dispose();
+        }
+    }
+
+    /// <summary>Counts the threads other than the UI thread that run work the app started: the UI thread's execution
+    /// context carries a mark, which flows into every callback, task and work item queued from there.</summary>
+    static class AppWork
+    {
+        static readonly object mark = new object();
+        static readonly AsyncLocal<object> context = new AsyncLocal<object>(Changed);
+        [ThreadStatic] static bool counted;
+        static int threads;
+        public static int Threads => Volatile.Read(ref threads);
+
+        /// <summary>Marks the calling (UI) thread's context; the UI thread itself is not counted.</summary>
+        public static void Mark()
+        {
+            if (counted) { counted = false; Interlocked.Decrement(ref threads); }
+            context.Value = mark;
+        }
+
+        static void Changed(AsyncLocalValueChangedArgs<object> e)
+        {
+            if (!e.ThreadContextChanged || (e.CurrentValue != null) == counted) return;
+            counted = e.CurrentValue != null;
+            if (counted) Interlocked.Increment(ref threads); else Interlocked.Decrement(ref threads);
         }
     }
 
