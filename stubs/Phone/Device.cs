@@ -141,6 +141,8 @@ namespace Microsoft.Xna.Framework.Media
         {
             Directory.CreateDirectory(PhoneDevice.PicturesFolder);
             string file = Path.Combine(PhoneDevice.PicturesFolder, Path.GetFileName(name));
+            // the library keeps each saved picture, also one saved again under the same name
+            for (int n = 2; File.Exists(file); n++) file = Path.Combine(PhoneDevice.PicturesFolder, Path.GetFileNameWithoutExtension(name) + " (" + n + ")" + Path.GetExtension(name));
             File.WriteAllBytes(file, imageBuffer);
             return new Picture(file);
         }

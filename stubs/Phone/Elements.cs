@@ -1,10 +1,11 @@
 // Stand-in for the Windows Phone 7.1 / Silverlight runtime (System.Windows elements): the element tree
 // (parent/children, DataContext inheritance, Loaded), styles, resources, templates and visual states.
-// Nothing is drawn or laid out.
+// Nothing is drawn or laid out (TransformToVisual knows only render transforms and centring).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Numerics;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -72,7 +73,30 @@ namespace System.Windows
         public void AddHandler(RoutedEvent routedEvent, Delegate handler, bool handledEventsToo) => routedHandlers.Add((routedEvent, handler));
         public void RemoveHandler(RoutedEvent routedEvent, Delegate handler) => routedHandlers.Remove((routedEvent, handler));
 
-        public GeneralTransform TransformToVisual(UIElement visual) => new MatrixTransform();
+        /// <summary>Maps this element's points into <paramref name="visual"/>'s (the root's when null).</summary>
+        public GeneralTransform TransformToVisual(UIElement visual)
+        {
+            Matrix3x2.Invert(visual?.ToRoot() ?? Matrix3x2.Identity, out var back);
+            return new MatrixTransform { matrix = ToRoot() * back };
+        }
+
+        /// <summary>From this element to the root: each element is moved by its RenderTransform, then placed in its parent.
+        /// No layout runs, so only centring is placed: at minus half the element's own size (the parent's half cancels
+        /// between siblings); the own size is the set size, or an unstretched Image's picture size.</summary>
+        Matrix3x2 ToRoot()
+        {
+            var m = Matrix3x2.Identity;
+            for (var e = this; e != null; e = e.treeParent as UIElement)
+            {
+                m *= e.RenderTransform?.Value ?? Matrix3x2.Identity;
+                if (!(e is FrameworkElement fe)) continue;
+                var picture = (fe as Image)?.Stretch == Stretch.None ? ((Image)fe).Source as System.Windows.Media.Imaging.BitmapSource : null;
+                double w = !double.IsNaN(fe.Width) ? fe.Width : picture?.PixelWidth ?? 0, h = !double.IsNaN(fe.Height) ? fe.Height : picture?.PixelHeight ?? 0;
+                m *= Matrix3x2.CreateTranslation(fe.HorizontalAlignment == HorizontalAlignment.Center ? (float)(-w / 2) : 0, fe.VerticalAlignment == VerticalAlignment.Center ? (float)(-h / 2) : 0);
+            }
+            return m;
+        }
+
         public void UpdateLayout() { }
         public void InvalidateMeasure() { }
         public void InvalidateArrange() { }

@@ -250,8 +250,16 @@ namespace Microsoft.Phone
         }
 
         /// <summary>A drag on a toolkit GestureListener (DragStarted/Delta/Completed) or a pinch (PinchStarted/Delta/Completed).</summary>
-        public static void Drag(UIElement element, double dx, double dy) => GestureService.GetGestureListener(element).RaiseDrag(element, dx, dy);
-        public static void Pinch(UIElement element, double ratio) => GestureService.GetGestureListener(element).RaisePinch(element, ratio);
+        public static void Drag(UIElement element, double dx, double dy) { var on = Listening(element); GestureService.GetGestureListener(on).RaiseDrag(on, dx, dy); }
+        public static void Pinch(UIElement element, double ratio) { var on = Listening(element); GestureService.GetGestureListener(on).RaisePinch(on, ratio); }
+
+        /// <summary>Where a gesture on the element is heard: the element, else its nearest parent with a GestureListener.</summary>
+        static DependencyObject Listening(UIElement element)
+        {
+            DependencyObject d = element;
+            while (d != null && GestureService.Peek(d) == null) d = (d as FrameworkElement)?.Parent;
+            return d ?? element;
+        }
 
         /// <summary>A vertical drag by <paramref name="dy"/> on the element: ManipulationStarted, MouseMove, ManipulationDelta,
         /// ManipulationCompleted (the element's overrides and events).</summary>

@@ -175,7 +175,22 @@ namespace System.Windows.Media.Imaging
         public int[] Pixels => pixels;
 
         public void Invalidate() { }
-        public void Render(UIElement element, Transform transform) { }
+
+        /// <summary>Draws an Image element's picture (pixel size, without the element's own RenderTransform) through
+        /// <paramref name="transform"/>; other elements draw nothing.</summary>
+        public void Render(UIElement element, Transform transform)
+        {
+            if (!((element as Image)?.Source is BitmapSource source) || source.pixels.Length == 0 || pixels.Length == 0) return;
+            var m = transform?.Value ?? System.Numerics.Matrix3x2.Identity;
+            using var target = ToSkia();
+            using var picture = source.ToSkia();
+            using (var canvas = new SKCanvas(target))
+            {
+                canvas.SetMatrix(new SKMatrix(m.M11, m.M21, m.M31, m.M12, m.M22, m.M32, 0, 0, 1));
+                canvas.DrawBitmap(picture, 0, 0);
+            }
+            Marshal.Copy(target.GetPixels(), pixels, 0, pixels.Length);
+        }
     }
 
     /// <summary>The phone's JPEG helpers for WriteableBitmap.</summary>

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Numerics;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
@@ -128,13 +129,20 @@ namespace System.Windows.Media
 
     public abstract class GeneralTransform : DependencyObject
     {
-        /// <summary>No layout exists, so points map to themselves.</summary>
-        public Point Transform(Point point) => point;
-        public bool TryTransform(Point inPoint, out Point outPoint) { outPoint = inPoint; return true; }
+        /// <summary>The mapping as a matrix (row vectors: a point times Value).</summary>
+        internal virtual Matrix3x2 Value => Matrix3x2.Identity;
+        public Point Transform(Point point) { var v = Vector2.Transform(new Vector2((float)point.X, (float)point.Y), Value); return new Point(v.X, v.Y); }
+        public bool TryTransform(Point inPoint, out Point outPoint) { outPoint = Transform(inPoint); return true; }
+        internal static float Radians(double degrees) => (float)(degrees * Math.PI / 180);
+        internal static Vector2 At(double x, double y) => new Vector2((float)x, (float)y);
     }
 
     public abstract class Transform : GeneralTransform { }
-    public sealed class MatrixTransform : Transform { }
+    public sealed class MatrixTransform : Transform
+    {
+        internal Matrix3x2 matrix = Matrix3x2.Identity;
+        internal override Matrix3x2 Value => matrix;
+    }
 
     public sealed class CompositeTransform : Transform
     {
@@ -148,6 +156,8 @@ namespace System.Windows.Media
         public double Rotation { get; set; }
         public double TranslateX { get; set; }
         public double TranslateY { get; set; }
+        internal override Matrix3x2 Value => Matrix3x2.CreateScale((float)ScaleX, (float)ScaleY, At(CenterX, CenterY)) * Matrix3x2.CreateSkew(Radians(SkewX), Radians(SkewY), At(CenterX, CenterY))
+            * Matrix3x2.CreateRotation(Radians(Rotation), At(CenterX, CenterY)) * Matrix3x2.CreateTranslation(At(TranslateX, TranslateY));
     }
 
     public sealed class ScaleTransform : Transform
@@ -156,12 +166,14 @@ namespace System.Windows.Media
         public double ScaleY { get; set; } = 1;
         public double CenterX { get; set; }
         public double CenterY { get; set; }
+        internal override Matrix3x2 Value => Matrix3x2.CreateScale((float)ScaleX, (float)ScaleY, At(CenterX, CenterY));
     }
 
     public sealed class TranslateTransform : Transform
     {
         public double X { get; set; }
         public double Y { get; set; }
+        internal override Matrix3x2 Value => Matrix3x2.CreateTranslation(At(X, Y));
     }
 
     public sealed class RotateTransform : Transform
@@ -169,12 +181,14 @@ namespace System.Windows.Media
         public double Angle { get; set; }
         public double CenterX { get; set; }
         public double CenterY { get; set; }
+        internal override Matrix3x2 Value => Matrix3x2.CreateRotation(Radians(Angle), At(CenterX, CenterY));
     }
 
     [ContentProperty("Children")]
     public sealed class TransformGroup : Transform
     {
         public Collection<Transform> Children { get; set; } = new Collection<Transform>();
+        internal override Matrix3x2 Value { get { var m = Matrix3x2.Identity; foreach (var c in Children) m *= c.Value; return m; } }
     }
 
     /// <summary>Walks the element tree (template parts, panel children, presented content).</summary>

@@ -20,7 +20,7 @@ namespace PhoneHost
     public sealed partial class Phone
     {
         /// <summary>The commands, for help lines.</summary>
-        public const string Help = "show | tap NAME|TEXT | type NAME TEXT | select NAME INDEX | hold NAME [INDEX] | menu HEADER | pull NAME top|bottom"
+        public const string Help = "show | tap NAME|TEXT | type NAME TEXT | select NAME INDEX | hold NAME [INDEX] | menu HEADER | pinch NAME RATIO | drag NAME DX DY | pull NAME top|bottom"
             + " | scroll NAME OFFSET | key NAME KEY | back | photo PATH | position LAT LON | tiles | tile N | quit";
 
         /// <summary>Runs one command line and returns what it printed (also written to Output).</summary>
@@ -99,9 +99,22 @@ namespace PhoneHost
                 }
                 case "menu":
                 {
-                    var mi = ContextMenu.OpenMenus.SelectMany(m => Descendants(m)).OfType<MenuItem>().FirstOrDefault(m => Text(m.Header) == rest)
+                    var mi = ContextMenu.OpenMenus.SelectMany(m => Visible(m)).OfType<MenuItem>().FirstOrDefault(m => Text(m.Header) == rest)
                         ?? throw new CommandError("no open menu item " + rest);
                     PhoneInput.Tap(mi);
+                    return true;
+                }
+                case "pinch":
+                {
+                    string name = First(rest, out string ratio);
+                    PhoneInput.Pinch(Named(name) as UIElement ?? throw new CommandError("no element " + name), Num(ratio));
+                    return true;
+                }
+                case "drag":
+                {
+                    string name = First(rest, out string by);
+                    string dx = First(by, out string dy);
+                    PhoneInput.Drag(Named(name) as UIElement ?? throw new CommandError("no element " + name), Num(dx), Num(dy));
                     return true;
                 }
                 case "pull":
@@ -218,10 +231,10 @@ namespace PhoneHost
         }
 
         /// <summary>tap NAME|TEXT: a named element; an app-bar button or menu item by text; an open context menu item;
-        /// a button, list item or text on the screen by its text (exact, then containing).</summary>
+        /// a button, list item, pivot header or text on the screen by its text (exact, then containing).</summary>
         void Tap(string what)
         {
-            var menuItem = ContextMenu.OpenMenus.SelectMany(m => Descendants(m)).OfType<MenuItem>().FirstOrDefault(m => Text(m.Header) == what);
+            var menuItem = ContextMenu.OpenMenus.SelectMany(m => Visible(m)).OfType<MenuItem>().FirstOrDefault(m => Text(m.Header) == what);
             if (menuItem != null) { PhoneInput.Tap(menuItem); return; }
             if (Page?.FindName(what) is UIElement named) { PhoneInput.Tap(named); return; }
             var bar = Page?.ApplicationBar;
@@ -232,6 +245,9 @@ namespace PhoneHost
                 if (item != null) { PhoneInput.Click(item); return; }
             }
             var visible = Roots().SelectMany(r => Visible(r)).ToList();
+            // a pivot's headers are on screen above its items
+            visible.AddRange(visible.OfType<Pivot>().ToList().SelectMany(pv => Enumerable.Range(0, pv.Items.Count)
+                .Select(i => (pv.ItemContainerGenerator.ContainerFromIndex(i) as PivotItem)?.Header).OfType<UIElement>().SelectMany(h => new[] { h }.Concat(Visible(h)))));
             var links = visible.OfType<RichTextBox>().SelectMany(r => r.Blocks.OfType<Paragraph>().SelectMany(p => Links(p.Inlines))).ToList();
             var link = links.FirstOrDefault(l => LinkText(l) == what) ?? links.FirstOrDefault(l => LinkText(l).Contains(what));
             if (link != null) { PhoneInput.Click(link); return; }

@@ -115,7 +115,7 @@ namespace PhoneHost
                     Output.WriteLine(pad + label + "progress" + (p.IsIndeterminate ? " (working)" : " " + p.Value));
                     return true;
                 case Image img when label.Length > 0:
-                    Output.WriteLine(pad + label + "image " + ImageName(img));
+                    Output.WriteLine(pad + label + "image " + ImageName(img) + Moved(img));
                     return true;
                 case ScrollViewer:
                     return false;
@@ -146,6 +146,15 @@ namespace PhoneHost
             if (all.FirstOrDefault(e => e is ButtonBase && e.Tag != null) is FrameworkElement b) return "tag " + Text(b.Tag);
             if (all.OfType<Image>().FirstOrDefault(x => x.Source != null) is Image img) return "image " + ImageName(img);
             return "";
+        }
+
+        /// <summary>The element's render transform as scale and offset, where it is not the identity.</summary>
+        static string Moved(UIElement e)
+        {
+            if (e.RenderTransform == null) return "";
+            Point o = e.RenderTransform.Transform(new Point(0, 0)), u = e.RenderTransform.Transform(new Point(1, 1));
+            double sx = Math.Round(u.X - o.X, 2), sy = Math.Round(u.Y - o.Y, 2);
+            return sx == 1 && sy == 1 && o.X == 0 && o.Y == 0 ? "" : FormattableString.Invariant($" scale {sx},{sy} offset {Math.Round(o.X, 2)},{Math.Round(o.Y, 2)}");
         }
 
         static string ImageName(Image img) => img.Source is System.Windows.Media.Imaging.BitmapImage bi ? bi.UriSource?.OriginalString : img.Source?.GetType().Name;

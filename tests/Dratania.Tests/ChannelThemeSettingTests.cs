@@ -167,6 +167,8 @@ namespace Dratania.Tests
             _phone = new Phone(new StringWriter(), _store, _server);
             _phone.Start();
             Assert.Equal(Color.FromArgb(0xFF, 0xE7, 0x54, 0x80), _phone.Page.ApplicationBar.BackgroundColor);
+            Assert.Equal(@"\Theme\pinkTheme/theme_pic.png", App.ViewModel.CurrentThemePic);   // the theme button's picture
+            Assert.NotNull(Application.GetResourceStream(new Uri(App.ViewModel.CurrentThemePic, UriKind.Relative)));
             More("主题");
             string marks = _phone.Do("show");
             Assert.Contains("pinkmark text", marks);
@@ -259,7 +261,6 @@ namespace Dratania.Tests
         [Fact]
         public void Job35_PictureIsShownAndSavedAndAGifPlays()
         {
-            PhoneDevice.PicturesFolder = Path.Combine(_store, "pictures");
             As("bob", "/2/statuses/upload.json", "会动的图", Gif());
             string id = (string)As("bob", "/2/statuses/upload.json", "拍了张照片", Jpeg(450, 240))["idstr"];
             SignIn("alice");
@@ -273,6 +274,8 @@ namespace Dratania.Tests
             var vm = (ImageBrowserViewModel)_phone.Page.DataContext;
             Assert.Equal((450, 240), (vm.ViewImage.PixelWidth, vm.ViewImage.PixelHeight));
             Assert.Equal(Visibility.Collapsed, vm.ProgressBar);
+            _phone.Do("pinch ImageBrowser 2");
+            Assert.Contains(" scale 2,2 offset 0,0", _phone.Do("show"));
             Assert.Contains("saved picture: " + id, _phone.Do("tap 保存"));
             var saved = new BitmapImage();
             saved.SetSource(new MemoryStream(File.ReadAllBytes(Path.Combine(PhoneDevice.PicturesFolder, id))));

@@ -129,16 +129,27 @@ namespace Dratania.Tests
             Assert.Contains("describe text \"简介: 美食爱好者\"", screen);
 
             Assert.Contains("task: PhotoChooser", _phone.Do("tap 更换头像"));
-            string photo = Path.Combine(_store, "photo.jpg");
-            File.WriteAllBytes(photo, _server.Store.BlankJpeg);
+            // a 900x300 photo, red, green and blue thirds; the 300x300 frame sits over the middle one until the photo moves
+            string photo = Path.Combine(_store, "photo.png");
+            using (var bmp = new SkiaSharp.SKBitmap(900, 300))
+            {
+                for (int x = 0; x < 900; x++) for (int y = 0; y < 300; y++) bmp.SetPixel(x, y, x < 300 ? SkiaSharp.SKColors.Red : x < 600 ? SkiaSharp.SKColors.Lime : SkiaSharp.SKColors.Blue);
+                File.WriteAllBytes(photo, bmp.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray());
+            }
             _phone.Do("photo " + photo);
+            _phone.Do("drag imageSource -300 0");
             _phone.Do("tap ok");
             screen = _phone.Do("show");
             Assert.StartsWith("page: ShowCurrentUserDetailsPage", screen);
             Assert.Contains("头像更换完成!", screen);
             byte[] avatar;
             lock (_server.Store) avatar = Seed("carol").Avatar;
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, avatar.Take(2));
+            using (var uploaded = SkiaSharp.SKBitmap.Decode(avatar))
+            {
+                Assert.Equal((300, 300), (uploaded.Width, uploaded.Height));
+                var c = uploaded.GetPixel(150, 150);
+                Assert.True(c.Blue > 200 && c.Red < 50 && c.Green < 50, "the blue third, moved under the frame: " + c);
+            }
 
             _phone.Do("tap 编辑资料");
             _phone.Do("type _userName Carol2");
