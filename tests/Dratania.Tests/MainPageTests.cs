@@ -53,6 +53,24 @@ namespace Dratania.Tests
             Assert.Contains("[0] Carol | @Carol:刷新就有", screen);
         }
 
+        /// <summary>A reply handled before the cached statuses reach the list still puts the newer ones above them.</summary>
+        [Fact]
+        public void NewerStatusesGoAboveTheCachedOnesEvenWhenTheReplyComesFirst()
+        {
+            SignIn("alice");
+            Say("bob", "比缓存新");
+            var vm = App.ViewModel;
+            vm.FriendsTimeline.Statuses.Clear();
+            vm.LoadData();   // the cached statuses wait on the UI thread (this one), the request goes out
+            string key = FileHelper.MY_TIMELINE_CONTENT_ALL_SETTING + App.Accounts.CurrentUser.Uid;
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!(FileHelper.LoadSetting(key) as string ?? "").Contains("比缓存新") && waited.Elapsed < _phone.Timeout) System.Threading.Thread.Sleep(10);
+            _phone.RunUntilIdle();
+            string screen = _phone.Do("show");
+            Assert.Contains("TimeLineList list (6 items)", screen);
+            Assert.Contains("[0] Bob | @Bob:比缓存新", screen);
+        }
+
         [Fact]
         public void RestartShowsTheCachedTimelineFirst()
         {
@@ -178,8 +196,14 @@ namespace Dratania.Tests
             lock (_server.Store) Assert.Equal(0, _server.Store.UnreadOf(Uid("alice"), "mention_status"));
 
             _phone.Do("select _pivot 0");
+            Assert.Contains("button \"新消息\"", _phone.Do("show"));   // the new counts still hold the comment
             _phone.Do("tap 新粉丝");
             Assert.StartsWith("page: CurrentUser /Pages/CurrentUser.xaml?Index=followers", _phone.Do("show"));
+            _phone.Do("back");
+            As("dave", "/2/friendships/destroy.json", "uid=" + Uid("alice"));
+            As("dave", "/2/friendships/create.json", "uid=" + Uid("alice"));   // a new follower again
+            _phone.Do("tap 刷新");
+            Assert.Contains("button \"新粉丝\"", _phone.Do("show"));
         }
 
         // ---- job 20 and the menu's repost/comment entries --------------------------------------------------
@@ -273,21 +297,14 @@ namespace Dratania.Tests
             SignIn("alice");
             _phone.Do("scroll TimeLineList 600");
             Assert.Contains(" offset ", _phone.Do("show"));
-            TapHeader("timeline");
+            _phone.Do("tap 会员中心");
             Assert.DoesNotContain("offset", _phone.Do("show"));
 
             _phone.Do("select _pivot 1");
             _phone.Do("scroll MentionList 600");
             Assert.Contains(" offset ", _phone.Do("show"));
-            TapHeader("message");
+            _phone.Do("tap 消息");
             Assert.DoesNotContain("offset", _phone.Do("show"));
-        }
-
-        /// <summary>A tap on a pivot item's header text (the host's tap by text does not reach header elements yet).</summary>
-        void TapHeader(string pivotItem)
-        {
-            Microsoft.Phone.PhoneInput.Tap((UIElement)((PivotItem)_phone.Page.FindName(pivotItem)).Header);
-            _phone.RunUntilIdle();
         }
 
         [Fact]

@@ -134,6 +134,22 @@ namespace dratania
             set { _notifyCount = value; NotifyPropertyChanged("NotifyCount"); }
         }
 
+        private Visibility _messageNotice = Visibility.Collapsed;
+        private Visibility _followerNotice = Visibility.Collapsed;
+        /// <summary>
+        /// 首页的新消息、新粉丝提示：点过就隐藏（双向绑定，隐藏不会断开绑定），新的未读数到了再显示
+        /// </summary>
+        public Visibility MessageNotice
+        {
+            get { return _messageNotice; }
+            set { _messageNotice = value; NotifyPropertyChanged("MessageNotice"); }
+        }
+        public Visibility FollowerNotice
+        {
+            get { return _followerNotice; }
+            set { _followerNotice = value; NotifyPropertyChanged("FollowerNotice"); }
+        }
+
         public PerformanceProgressBar ProgressBar { get; set; }
         public ToastPrompt TimeLineMSG { get; set; }
         public InfoBoard MentionUnreadCount { get; set; }
@@ -238,6 +254,7 @@ namespace dratania
         public void LoadData()
         {
             IsDataLoaded = true;
+            CurrentThemePic = "\\Theme\\" + App.MyTheme.Name + "/theme_pic.png";
             _timeLineSetting = FileHelper.MY_TIMELINE_CONTENT_ALL_SETTING + Uid;
             _currentTimeline.LoadStatusesFromSetting(FriendsTimeline, _timeLineSetting);
             _currentTimeline.Working_default();
@@ -270,6 +287,7 @@ namespace dratania
             StackRawStatus.Clear();
             StackRawUser.Clear();
             NotifyCount = null;
+            MessageNotice = FollowerNotice = Visibility.Collapsed;
             ShowMentions = ShowComments = ShowDirctMSG = Visibility.Collapsed;
             MyInfo = null;
             _myInfo = null;
@@ -467,10 +485,15 @@ namespace dratania
             {
                 if (api.isLast)
                 {
-                    if (FriendsTimeline.Statuses.Count == 0)
-                        FriendsTimeline.Add(response.RawAsJarray);
-                    else
-                        FriendsTimeline.InsertToHead(response.RawAsJarray);
+                    // 缓存的条目已排在UI线程上，在那里判断，新的才会排在它们前面
+                    JArray newer = response.RawAsJarray;
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        if (FriendsTimeline.Statuses.Count == 0)
+                            FriendsTimeline.Add(newer);
+                        else
+                            FriendsTimeline.InsertToHead(newer);
+                    });
                     api.SaveStatusesToSetting(_timeLineSetting);
                 }
                 else
@@ -487,10 +510,14 @@ namespace dratania
             {
                 if (_mentionMe.isLast)
                 {
-                    if (MentionMe.Statuses.Count == 0)
-                        MentionMe.Add(response.RawAsJarray);
-                    else
-                        MentionMe.InsertToHead(response.RawAsJarray);
+                    JArray newer = response.RawAsJarray;
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        if (MentionMe.Statuses.Count == 0)
+                            MentionMe.Add(newer);
+                        else
+                            MentionMe.InsertToHead(newer);
+                    });
                     _mentionMe.SaveStatusesToSetting(FileHelper.MY_MENTIONME_CONTENT_SETTING + Uid);
                 }
                 else
@@ -579,6 +606,8 @@ namespace dratania
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     NotifyCount = count;
+                    MessageNotice = count.message.ToInt32() > 0 ? Visibility.Visible : Visibility.Collapsed;
+                    FollowerNotice = count.follower.ToInt32() > 0 ? Visibility.Visible : Visibility.Collapsed;
                     ShowUnread(MentionUnreadCount, count.mention_status);
                     ShowUnread(CmtUnreadCount, count.cmt);
                     ShowUnread(DmUnreadCount, count.dm);
