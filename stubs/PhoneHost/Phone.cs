@@ -57,8 +57,11 @@ namespace PhoneHost
             if (server == null && string.IsNullOrEmpty(previousServerSetting)) { server = StandInServer.Start(); ownsServer = true; }
             Server = server;
             if (server != null) Environment.SetEnvironmentVariable("DRATANIA_SERVER", server.BaseUrl);
-            if (storeFolder != null) UseStore(storeFolder);
-            if (storeFolder != null) PhoneDevice.PicturesFolder = Path.Combine(Path.GetFullPath(storeFolder), "Pictures");
+            if (storeFolder != null)
+            {
+                UseStore(storeFolder);
+                PhoneDevice.PicturesFolder = Path.Combine(Path.GetFullPath(storeFolder), "Pictures");
+            }
             NetWatch.Start();
         }
 
@@ -138,8 +141,9 @@ namespace PhoneHost
         }
 
         /// <summary>Runs queued work and due timers until nothing is queued, no request or picture download is
-        /// under way, no other thread runs work the app started (a request body being written, a reply being read), no finished request still waits for its reply to reach the UI thread (at most 2 s), and
-        /// nothing new came for a short settle time; false after Timeout.</summary>
+        /// under way, no other thread runs work the app started (a request body being written, a reply being read),
+        /// no finished request still waits for its reply to reach the UI thread (at most 2 s), and nothing new came
+        /// for a short settle time; false after Timeout.</summary>
         public bool RunUntilIdle()
         {
             var settle = TimeSpan.FromMilliseconds(150);

@@ -485,15 +485,7 @@ namespace dratania
             {
                 if (api.isLast)
                 {
-                    // 缓存的条目已排在UI线程上，在那里判断，新的才会排在它们前面
-                    JArray newer = response.RawAsJarray;
-                    Deployment.Current.Dispatcher.BeginInvoke(() =>
-                    {
-                        if (FriendsTimeline.Statuses.Count == 0)
-                            FriendsTimeline.Add(newer);
-                        else
-                            FriendsTimeline.InsertToHead(newer);
-                    });
+                    AddNewer(FriendsTimeline, response.RawAsJarray);
                     api.SaveStatusesToSetting(_timeLineSetting);
                 }
                 else
@@ -504,20 +496,27 @@ namespace dratania
             api.RestState();
         }
 
+        /// <summary>
+        /// 缓存的条目已排在UI线程上，在那里判断，新的才会排在它们前面
+        /// </summary>
+        private static void AddNewer(StatusesList list, JArray newer)
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                if (list.Statuses.Count == 0)
+                    list.Add(newer);
+                else
+                    list.InsertToHead(newer);
+            });
+        }
+
         private void OnMentionMeCompleted(HttpWorkerResponse response)
         {
             if (Succeeded(_mentionMe, response))
             {
                 if (_mentionMe.isLast)
                 {
-                    JArray newer = response.RawAsJarray;
-                    Deployment.Current.Dispatcher.BeginInvoke(() =>
-                    {
-                        if (MentionMe.Statuses.Count == 0)
-                            MentionMe.Add(newer);
-                        else
-                            MentionMe.InsertToHead(newer);
-                    });
+                    AddNewer(MentionMe, response.RawAsJarray);
                     _mentionMe.SaveStatusesToSetting(FileHelper.MY_MENTIONME_CONTENT_SETTING + Uid);
                 }
                 else
@@ -606,8 +605,8 @@ namespace dratania
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     NotifyCount = count;
-                    MessageNotice = count.message.ToInt32() > 0 ? Visibility.Visible : Visibility.Collapsed;
-                    FollowerNotice = count.follower.ToInt32() > 0 ? Visibility.Visible : Visibility.Collapsed;
+                    MessageNotice = HasUnread(count.message) ? Visibility.Visible : Visibility.Collapsed;
+                    FollowerNotice = HasUnread(count.follower) ? Visibility.Visible : Visibility.Collapsed;
                     ShowUnread(MentionUnreadCount, count.mention_status);
                     ShowUnread(CmtUnreadCount, count.cmt);
                     ShowUnread(DmUnreadCount, count.dm);
