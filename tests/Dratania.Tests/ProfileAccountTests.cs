@@ -144,6 +144,7 @@ namespace Dratania.Tests
             Assert.Contains("头像更换完成!", screen);
             byte[] avatar;
             lock (_server.Store) avatar = Seed("carol").Avatar;
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, avatar.Take(2));
             using (var uploaded = SkiaSharp.SKBitmap.Decode(avatar))
             {
                 Assert.Equal((300, 300), (uploaded.Width, uploaded.Height));
