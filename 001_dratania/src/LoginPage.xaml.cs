@@ -87,36 +87,36 @@ namespace dratania
                     }));
                     
                 }
-                else if (_getToken.Error.StateCode == APIError.StateAPI.Error && _getToken.Error.error_code.Equals("21325"))
+                else if (_getToken.Error.StateCode == APIError.StateAPI.Error)
                 {
                     Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
                     {
                         tbName.IsEnabled = true;
                         tbPassWord.IsEnabled = true;
                         progressbar.Visibility = Visibility.Collapsed; 
-                        MessageBox.Show("登录用户或密码错误");
+                        MessageBox.Show(_getToken.Error.error_code.Equals("21325") ? "登录用户或密码错误" : _getToken.Error.error);
 
                     }));
                 }
             }
 
-            // Code 21325 can also arrive as a transport error message, so it is checked here too.
+            // Code 21325 can also arrive as a transport error message, so it is checked here too;
+            // any other transport error shows its own message.
             if (response.ResponseStatus == ResponseStatus.Error)
             {
                 string errCode = response.ErrorMessage;
                 switch (errCode)
                 {
                     case "21325":
+                    default:
                         Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
                         {
                             tbName.IsEnabled = true;
                             tbPassWord.IsEnabled = true;
                             progressbar.Visibility = Visibility.Collapsed;
-                            MessageBox.Show("登录用户或密码错误");
+                            MessageBox.Show(errCode == "21325" ? "登录用户或密码错误" : errCode);
 
                         }));
-                        break;
-                    default:
                         break;
                 }
             }

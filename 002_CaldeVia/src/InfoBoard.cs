@@ -36,8 +36,8 @@ namespace CaldeVia
             get { return (string)GetValue(InfoTextProperty)  ; }
             set 
             {
-                // Only this setter updates Visibility; a binding or a direct SetValue on
-                // InfoTextProperty changes the text without showing or hiding the board.
+                // A binding or a direct SetValue on InfoTextProperty shows or hides the board
+                // through OnInfoTextChanged.
                 if (value != null && value != string.Empty)
                     this.Visibility = Visibility.Visible;
                 else
@@ -52,8 +52,13 @@ namespace CaldeVia
         "InfoText",
         typeof(string),
         typeof(InfoBoard),
-        new PropertyMetadata(string.Empty));
+        new PropertyMetadata(string.Empty, OnInfoTextChanged));
 
+        private static void OnInfoTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            string value = e.NewValue as string;
+            ((InfoBoard)d).Visibility = value != null && value != string.Empty ? Visibility.Visible : Visibility.Collapsed;
+        }
 
     }
 

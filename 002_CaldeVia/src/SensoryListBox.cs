@@ -177,11 +177,8 @@ namespace CaldeVia
                 if (_promptTB_Top != null)
                 {
                     _promptTB_Top.Text = value;
-                    // An empty prompt text collapses its TextBlock.
-                    if (value.Length == 0)
-                    {
-                        _promptTB_Top.Visibility = Visibility.Collapsed;
-                    }
+                    // An empty or null prompt text collapses its TextBlock, and a text shows it again.
+                    _promptTB_Top.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
                 }
             }
         }
@@ -202,10 +199,7 @@ namespace CaldeVia
                 if (_promptTB_Bottom != null)
                 {
                     _promptTB_Bottom.Text = value;
-                    if (value.Length == 0)
-                    {
-                        _promptTB_Bottom.Visibility = Visibility.Collapsed;
-                    }
+                    _promptTB_Bottom.Visibility = string.IsNullOrEmpty(value) ? Visibility.Collapsed : Visibility.Visible;
                 }
             }
         }

@@ -186,11 +186,12 @@ namespace CaldeVia
         #endregion
         #region 工具组
         /// <summary>
-        /// Lets the next Loaded rebuild the text. The paragraphs are not cleared here.
+        /// Lets the next Loaded rebuild the text into emptied paragraphs.
         /// </summary>
         public void UnloadedClear()
         {
             _loaded_State = false;
+            StatusText_par?.Inlines.Clear(); RetweetText_par?.Inlines.Clear();
         }
 
         /// <summary>
@@ -231,8 +232,8 @@ namespace CaldeVia
         }
 
         /// <summary>
-        /// Removing the next item shifts the list, so the new neighbour is checked only after i
-        /// advances.
+        /// Removing the next item shifts the list, so the new neighbour is checked against the same
+        /// match again.
         /// </summary>
         private void DetectMatchInclude(List<Match> dList)
         {
@@ -246,6 +247,7 @@ namespace CaldeVia
                         if (dList[i + 1].Index < myIndex)
                         {
                             dList.RemoveAt(i+1);
+                            i--;
                         }
                     }
                 }
@@ -566,15 +568,18 @@ namespace CaldeVia
 
         #region Verified
         public static DependencyProperty VerifiedTypeProperty =
-             DependencyProperty.Register("VerifiedType", typeof(int), typeof(StatusDetailListBox), new PropertyMetadata(-1));
+             DependencyProperty.Register("VerifiedType", typeof(int), typeof(StatusDetailListBox), new PropertyMetadata(-1,
+                (d, e) => ((StatusDetailListBox)d).ShowVerifiedType((int)e.NewValue)));
         public int VerifiedType
         {
             get { return (int)GetValue(VerifiedTypeProperty); }
-            // This switch runs only through the CLR setter. Values set through a binding, a style
-            // or SetValue on VerifiedTypeProperty update the stored value but leave VipVisibility,
-            // VerifiedText and VerifiedColor unchanged.
-            set{
-                SetValue(VerifiedTypeProperty, value);
+            set { SetValue(VerifiedTypeProperty, value); }
+        }
+        // Runs on every change, whether through the CLR setter, a binding, a style or SetValue on
+        // VerifiedTypeProperty, and sets VipVisibility, VerifiedText and VerifiedColor.
+        private void ShowVerifiedType(int value)
+        {
+            {
                 int tempVType = (int)value;
                 // Values not listed here, such as 8, change nothing, so the badge from the
                 // previous value stays as it was.

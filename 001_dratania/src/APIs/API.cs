@@ -25,6 +25,7 @@ namespace dratania.APIs
             // DataParse is handed to the worker as the parser; per the comment above, it runs
             // after the download and before the view-model callback.
             NetWorker = new APIWorker(progressBar, callbackVM, DataParse);
+            _callbackVM = callbackVM;
             NetWorker.SetTimeOut(25);   // 25秒
             Error = new APIError();
             RootUrl = rootUrl;

@@ -46,16 +46,14 @@ namespace dratania.APIs
         }
 
         /// <summary>
-        /// Unlike the JObject overload, a JArray reply counts as success without being indexed, and
-        /// for an object the test is whether "error" has child tokens rather than whether it
-        /// exists, so an "error" holding a plain string value still reads as Completed here.
+        /// Unlike the JObject overload, a JArray reply counts as success without being indexed; an
+        /// object is an error when it has an "error" key, as in the JObject overload.
         /// </summary>
         public APIError.StateAPI GetStateCode(JToken rawData)
         {
             // The JArray check must come first: indexing a JArray with a string key throws, and
-            // the short-circuit keeps that from happening. If "error" is absent on an object,
-            // rawData["error"] is null and reading HasValues on it throws.
-            if (rawData is JArray || rawData["error"].HasValues == false)
+            // the short-circuit keeps that from happening.
+            if (rawData is JArray || rawData["error"] == null)
             {
                 this.StateCode = APIError.StateAPI.Completed;
             }

@@ -59,11 +59,11 @@ namespace dratania.APIs
         }
         public void Get_More()
         {
-            // _running is set to false here rather than true, so this guard does not block a
-            // second Get_More while a page is loading.
+            // _running blocks a second Get_More while a page is loading, so both do not ask for
+            // the same cursor.
             if (!_running)
             {
-                _running = false;
+                _running = true;
                 NetWorker.StartGetting(MoreUrl);
             }
         }
@@ -238,9 +238,11 @@ namespace dratania.APIs
                             // becomes the since_id for the next Get_Last.
                             LastID = workerresponse.RawAsJarray[0]["id"].ToString();
                             // The oldest id minus one is used so max_id does not return that
-                            // message again, e.g. oldest 1005 gives EarlierID 1004.
+                            // message again, e.g. oldest 1005 gives EarlierID 1004; only the first
+                            // load sets it, newer batches leave it below the oldest one shown.
                             long earlierid = ((JContainer)workerresponse.RawAsJarray[((JContainer)workerresponse.RawAsJarray).Count - 1])["id"].ToObject<Int64>() - 1;
-                            EarlierID = earlierid.ToString();
+                            if (EarlierID == "0")
+                                EarlierID = earlierid.ToString();
                         }
                         else
                         {

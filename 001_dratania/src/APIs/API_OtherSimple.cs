@@ -141,7 +141,7 @@ namespace dratania.APIs
     #region SearchUserSuggestion added prominence for modify the UID
     /// <summary>
     /// This reuses UnreadCountAPI's request and Working_default but changes the URL and the parse;
-    /// Key is the search text, inserted as is without URL encoding.
+    /// Key is the search text, URL-encoded into the query.
     /// </summary>
     public class SearchUserSuggestion:UnreadCountAPI, IModify_API
     {
@@ -161,7 +161,7 @@ namespace dratania.APIs
         {
             get
             {
-                return RootUrl + "?access_token=" + Account.Decode(App.Accounts.CurrentUser.Token) + "&q=" + Key + "&type=0";
+                return RootUrl + "?access_token=" + Account.Decode(App.Accounts.CurrentUser.Token) + "&q=" + Key.UrlEncode() + "&type=0";
             }
         }
 

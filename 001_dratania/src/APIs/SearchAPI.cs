@@ -53,7 +53,7 @@ namespace dratania.APIs
             {
                 return RootUrl
                     + "?access_token=" + (App.Accounts.CurrentUser.Token).Decode()
-                    + "&q=" + Key
+                    + "&q=" + Key.UrlEncode()
                     + "&count=20";
             }
         }

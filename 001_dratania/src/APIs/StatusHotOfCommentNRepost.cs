@@ -31,7 +31,7 @@ namespace dratania.APIs
                     = JToken.Parse(workerresponse.RawAsString);
                 //改成JARRAY
                 workerresponse.RawAsJarray
-                    = JArray.Parse(workerresponse.RawAsString);
+                    = workerresponse.RawAsJtoken as JArray;
 
                 if (Error.GetStateCode(workerresponse.RawAsJtoken) != APIError.StateAPI.Error)
                 {

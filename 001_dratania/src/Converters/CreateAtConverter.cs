@@ -21,7 +21,7 @@ namespace dratania.Converters
 
              // Relative minutes apply only within the same day of year and the same hour, so 10:59
              // and 11:01 fall to the "今天" branch. A zero or negative difference shows "1分钟前".
-             if (now.DayOfYear == _createt.DayOfYear && now.Hour == _createt.Hour && now.Minute - _createt.Minute < 30)
+             if (now.Date == _createt.Date && now.Hour == _createt.Hour && now.Minute - _createt.Minute < 30)
              {
                  int min = now.Minute - _createt.Minute;
                  if (min <= 0)
@@ -35,7 +35,7 @@ namespace dratania.Converters
                  }
 
              }
-             else if (now.DayOfYear == _createt.DayOfYear)
+             else if (now.Date == _createt.Date)
              {
                  _value = "今天" + _createt.Hour.ToString() + ":" + string.Format("{0:D2}", _createt.Minute);
              }
@@ -43,8 +43,7 @@ namespace dratania.Converters
              {
 
                  // Older posts show a two-digit year with unpadded month and day, e.g. 2011-07-05
-                 // becomes "11-7-5". Day-of-year alone is compared, so the same date in another
-                 // year counts as today.
+                 // becomes "11-7-5".
                  _value = _createt.Year.ToString().Substring(2, 2) + "-" + _createt.Month.ToString() + "-" + _createt.Day.ToString();
              }
            

@@ -12,12 +12,17 @@ namespace dratania.Converters
             string str = string.Empty;
             if (_value != null && _value != string.Empty)
             {
-                // Keeps only the reposter's own words before the first "//@". If the text starts
-                // with "//@" (index 0) or has no marker (-1), the fixed "转发微博" is shown instead.
+                // Keeps only the reposter's own words before the first "//@", or the whole text when
+                // it has no marker (-1). If the text starts with "//@" (index 0), the fixed
+                // "转发微博" is shown instead.
                 int startIndex = _value.IndexOf("//@");
                 if (startIndex > 0)
                 {
                     str = _value.Substring(0, startIndex);
+                }
+                else if (startIndex < 0)
+                {
+                    str = _value;
                 }
                 else
                 {

@@ -14,11 +14,11 @@ namespace dratania.Converters
         {
             //解析来源
             string url = value.ToString();
-            // Example: "<a href='x'>Web</a>" gives "Web". A string with no '<' makes Substring
-            // throw.
+            // Example: "<a href='x'>Web</a>" gives "Web"; a text with no tag is kept as it is.
             int start = url.IndexOf('>') + 1;
             int end = url.LastIndexOf('<');
-            url = url.Substring(start, end - start);
+            if (end >= start)
+                url = url.Substring(start, end - start);
 
             return url;
         }

@@ -92,9 +92,10 @@ namespace dratania.Models
             else
             {
                 ClearCurrentAccout();
-                // For a known uid the stored account is made current and the newly built one is
-                // dropped, so a new token or password passed here is not stored.
-                SetCurrentUser(Account.Decode(newAccount.Uid));
+                // For a known uid the newly built account takes the stored one's place and becomes
+                // current, so a new token or password passed here is stored.
+                AccountsList[AccountsList.IndexOf(IdOf(Account.Decode(newAccount.Uid)))] = newAccount;
+                CurrentUser = newAccount;
             }
             // Add always persists; SetCurrentUser and Remove change memory only until Save is
             // called.
@@ -269,9 +270,9 @@ namespace dratania.Models
         {
             try
             {
-                // The setting key is built from the current user's Uid rather than this account's,
-                // and any failure, including no current user, gives an empty name.
-                var rawuser = new RawUser(JToken.Parse(FileHelper.LoadSetting("AccountUserInfo" + App.Accounts.CurrentUser.Uid).ToString()));
+                // The setting key is built from this account's Uid, and any failure, such as no
+                // saved user info, gives an empty name.
+                var rawuser = new RawUser(JToken.Parse(FileHelper.LoadSetting("AccountUserInfo" + this.Uid).ToString()));
                 return rawuser == null ? string.Empty : rawuser.name;
             }
             catch

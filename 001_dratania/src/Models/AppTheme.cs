@@ -104,7 +104,7 @@ namespace dratania.Models
                 string[] a = hexaColor.Split('+');
                 double d = 255 * double.Parse(a[1]);
                 byte b = Convert.ToByte(d);
-                string c = "#" + Convert.ToString(b, 16);
+                string c = "#" + b.ToString("x2");
                 hexaColor = a[0].Replace("#FF", c);
                 return new SolidColorBrush(Color.FromArgb(
                             Convert.ToByte(hexaColor.Substring(1, 2), 16),
@@ -136,10 +136,8 @@ namespace dratania.Models
                 string[] a = hexaColor.Split('+');
                 double d = 255 * double.Parse(a[1]);
                 byte b = Convert.ToByte(d);
-                // Convert.ToString(b, 16) gives no leading zero, so an alpha under 16 yields a
-                // single digit. The string then shifts and the later two-character slices read the
-                // wrong digits.
-                string c = "#" + Convert.ToString(b, 16);
+                // Two hex digits always, so an alpha under 16 keeps its leading zero.
+                string c = "#" + b.ToString("x2");
                 hexaColor = a[0].Replace("#FF", c);
                 return Color.FromArgb(
                             Convert.ToByte(hexaColor.Substring(1, 2), 16),
@@ -184,6 +182,8 @@ namespace dratania.Models
             Application.Current.Resources.MergedDictionaries.Add(resources);
             var temp = resources["SystemTrayColor"] as Style;
             this.SystemTrayColor = ((temp.Setters[0] as Setter).Value as SolidColorBrush).Color;
+            PicComDefault = new BitmapImage(new Uri(@"\Theme\" + themeName + "/timeline_pic.png", UriKind.Relative));
+            PicComDefault.CreateOptions = BitmapCreateOptions.None;
             String temp1 = FileHelper.ReadLineString("/dratania;component/Theme/" + themeName + "/config.xaml");
             String ColorString = temp1.Substring(24, 9);
             AppBarBrush = GetColorFromHexa(ColorString);

@@ -44,7 +44,7 @@ namespace dratania.Models
             FileName = string.Empty;
 
             // Handle the byte array grabbed from picker, where the length can be zero.
-            if (fileData != null)
+            if (fileData != null && fileData.Length > 0)
             {
                 // Then the FileName field.
                 FileHelper.SaveImage(FileHelper.FILE_OF_DRAFT_PATH, Id + ".jpg", fileData);

@@ -121,7 +121,7 @@ namespace dratania.Models
         // 其他sever服务扩展
         public static string GetShortLink(string rawLink)
         {
-            string url = SystemInfo.ElnonixApiRoot_ShortLinkInfo + "?url=" + rawLink + "&weicoversion=9&subversion=1";  //c版本限制 actived信息  独立版本
+            string url = SystemInfo.ElnonixApiRoot_ShortLinkInfo + "?url=" + rawLink.UrlEncode() + "&weicoversion=9&subversion=1";  //c版本限制 actived信息  独立版本
             HttpWorkerRequest request = HttpWorkerRequest.CreateGetMethodRequest();
             HttpWorkerResponse response = null;
             System.Threading.ManualResetEvent done = new System.Threading.ManualResetEvent(false);

@@ -100,9 +100,9 @@ namespace dratania.Models
 
         }
         /// <summary>
-        /// Returns JPEG bytes either downscaled to fit maxLength at quality 100, or kept at full
-        /// size with quality lowered to targetquality/fullquality. Example: fullquality 200,
-        /// targetquality 150 gives q 75; a ratio above 1 is capped at 100.
+        /// Returns JPEG bytes downscaled to fit maxLength, at quality 100 when that alone meets
+        /// the target, else with quality lowered to targetquality over the scaled size. Example:
+        /// fullquality 200, scale 1, targetquality 150 gives q 75; a ratio above 1 is capped at 100.
         /// </summary>
         public static byte[] BitmapImageToBytes_WidthHeight(BitmapImage image, long fullquality, int targetquality,double maxLength)
         {
@@ -119,9 +119,9 @@ namespace dratania.Models
                     {
                         // fullquality of zero makes this division infinite or NaN, so q would not
                         // be a meaningful percentage.
-                        double qu = Convert.ToDouble(targetquality) / Convert.ToDouble(fullquality);
-                        int w = (int)width;
-                        int h = (int)height;
+                        double qu = Convert.ToDouble(targetquality) / (Convert.ToDouble(fullquality) * scale);
+                        int w = (int)(width * scale);
+                        int h = (int)(height * scale);
                         int q = (int)(qu * 100);
                         if (q > 100)
                         {
@@ -153,8 +153,8 @@ namespace dratania.Models
         /// <summary>
         /// scale is the factor that fits the longer side into maxLength, or 1 when both sides
         /// already fit. Example: 2000x1000 with maxLength 800 gives scale 0.4. Returns whether
-        /// fullquality*scale still exceeds targetquality; with scale 1 that is just fullquality
-        /// &gt; targetquality.
+        /// fullquality*scale meets targetquality; with scale 1 that is just fullquality
+        /// &lt;= targetquality.
         /// </summary>
         private static bool ScaleBySize(double fullwidth, double fullheight, double maxLength, long fullquality, int targetquality, out double scale)
         {
@@ -173,7 +173,7 @@ namespace dratania.Models
                     scale = scaleHeight;
                 }
             }
-            return fullquality * scale > targetquality;
+            return fullquality * scale <= targetquality;
         }
 
         /// <summary>

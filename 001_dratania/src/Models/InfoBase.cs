@@ -12,9 +12,9 @@ namespace dratania.Models
         #region 属性绑定通知
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
-        /// Private, so derived classes cannot raise the event through this method.
+        /// Derived models raise the event through this method.
         /// </summary>
-        private void NotifyPropertyChanged(String propertyName){
+        protected void NotifyPropertyChanged(String propertyName){
             if (null != PropertyChanged) {
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }

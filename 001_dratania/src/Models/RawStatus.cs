@@ -273,12 +273,12 @@ namespace dratania.Models
         private void DownloadImageCompleted(HttpWorkerResponse response)
         {
             // A None state is treated as the image already being on disk, so it is read from the
-            // cache by the thumbnail name.
+            // cache by the downloaded picture's name.
             if (DownloadImageAPI.Error.StateCode == APIError.StateAPI.None)
             {
                 Deployment.Current.Dispatcher.BeginInvoke(delegate()
                 {
-                    string imageName = createImageName(this.thumbnail_pic);
+                    string imageName = createImageName(DownloadImageAPI.Url);
                     this.ThumbnailPicUI = FileHelper.ReadImage(_cachePath, imageName);
                     if (this.ThumbnailPicUI != null)
                     {
@@ -292,7 +292,7 @@ namespace dratania.Models
                 // there; if decoding fails the default picture is shown.
                 Deployment.Current.Dispatcher.BeginInvoke(delegate()
                 {
-                    FileHelper.SaveImage(_cachePath, createImageName(this.thumbnail_pic), response.RawBytes);
+                    FileHelper.SaveImage(_cachePath, createImageName(DownloadImageAPI.Url), response.RawBytes);
                     this.ThumbnailPicUI = ImageCache.BytesToBitmapImage(response.RawBytes, response.UrlSource);
                     if (this.ThumbnailPicUI != null)
                     {
@@ -544,7 +544,7 @@ namespace dratania.Models
             // The API date looks like "Tue May 31 17:46:55 +0800 2011"; ParseExact throws on any
             // other shape, which aborts the calling constructor.
             DateTime parseTime = DateTime.ParseExact(date, format, provider);
-            if (now.DayOfYear == parseTime.DayOfYear && now.Hour == parseTime.Hour && now.Minute - parseTime.Minute < 30)
+            if (now.Date == parseTime.Date && now.Hour == parseTime.Hour && now.Minute - parseTime.Minute < 30)
             {
                 // A zero or negative minute difference, such as from clock skew, is shown as one
                 // minute ago.
@@ -558,7 +558,7 @@ namespace dratania.Models
                 }
 
             }
-            else if (now.DayOfYear == parseTime.DayOfYear)
+            else if (now.Date == parseTime.Date)
             {
                 result = "今天" + parseTime.Hour.ToString() + ":" + string.Format("{0:D2}", parseTime.Minute);
             }
@@ -584,7 +584,8 @@ namespace dratania.Models
             string value = data;
             int start = value.IndexOf('>') + 1;
             int end = value.LastIndexOf('<');
-            value = value.Substring(start, end - start);
+            if (end >= start)
+                value = value.Substring(start, end - start);
             this.FromUI = "来自 " + value;
             return value;
         }

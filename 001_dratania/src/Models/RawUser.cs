@@ -231,7 +231,7 @@ namespace dratania.Models
         /// </summary>
         void DownloadImageCompleted(HttpWorkerResponse response)
         {
-            // A state of None makes this read the image back from the cache. Any other state
+            // A state of None makes this read the image back from the cache. A completed download
             // stores response.RawBytes and then shows them.
             if (DownloadImageAPI.Error.StateCode == APIError.StateAPI.None)
             {
@@ -241,7 +241,7 @@ namespace dratania.Models
                             ProfileImageUI = FileHelper.ReadImage("\\Cache\\UserPic",createImageName(profile_image_url));
                         }));
             }
-            else
+            else if (DownloadImageAPI.Error.StateCode == APIError.StateAPI.Completed)
             {
                 Deployment.Current.Dispatcher.BeginInvoke(
                     new Action(() =>
@@ -429,8 +429,8 @@ namespace dratania.Models
         }
         public static string createImageName(string raw)
         {
-            string imgFileName = raw.ToString().Replace("http://", "");
-            imgFileName = imgFileName.Replace("/", "");
+            string imgFileName = (raw ?? string.Empty).Replace("http://", "");
+            imgFileName = imgFileName.Replace("/", "").Replace(":", "").Replace("?", "");
             return imgFileName;
         }
         #region NotifyPropertyChanged

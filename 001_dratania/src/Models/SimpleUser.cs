@@ -242,11 +242,11 @@ namespace dratania.Models
                 // since load_localPic checked.
                 if (!store.DirectoryExists("\\Cache\\UserPic"))
                 {
-                    ProfileImageUI = null;
+                    Deployment.Current.Dispatcher.BeginInvoke(() => ProfileImageUI = null);
                 }
                 else if (!store.FileExists(fullpath))
                 {
-                    ProfileImageUI = null;
+                    Deployment.Current.Dispatcher.BeginInvoke(() => ProfileImageUI = null);
                 }
                 else
                 {
@@ -275,7 +275,7 @@ namespace dratania.Models
             catch (Exception ex)
             {
                 var msg = ex.Message;
-                ProfileImageUI = App.MyTheme.UserImageDefault;
+                Deployment.Current.Dispatcher.BeginInvoke(() => ProfileImageUI = App.MyTheme.UserImageDefault);
             }
         }
         #region NotifyPropertyChanged

@@ -51,7 +51,7 @@ namespace dratania.Pages
                     {
                         if (str == "topic")
                         {
-                            base.NavigationService.Navigate(new Uri("/Pages/SearchPage.xaml?Mode=2&Qkey=" + currentItem.name, UriKind.Relative));
+                            base.NavigationService.Navigate(new Uri("/Pages/SearchPage.xaml?Mode=2&Qkey=" + currentItem.name.UrlEncode(), UriKind.Relative));
                         }
                         else if (str == "web")
                         {

@@ -31,9 +31,11 @@ namespace dratania.Pages {
             Loaded += new RoutedEventHandler(ClipImage_Loaded);
         }
         /// <summary>
-        /// Opens the photo chooser each time the page loads; cancelling it leaves the image empty.
+        /// Opens the photo chooser when the page first loads, not again when it shows after the
+        /// chooser closes; cancelling it leaves the image empty.
         /// </summary>
         void ClipImage_Loaded(object sender, RoutedEventArgs e) {
+            Loaded -= ClipImage_Loaded;
             _photoTask = new PhotoChooserTask();
             _photoTask.ShowCamera = true;
             _photoTask.Completed +=

@@ -39,10 +39,14 @@ namespace dratania.Pages
                 this.NavigationService.RemoveBackEntry();
             }
             // The caller passes the conversation partner through the "user" state entry, and it is
-            // removed after use so a stale user is not picked up later.
-            SimpleUser user = PhoneApplicationService.Current.State["user"] as SimpleUser;
-            _vm.InitUserInfo(user, this._directList, this._tb, this._msePrompt, this.progressBar);
-            PhoneApplicationService.Current.State.Remove("user");
+            // removed after use so a stale user is not picked up later; coming back, the
+            // conversation already shown stays.
+            if (PhoneApplicationService.Current.State.ContainsKey("user"))
+            {
+                SimpleUser user = PhoneApplicationService.Current.State["user"] as SimpleUser;
+                _vm.InitUserInfo(user, this._directList, this._tb, this._msePrompt, this.progressBar);
+                PhoneApplicationService.Current.State.Remove("user");
+            }
         }
 
         private void _tb_TextChanged(object sender, TextChangedEventArgs e)

@@ -62,6 +62,7 @@ namespace dratania.Pages
                 this.pivot.Margin = new Thickness(0, 0, 0, 0);
             }
             _vm.InitState(mode, StatusList, UserList, progressBar);
+            _isBack = e.NavigationMode == NavigationMode.Back;
 
             // Only search and topic modes run a query on arrival; mention mode waits for the user
             // to type.

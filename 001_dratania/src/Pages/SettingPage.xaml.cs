@@ -147,7 +147,8 @@ namespace dratania.Pages
         }
 
         /// <summary>
-        /// Runs after both folders are deleted, and it also runs if the delete threw.
+        /// Runs after both folders are deleted, and it also runs if the delete threw; then the
+        /// error is shown instead.
         /// </summary>
         public void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -155,7 +156,7 @@ namespace dratania.Pages
             {
                 progressBar.Visibility = Visibility.Collapsed;
                 clearButton.IsEnabled = true;
-                timelineMSG.MessageContent = "清理完毕!";
+                timelineMSG.MessageContent = e.Error == null ? "清理完毕!" : e.Error.Message;
                 timelineMSG.isShowed = true;
             });
         }

@@ -131,7 +131,7 @@ namespace dratania.Pages
             {
                 WebBrowserTask task = new Microsoft.Phone.Tasks.WebBrowserTask()
                 {
-                    Uri = new Uri(url, UriKind.Absolute)
+                    Uri = new Uri(url.Contains("://") ? url : "http://" + url, UriKind.Absolute)
                 };
                 task.Show();
             }

@@ -143,6 +143,8 @@ namespace dratania.Pages
                     };break;
                 case string t when t == LanguageResource.refresh_title:
                     {
+                        // Refresh stays on this page, so the status pushed above is taken off again.
+                        App.ViewModel.StackRawStatus.Pop();
                         _vm.RefreshCommentRepostCount();
                     } ;break;
             }
@@ -480,6 +482,12 @@ namespace dratania.Pages
                 {
                     //初始化按钮为unfav
                     (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri(@"\Theme\" + App.MyTheme.Name + @"\detail_button_fav.png", UriKind.RelativeOrAbsolute);
+                    (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).Text = LanguageResource.cancel_favorite_title;
+                }
+                else
+                {
+                    (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IconUri = new Uri(@"\Theme\" + App.MyTheme.Name + @"\detail_button_unfav.png", UriKind.RelativeOrAbsolute);
+                    (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).Text = LanguageResource.favorites_title;
                 }
                 if (_vm.StatusDetail.retweeted_status != null)
                 {

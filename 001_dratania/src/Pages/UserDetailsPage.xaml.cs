@@ -128,11 +128,13 @@ namespace dratania.Pages
         {
             RawUser user = (sender as StackPanel).DataContext as RawUser;
 
-            // The tapped user is pushed only when not already on top, so repeated taps do not
-            // stack duplicates. Then the same page re-initialises for that user and returns to the
-            // first pivot item.
+            // The tapped user replaces the one on top, unless it is already there, so Back pops
+            // this page's one user. Then the same page re-initialises for that user and returns to
+            // the first pivot item.
             if (App.ViewModel.StackRawUser.Count == 0 || App.ViewModel.StackRawUser.Peek().id != user.id)
             {
+                if (App.ViewModel.StackRawUser.Count > 0)
+                    App.ViewModel.StackRawUser.Pop();
                 App.ViewModel.StackRawUser.Push(user);
             }
             _vm.Reset();
@@ -185,7 +187,7 @@ namespace dratania.Pages
             {
                 WebBrowserTask task = new Microsoft.Phone.Tasks.WebBrowserTask()
                 {
-                    Uri = new Uri(url, UriKind.Absolute)
+                    Uri = new Uri(url.Contains("://") ? url : "http://" + url, UriKind.Absolute)
                 };
                 task.Show();
             }

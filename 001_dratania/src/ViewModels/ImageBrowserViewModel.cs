@@ -93,6 +93,11 @@ namespace dratania.ViewModels
                 _downloadImage.ImageOpened -= new EventHandler<RoutedEventArgs>(OnViewImageDownLoad);
                 _downloadImage.DownloadProgress -= new EventHandler<DownloadProgressEventArgs>(DownloadImage_DownloadProgress);
             }
+            if (_downloadGif != null)
+            {
+                _downloadGif.DownloadProgress -= new System.Net.DownloadProgressChangedEventHandler(DownloadGif_DownloadProgress);
+                _downloadGif.DownloadCompleted -= new OpenReadCompletedEventHandler(OnGifDownLoad);
+            }
             _imageByte = null;
         }
 

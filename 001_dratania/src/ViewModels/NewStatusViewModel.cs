@@ -300,8 +300,8 @@ namespace dratania.ViewModels
         }
         void geoWatcher_PositionChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)
         {
-            _longitude_Location = e.Position.Location.Longitude.ToString();
-            _latitude_Location = e.Position.Location.Latitude.ToString();
+            _longitude_Location = e.Position.Location.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            _latitude_Location = e.Position.Location.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
             _getLocation = new LocationServiceByJiePang(null, new Action<Models.NetWorker.HttpWorkerResponse>(OnGetLocationCompleted), "http://api.jiepang.com/v1/locations/search", _longitude_Location, _latitude_Location);
             _getLocation.Working_default();
             // Stops after the first fix, so nearby places are searched once per LocationService
@@ -325,10 +325,10 @@ namespace dratania.ViewModels
                 }
                 ChoosedPic = true;
             }
-            else
+            else if (!ChoosedPic)
             {
-                // Cancelling the chooser also forgets any picture chosen before, even though the
-                // button still shows it.
+                // Cancelling the chooser keeps a picture chosen before, which the button still
+                // shows.
                 ChoosedPic = false;
                 _fullQuality = 0;
             }

@@ -144,6 +144,8 @@ namespace dratania.ViewModels
                             {
                                 this.Users.Clear();
                                 this.Statuses.Statuses.Clear();
+                                // Both lists are emptied, so both searches are sent again from page 1.
+                                _searchUsers.Key = _searchStatus.Key = string.Empty;
                             }
                             if (pivotIndex == 1)
                             {

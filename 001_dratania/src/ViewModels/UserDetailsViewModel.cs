@@ -147,8 +147,9 @@ namespace dratania.ViewModels
         }
 
         /// <summary>
-        /// Empties the lists and sets them to null, then cancels the three list requests. The null
-        /// lists make any callback that is still in flight skip adding its data.
+        /// Empties the lists and sets them to null, then cancels the three list requests (not yet
+        /// built while a user opened by name is still being looked up). The null lists make any
+        /// callback that is still in flight skip adding its data.
         /// </summary>
         public void Dispose()
         {
@@ -158,9 +159,9 @@ namespace dratania.ViewModels
             Followers = null;
             Friends = null;
             Statuses = null;
-            _getStatuses.CancelWork();
-            _getFollowers.CancelWork();
-            _getFriends.CancelWork();
+            _getStatuses?.CancelWork();
+            _getFollowers?.CancelWork();
+            _getFriends?.CancelWork();
             GC.Collect();
         }
 
@@ -172,9 +173,9 @@ namespace dratania.ViewModels
             Statuses.Clear();
             Followers.Clear();
             Friends.Clear();
-            _getStatuses.CancelWork();
-            _getFollowers.CancelWork();
-            _getFriends.CancelWork();
+            _getStatuses?.CancelWork();
+            _getFollowers?.CancelWork();
+            _getFriends?.CancelWork();
             GC.Collect();
         }
 

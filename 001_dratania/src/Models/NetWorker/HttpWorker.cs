@@ -192,18 +192,18 @@ namespace dratania.Models.NetWorker
         // configure webrequest
         private void PreparePostBody(HttpWebRequest webRequest, HttpWorkerRequest workrequest)
         {
-            // These checks run in order and the last match wins: with files plus parameters the
-            // type becomes url-encoded, and parameters also replace RequestBody.
+            // Files make a multipart body that carries the parameters too; otherwise parameters
+            // replace RequestBody, url-encoded.
             if (workrequest.HasFiles)
             {
                 webRequest.ContentType = GetMultipartFormContentType();
             }
-            if (workrequest.HasParameters)
+            else if (workrequest.HasParameters)
             {
                 webRequest.ContentType = "application/x-www-form-urlencoded";
                 workrequest.RequestBody = EncodeParameters(workrequest.Parameters);
             }
-            if (workrequest.HasBody)
+            else if (workrequest.HasBody)
             {
                 webRequest.ContentType = "application/x-www-form-urlencoded";
             }
@@ -242,6 +242,16 @@ namespace dratania.Models.NetWorker
                 webRequest.BeginGetRequestStream(result =>
                 {
                     RequestStreamCallback(result, workrequest, callback);
+                }, webRequest);
+
+                StartTimer();
+            }
+            else
+            {
+                // Nothing to write: the request goes out as it is.
+                webRequest.BeginGetResponse(responseResult =>
+                {
+                    ResponseCallback(responseResult, callback);
                 }, webRequest);
 
                 StartTimer();
@@ -286,6 +296,8 @@ namespace dratania.Models.NetWorker
                     ExecuteCallback(response, callback);
                     return;
                 }
+                ExecuteCallback(new HttpWorkerResponse { ErrorException = requestLostEx, ErrorMessage = requestLostEx.Message, ResponseStatus = ResponseStatus.Error }, callback);
+                return;
             }
             catch (Exception ex)
             {
@@ -325,7 +337,7 @@ namespace dratania.Models.NetWorker
             {
                 stream.Write(buffer,
                     offset,
-                    ((offset + 1024) < (buffer.Length - 1)) ? 1024 : (buffer.Length - offset)
+                    ((offset + 1024) < buffer.Length) ? 1024 : (buffer.Length - offset)
                     );
             }
             // The stream is also disposed by the caller's using block; closing it here first is
@@ -454,6 +466,10 @@ namespace dratania.Models.NetWorker
                     ExecuteCallback(workerResponse, callback);
                     return;
                 }
+                workerResponse.ResponseStatus = ResponseStatus.Error;
+                workerResponse.ErrorException = webEx;
+                workerResponse.ErrorMessage = webEx.Message;
+                ExecuteCallback(workerResponse, callback);
             }
             catch (Exception ex)
             {
@@ -640,7 +656,7 @@ namespace dratania.Models.NetWorker
             get
             {
                 if (_timer != null)
-                    return _timer.Interval.Seconds;
+                    return (int)_timer.Interval.TotalSeconds;
                 else
                     return 0;
             }
@@ -648,8 +664,14 @@ namespace dratania.Models.NetWorker
             {
                 try
                 {
-                    // Each set makes a new timer and does not stop or unhook the old one, which
-                    // can still fire if it is already running.
+                    // Each set makes a new timer; the old one is unhooked first, so it cannot fire any
+                    // more, and stopped on the UI thread like in StopTimer.
+                    if (_timer != null)
+                    {
+                        DispatcherTimer old = _timer;
+                        old.Tick -= TimeoutCallback;
+                        Deployment.Current.Dispatcher.BeginInvoke(() => old.Stop());
+                    }
                     _timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, value) };
                     _timer.Tick += TimeoutCallback;
                 }
