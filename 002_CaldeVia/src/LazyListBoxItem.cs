@@ -120,7 +120,7 @@ namespace CaldeVia
                 }
 
                 // Falls back to the plain item template when no cached template was applied.
-                if (!labelModeApplied && Owner.Template != null)
+                if (!labelModeApplied && Owner.ItemTemplate != null)
                 {
                     ContentTemplate = Owner.ItemTemplate;
                 }

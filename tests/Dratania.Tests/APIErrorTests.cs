@@ -25,6 +25,12 @@ namespace Dratania.Tests
             Assert.Equal(APIError.StateAPI.Error, state.GetStateCode(reply));
             Assert.Equal("expired_token", state.error);
             Assert.Equal(APIError.StateAPI.Completed, state.GetStateCode(data));
+
+            // The JToken overload reads the same: a plain-string "error" is an error, no "error" is
+            // Completed, and so is an array.
+            Assert.Equal(APIError.StateAPI.Error, state.GetStateCode((JToken)reply));
+            Assert.Equal(APIError.StateAPI.Completed, state.GetStateCode((JToken)data));
+            Assert.Equal(APIError.StateAPI.Completed, state.GetStateCode((JToken)new JArray()));
         }
     }
 }

@@ -130,6 +130,28 @@ namespace Dratania.Tests
 
             _phone.Do("pull TimeLineList top");
             Assert.Contains("拉过头才有", Newest());
+
+            list.TopText = null;                  // no prompt text: its block is hidden
+            Assert.Equal(Visibility.Collapsed, Tree(list).OfType<TextBlock>().First(t => t.Name == "refreshTop").Visibility);
+        }
+
+        // ---- values bound in markup act as set from code: InfoBoard shows with its text, the verified badge follows its type
+
+        [Fact]
+        public void BoundInfoTextShowsTheBoardAndBoundVerifiedTypeTheBadge()
+        {
+            var root = (FrameworkElement)XamlReader.Load(@"<StackPanel xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation""
+                xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"" xmlns:c=""clr-namespace:CaldeVia;assembly=CaldeVia"">
+                <c:InfoBoard x:Name=""board"" InfoText=""{Binding Info}""/>
+                <c:StatusDetailListBox x:Name=""detail"" VerifiedType=""{Binding Verified}""/>
+            </StackPanel>");
+            root.DataContext = new { Info = "3条新微博", Verified = 220 };
+            Assert.Equal(Visibility.Visible, ((InfoBoard)root.FindName("board")).Visibility);
+            var detail = (StatusDetailListBox)root.FindName("detail");
+            Assert.Equal((Visibility.Visible, "☆"), (detail.VipVisibility, detail.VerifiedText));
+            root.DataContext = new { Info = "", Verified = -1 };
+            Assert.Equal(Visibility.Collapsed, ((InfoBoard)root.FindName("board")).Visibility);
+            Assert.Equal(Visibility.Collapsed, detail.VipVisibility);
         }
 
         // ---- ToastPrompt: isShowed goes through Normal to Display (shown), reads false again; Normal hides it

@@ -135,7 +135,7 @@ namespace Dratania.Tests
             _phone.Do("back");
             _phone.Do("select Channels 7");   // 晴天 (topic): the topic search
             string topic = _phone.Do("show");
-            Assert.StartsWith("page: SearchPage /Pages/SearchPage.xaml?Mode=2&Qkey=晴天", topic);
+            Assert.StartsWith("page: SearchPage /Pages/SearchPage.xaml?Mode=2&Qkey=" + Uri.EscapeDataString("晴天"), topic);
             Assert.Contains("StatusList list (2 items)", topic);
             _phone.Do("back");
             Assert.Contains("task: WebBrowser Uri=http://blog.example/", _phone.Do("select Channels 4"));   // 官方博客 (web)

@@ -91,6 +91,9 @@ namespace Dratania.Tests
             _phone.Do("tap 删除");
             Assert.Contains("task: PhotoChooser", _phone.Do("tap takePic"));
             _phone.Do("photo " + big);
+            _phone.Do("tap takePic");
+            _phone.Do("tap 重新选择");
+            _phone.Do("photo");                    // cancelled: the chosen photo stays
             _phone.Do("type tbContent 看图");
             _phone.Do("tap 发送");
 
@@ -108,7 +111,10 @@ namespace Dratania.Tests
         {
             _phone.Do("tap 写微博");
             _phone.Do("tap 位置");
-            _phone.Do("position 31.2410 121.4890");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // a decimal comma
+            try { _phone.Do("position 31.2410 121.4890"); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             string list = _phone.Do("show");
             Assert.Contains("_locationList list", list);
             Assert.Contains("[0] 外滩", list);
@@ -226,13 +232,13 @@ namespace Dratania.Tests
             Assert.False(FileHelper.HasValueSetting("MyDraft" + uid));
         }
 
-        /// <summary>A large photo is scaled to the quality's long side at full JPEG quality; a photo whose
-        /// file is small enough keeps its size.</summary>
+        /// <summary>A photo larger than the quality's long side is scaled to it, whether its file is large or
+        /// small; a photo within it keeps its size.</summary>
         [Fact]
-        public void UploadBytesAreScaledToTheLongSideOnlyWhenTheFileIsLarge()
+        public void UploadBytesAreScaledToTheLongSideWhateverTheFileSize()
         {
-            string big = Photo(2000, 1500), small = Photo(800, 600, noise: false);
-            foreach (var (path, w, h) in new[] { (big, 640, 480), (small, 800, 600) })
+            string big = Photo(2000, 1500), plain = Photo(1600, 1200, noise: false), small = Photo(600, 450, noise: false);
+            foreach (var (path, w, h) in new[] { (big, 640, 480), (plain, 640, 480), (small, 600, 450) })
             {
                 var image = new System.Windows.Media.Imaging.BitmapImage();
                 byte[] file = File.ReadAllBytes(path);

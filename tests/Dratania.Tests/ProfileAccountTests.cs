@@ -41,6 +41,7 @@ namespace Dratania.Tests
         public void ProfileFromAStatusShowsListsPagesFollowersAndFollowsAndUnfollows()
         {
             AddFans("bob", 13);
+            lock (_server.Store) Seed("dave").Url = "dave.example";
             SignIn("alice");
             _phone.Do("tap Bob");                      // the author of the first status
             string screen = _phone.Do("show");
@@ -74,6 +75,7 @@ namespace Dratania.Tests
             screen = _phone.Do("show");
             Assert.Contains("*资料", screen);
             Assert.Contains("text \"男 四川 成都\"", screen);
+            Assert.Contains("task: WebBrowser Uri=http://dave.example", _phone.Do("tap dave.example"));   // a blog address without http://
         }
 
         // ---- job 33: my following, followers, favourites and statuses; open one, unfavourite, delete ------------
@@ -121,12 +123,14 @@ namespace Dratania.Tests
         [Fact]
         public void MyProfileChangesTheAvatarAndEditsNameAndDescription()
         {
+            lock (_server.Store) Seed("carol").Url = "carol.example";
             SignIn("carol");
             _phone.Do("select _pivot 2");
             _phone.Do("tap 我的资料");
             string screen = _phone.Do("show");
             Assert.Contains("_userName text \"Carol\"", screen);
             Assert.Contains("describe text \"简介: 美食爱好者\"", screen);
+            Assert.Contains("task: WebBrowser Uri=http://carol.example", _phone.Do("tap blogUrl"));
 
             Assert.Contains("task: PhotoChooser", _phone.Do("tap 更换头像"));
             // a 900x300 photo, red, green and blue thirds; the 300x300 frame sits over the middle one until the photo moves
@@ -213,6 +217,18 @@ namespace Dratania.Tests
             var saved = new Accounts();
             Assert.Equal(1, saved.Count);
             Assert.Equal("alice", Account.Decode(saved.CurrentUser.Name));
+
+            lock (_server.Store) Seed("alice").Password = "alice456";         // signing in again keeps the new password
+            _phone.Do("select _pivot 3");
+            _phone.Do("tap 账号");
+            _phone.Do("tap 添加账号");
+            _phone.Do("type tbName alice");
+            _phone.Do("type tbPassWord alice456");
+            _phone.Do("tap 登录");
+            IsolatedStorageSettings.ResetForRestart();
+            saved = new Accounts();
+            Assert.Equal(1, saved.Count);
+            Assert.Equal("alice456", Account.Decode(saved.CurrentUser.PassWord));
         }
 
         // ---- the rules these rest on ------------------------------------------------------------------------------

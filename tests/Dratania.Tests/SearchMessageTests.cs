@@ -46,6 +46,14 @@ namespace Dratania.Tests
             Assert.Equal("写代码 第20天", App.ViewModel.StackRawStatus.Peek().text);
 
             _phone.Do("back");
+            // a key with '&' is sent whole, and searching it again shows it again
+            As("bob", "/2/statuses/update.json", "status=" + Uri.EscapeDataString("咖啡&茶"));
+            As("bob", "/2/statuses/update.json", "status=" + Uri.EscapeDataString("咖啡加糖"));
+            _phone.Do("type tbSearch 咖啡&茶");
+            _phone.Do("key tbSearch Enter");
+            Assert.Contains("StatusList list (1 items)", _phone.Do("show"));
+            _phone.Do("key tbSearch Enter");
+            Assert.Contains("StatusList list (1 items)", _phone.Do("show"));
             _phone.Do("select pivot 1");
             _phone.Do("type tbSearch 程序");
             _phone.Do("key tbSearch Enter");
@@ -66,7 +74,7 @@ namespace Dratania.Tests
             _phone.Do("tap 频道");
             _phone.Do("select Channels 0");
             string screen = _phone.Do("show");
-            Assert.StartsWith("page: SearchPage /Pages/SearchPage.xaml?Mode=2&Qkey=热门话题", screen);
+            Assert.StartsWith("page: SearchPage /Pages/SearchPage.xaml?Mode=2&Qkey=" + Uri.EscapeDataString("热门话题"), screen);
             Assert.DoesNotContain("tbSearch", screen);
             Assert.Contains("pivot pivot: *热门话题\n", screen.Replace("\r", ""));
             Assert.Contains("StatusList list (1 items)", screen);

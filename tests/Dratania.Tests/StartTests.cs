@@ -54,6 +54,10 @@ namespace Dratania.Tests
             Assert.StartsWith("page: LoginPage", screen);
             Assert.DoesNotContain("(disabled)", screen);
             Assert.Null(App.Accounts.CurrentUser);
+
+            _server.Dispose();                                   // no service: the failure is shown and the form works again
+            Assert.Contains("message: ", SignIn("alice", "alice123"));
+            Assert.DoesNotContain("(disabled)", _phone.Do("show"));
         }
 
         [Fact]

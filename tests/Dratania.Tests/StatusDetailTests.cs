@@ -80,6 +80,9 @@ namespace Dratania.Tests
             Assert.Contains("StatusTextRTB text \"拍了一张照片\"", shown);
             Assert.Contains("statusImage image " + S.BaseUrl + "/bmiddle/pic" + s.Id + ".jpg", shown);
             Assert.Contains("text \"转发:0 | 评论:1\"", shown);
+            int depth = App.ViewModel.StackRawStatus.Count;
+            Do("tap 刷新");                                                   // stays here: nothing left on the status stack
+            Assert.Equal(depth, App.ViewModel.StackRawStatus.Count);
             Do("tap statusImage");
             Assert.Equal("ImageBrowsePage", _phone.Page.GetType().Name);
         }
@@ -196,6 +199,7 @@ namespace Dratania.Tests
         public void FavouritesAndUnfavourites()
         {
             var s = Seed("bob", "周六见");
+            Post("dave", "转发一下", repostOf: s);
             SignIn("alice");
             Open("周六见");
             Do("tap 我的收藏");
@@ -204,6 +208,10 @@ namespace Dratania.Tests
             Do("tap 取消收藏");
             Assert.Contains("appbar button: 我的收藏", Do("show"));
             Assert.Empty(S.Favorites);
+            Do("tap 我的收藏");
+            Do("select displayPivot 2");
+            Do("select repostList 0");                                       // dave's repost is no favourite
+            Assert.Contains("appbar button: 我的收藏", Do("show"));
         }
 
         [Fact] // 21
@@ -220,13 +228,16 @@ namespace Dratania.Tests
         [Fact] // 22
         public void FollowsTheLinksInTheText()
         {
-            Post("bob", "@Alice 看 #晴天# http://bob.example/a");
+            Post("bob", "@Alice @路人甲 看 #晴天# http://bob.example/a");
             SignIn("alice");
             Open("http://bob.example/a");
             Do("tap @Alice");
             Assert.Equal("UserDetailsPage", _phone.Page.GetType().Name);
             Assert.Equal("Alice", App.ViewModel.StackRawUser.Peek().screen_name ?? App.ViewModel.StackRawUser.Peek().name);
             Do("back");
+            Do("tap @路人甲");                                                  // no such user: the lookup fails, back still works
+            Do("back");
+            Assert.Equal("StatusDetaiPage", _phone.Page.GetType().Name);
             Do("tap #晴天#");
             Assert.Contains("/Pages/SearchPage.xaml?Mode=2&Qkey=晴天", Do("show"));
             Do("back");
@@ -238,9 +249,10 @@ namespace Dratania.Tests
         [Fact]
         public void SplitsTheTextIntoNamesTopicsLinksAndEmoticons()
         {
-            Post("bob", "hi @Carol_1 #话题 一# [哈哈] [不存在] http://a.example/x 完");
+            Post("bob", "hi @Carol_1 #话题 @Bob 和 @Dave 一# [哈哈] [不存在] http://a.example/x 完").Source = "手机";
             SignIn("alice");
             Open("[哈哈]");
+            Assert.Equal("手机", Detail.StatusSource);   // a source with no link tag is shown as it is
             var parts = Detail.StatusText_par.Inlines.Select(i => i switch
             {
                 Hyperlink h => "<" + ((Run)h.Inlines[0]).Text + ">",
@@ -248,7 +260,7 @@ namespace Dratania.Tests
                 Run r => r.Text,
                 _ => "?",
             });
-            Assert.Equal("hi |<@Carol_1>| |<#话题 一#>| |{/CaldeVia;component/Emotion/哈哈.png}| |<[不存在]>| |<http://a.example/x>| 完", string.Join("|", parts));
+            Assert.Equal("hi |<@Carol_1>| |<#话题 @Bob 和 @Dave 一#>| |{/CaldeVia;component/Emotion/哈哈.png}| |<[不存在]>| |<http://a.example/x>| 完", string.Join("|", parts));
         }
 
         [Fact]

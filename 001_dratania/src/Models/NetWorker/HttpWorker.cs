@@ -504,10 +504,13 @@ namespace dratania.Models.NetWorker
                 {
                     webresponse = webEx.Response as HttpWebResponse;
                 }
+                else
+                {
+                    // No HTTP response (no connection): ResponseCallback reports the error.
+                    throw;
+                }
             }
 
-            // If the failure had no HTTP response, webresponse stays null and the null reaches the
-            // callback.
             callback.Invoke(webresponse);
             webresponse.Close();
         }
