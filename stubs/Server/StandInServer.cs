@@ -24,7 +24,7 @@ namespace Server
         public string this[string key] { get { return Args.TryGetValue(key, out var v) ? v : null; } }
         public long Long(string key) { return long.TryParse(this[key], out var v) ? v : 0; }
         public int Int(string key, int otherwise) { return int.TryParse(this[key], out var v) && v > 0 ? v : otherwise; }
-        public double Double(string key) { return double.Parse((this[key] ?? "0").Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture); }
+        public double Double(string key) { return double.Parse(this[key] ?? "0", System.Globalization.CultureInfo.InvariantCulture); }
 
         internal void AddPairs(string text)
         {

@@ -133,6 +133,10 @@ namespace Dratania.Tests
             _phone.Do("select Channels 5");   // 热门转发 (repost)
             Assert.Contains("StatusList list (1 items)\n    [0] Bob | @Bob:今天写了一整天代码。", _phone.Do("show").Replace("\r", ""));
             _phone.Do("back");
+            lock (_server.Store) _server.Store.ExpireToken("alice");   // its expired-token reply is seen, and the token renewed
+            _phone.Do("select Channels 5");
+            lock (_server.Store) Assert.Equal("alice", _server.Store.Authenticate(Account.Decode(App.Accounts.CurrentUser.Token))?.Name);
+            _phone.Do("back");
             _phone.Do("select Channels 7");   // 晴天 (topic): the topic search
             string topic = _phone.Do("show");
             Assert.StartsWith("page: SearchPage /Pages/SearchPage.xaml?Mode=2&Qkey=" + Uri.EscapeDataString("晴天"), topic);

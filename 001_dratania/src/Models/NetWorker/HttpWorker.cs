@@ -667,13 +667,12 @@ namespace dratania.Models.NetWorker
             {
                 try
                 {
-                    // Each set makes a new timer; the old one is unhooked first, so it cannot fire any
-                    // more, and stopped on the UI thread like in StopTimer.
+                    // Each set makes a new timer; the old one is stopped and unhooked first (as
+                    // StartTimer starts it, on the calling thread), so it cannot fire any more.
                     if (_timer != null)
                     {
-                        DispatcherTimer old = _timer;
-                        old.Tick -= TimeoutCallback;
-                        Deployment.Current.Dispatcher.BeginInvoke(() => old.Stop());
+                        _timer.Stop();
+                        _timer.Tick -= TimeoutCallback;
                     }
                     _timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, value) };
                     _timer.Tick += TimeoutCallback;
