@@ -72,8 +72,7 @@ namespace CaldeVia
                 if (lazyItem != null)
                 {
                     // If the item is Cached, set it to Reloading here
-                    var lazyItemCurrentState = lazyItem.CurrentState;
-                    switch (lazyItemCurrentState)
+                    switch (lazyItem.CurrentState)
                     {
                         case LazyDataLoadState.Cached:
                             lazyItem.GoToState(LazyDataLoadState.Reloading);
@@ -105,7 +104,7 @@ namespace CaldeVia
             }
             else
             {
-                bool labelModeApplied = false;
+                bool cachedTemplateApplied = false;
                 // Only fully loaded items drop to Cached; items still Loading or Reloading keep
                 // their state and are left to Pause.
                 if (lazyItem != null && lazyItem.CurrentState == LazyDataLoadState.Loaded)
@@ -115,12 +114,12 @@ namespace CaldeVia
                     if (Owner.CachedItemTemplate != null)
                     {
                         ContentTemplate = Owner.CachedItemTemplate;
-                        labelModeApplied = true;
+                        cachedTemplateApplied = true;
                     }
                 }
 
                 // Falls back to the plain item template when no cached template was applied.
-                if (!labelModeApplied && Owner.ItemTemplate != null)
+                if (!cachedTemplateApplied && Owner.ItemTemplate != null)
                 {
                     ContentTemplate = Owner.ItemTemplate;
                 }

@@ -141,8 +141,8 @@ namespace CaldeVia
             // Expects the manipulation container to be an Image whose parent's visual parent is a
             // Grid.
             Image referImage = e.ManipulationContainer as Image;
-            Grid referenModelObject = VisualTreeHelper.GetParent((referImage as FrameworkElement).Parent) as Grid;
-            GeneralTransform objGeneralTransform = referImage.TransformToVisual((referenModelObject as FrameworkElement).Parent as UIElement);
+            Grid referGrid = VisualTreeHelper.GetParent(referImage.Parent) as Grid;
+            GeneralTransform objGeneralTransform = referImage.TransformToVisual(referGrid.Parent as UIElement);
             // Point (0,0) is the image's top-left corner, mapped into the coordinates of the
             // Grid's parent.
             Point objPoint = objGeneralTransform.Transform(new Point(0, 0));
