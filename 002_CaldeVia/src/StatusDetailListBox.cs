@@ -82,19 +82,19 @@ namespace CaldeVia
             this.StatusText_par = this.GetTemplateChild("ParStatusText") as Paragraph;
             this.RetweetText_rtb = this.GetTemplateChild("RetweetTextRTB") as RichTextBox;
             this.RetweetText_par = this.GetTemplateChild("ParRetweetText") as Paragraph;
-            Image UserProfileImage = this.GetTemplateChild("profileImage") as Image;
+            Image profileImage = this.GetTemplateChild("profileImage") as Image;
             // The template must contain Image parts named profileImage, statusImage and
             // retweetImage. Otherwise the Tap subscriptions dereference null.
-            UserProfileImage.Tap+=new EventHandler<GestureEventArgs>(UserProfileImage_Tap);
-            Image ContentImage = this.GetTemplateChild("statusImage") as Image;
-            ContentImage.Tap+=new EventHandler<GestureEventArgs>(ContentImage_Tap);
-            Image RetweetImage = this.GetTemplateChild("retweetImage") as Image;
+            profileImage.Tap+=new EventHandler<GestureEventArgs>(UserProfileImage_Tap);
+            Image statusImage = this.GetTemplateChild("statusImage") as Image;
+            statusImage.Tap+=new EventHandler<GestureEventArgs>(ContentImage_Tap);
+            Image retweetImage = this.GetTemplateChild("retweetImage") as Image;
             // The reposted image shares the content-image handler, so ContentImage_Click fires for
             // both.
-            RetweetImage.Tap+=new EventHandler<GestureEventArgs>(ContentImage_Tap);
+            retweetImage.Tap+=new EventHandler<GestureEventArgs>(ContentImage_Tap);
             // Subscribed on every template application. If the template is applied again, the
             // handler is attached again; _loaded_State still limits parsing to once per load.
-            this.Loaded += new RoutedEventHandler(HeadContainStatusListBox_Loaded);
+            this.Loaded += new RoutedEventHandler(StatusDetailListBox_Loaded);
         }
 
         /// <summary>
@@ -108,19 +108,19 @@ namespace CaldeVia
             if (_loaded_State)
             {
                 StatusText_par.Inlines.Clear(); RetweetText_par.Inlines.Clear();
-                _loaded_State = false; HeadContainStatusListBox_Loaded(this, null);
+                _loaded_State = false; StatusDetailListBox_Loaded(this, null);
             }
         }
 
         private void parseText(string Rawtext, int start, Paragraph paragraph)
         {
             List<Match> dList = new List<Match>();
-            MatchCollection matchs1 = _rxAT.Matches(Rawtext);
-            MatchCollection matchs2 = _rxUrl.Matches(Rawtext);
-            MatchCollection matchs3 = _rxTopic.Matches(Rawtext);
-            MatchCollection matchs4 = _rxEmotion.Matches(Rawtext);
+            MatchCollection atMatches = _rxAT.Matches(Rawtext);
+            MatchCollection urlMatches = _rxUrl.Matches(Rawtext);
+            MatchCollection topicMatches = _rxTopic.Matches(Rawtext);
+            MatchCollection emotionMatches = _rxEmotion.Matches(Rawtext);
             #region 全部符合规则的元素放入一个List， 并排序
-            putInList(dList, matchs1, matchs2, matchs3, matchs4);
+            putInList(dList, atMatches, urlMatches, topicMatches, emotionMatches);
             dList.Sort(new MatchComparer());
             // Must run after the sort. It compares each match only with the one after it and drops
             // that next match when it starts inside the current one. For example, a "#...#" topic
@@ -198,32 +198,32 @@ namespace CaldeVia
         /// Appends all matches in group order: mentions, links, topics, emoticons. The order is
         /// fixed later by the sort.
         /// </summary>
-        private void putInList(List<Match> dList, MatchCollection matchs1, MatchCollection matchs2, MatchCollection matchs3, MatchCollection matchs4)
+        private void putInList(List<Match> dList, MatchCollection atMatches, MatchCollection urlMatches, MatchCollection topicMatches, MatchCollection emotionMatches)
         {
-            if (matchs1.Count > 0)
+            if (atMatches.Count > 0)
             {
-                foreach (Match m in matchs1)
+                foreach (Match m in atMatches)
                 {
                     dList.Add(m);
                 }
             }
-            if (matchs2.Count > 0)
+            if (urlMatches.Count > 0)
             {
-                foreach (Match m in matchs2)
+                foreach (Match m in urlMatches)
                 {
                     dList.Add(m);
                 }
             }
-            if (matchs3.Count > 0)
+            if (topicMatches.Count > 0)
             {
-                foreach (Match m in matchs3)
+                foreach (Match m in topicMatches)
                 {
                     dList.Add(m);
                 }
             }
-            if (matchs4.Count > 0)
+            if (emotionMatches.Count > 0)
             {
-                foreach (Match m in matchs4)
+                foreach (Match m in emotionMatches)
                 {
                     dList.Add(m);
                 }
@@ -268,10 +268,8 @@ namespace CaldeVia
             paragraph.Inlines.Add(run);
         }
 
-        private void addCommonText(string rawText, int intostart, int intolen, Paragraph paragraph)
+        private void addCommonText(string rawText, int start, int len, Paragraph paragraph)
         {
-            int start = intostart;
-            int len = intolen;
             string temp = rawText.Substring(start, len);
             Run run = new Run();
             run.Text = temp;
@@ -280,7 +278,7 @@ namespace CaldeVia
 
         private void addSpecialText(Match match, Paragraph paragraph)
         {
-            string matchStr = match.Value.ToString();
+            string matchStr = match.Value;
             #region 特殊连接文本
             // A match counts as an emoticon only if it contains both brackets. Mentions, topics
             // and links never contain '[' or ']' under their patterns.
@@ -382,7 +380,7 @@ namespace CaldeVia
         /// keeps the texts from being appended to the paragraphs a second time. UnloadedClear
         /// resets it, so the next Loaded parses and appends again.
         /// </summary>
-        private void HeadContainStatusListBox_Loaded(object sender, RoutedEventArgs e)
+        private void StatusDetailListBox_Loaded(object sender, RoutedEventArgs e)
         {
             if (!_loaded_State)
             {
@@ -579,38 +577,35 @@ namespace CaldeVia
         // VerifiedTypeProperty, and sets VipVisibility, VerifiedText and VerifiedColor.
         private void ShowVerifiedType(int value)
         {
+            // Values not listed here, such as 8, change nothing, so the badge from the
+            // previous value stays as it was.
+            switch (value)
             {
-                int tempVType = (int)value;
-                // Values not listed here, such as 8, change nothing, so the badge from the
-                // previous value stays as it was.
-                switch (tempVType)
-                {
-                    // -1 is the registered default and hides the badge.
-                    case -1:
-                        VipVisibility=Visibility.Collapsed;
-                        break;
-                    case 0:
-                        VipVisibility = Visibility.Visible;
-                        VerifiedText = " V";
-                        VerifiedColor = new SolidColorBrush(Colors.Orange);
-                        break;
-                    case 1:
-                    case 2:
-                    case 3:
-                    case 4:
-                    case 5:
-                    case 6:
-                    case 7:
-                        VipVisibility = Visibility.Visible;
-                        VerifiedText = " V";
-                        VerifiedColor = new SolidColorBrush(Color.FromArgb(255, 44, 113, 227));
-                        break;
-                    case 220:
-                        VipVisibility = Visibility.Visible;
-                        VerifiedText = "☆";
-                        VerifiedColor = new SolidColorBrush(Color.FromArgb(255, 240, 121, 121));
-                        break;
-                }
+                // -1 is the registered default and hides the badge.
+                case -1:
+                    VipVisibility=Visibility.Collapsed;
+                    break;
+                case 0:
+                    VipVisibility = Visibility.Visible;
+                    VerifiedText = " V";
+                    VerifiedColor = new SolidColorBrush(Colors.Orange);
+                    break;
+                case 1:
+                case 2:
+                case 3:
+                case 4:
+                case 5:
+                case 6:
+                case 7:
+                    VipVisibility = Visibility.Visible;
+                    VerifiedText = " V";
+                    VerifiedColor = new SolidColorBrush(Color.FromArgb(255, 44, 113, 227));
+                    break;
+                case 220:
+                    VipVisibility = Visibility.Visible;
+                    VerifiedText = "☆";
+                    VerifiedColor = new SolidColorBrush(Color.FromArgb(255, 240, 121, 121));
+                    break;
             }
         }
         public static DependencyProperty VerifiedTextProperty =
@@ -663,7 +658,7 @@ namespace CaldeVia
         #endregion
     }
     #endregion Properties
-    #region IconButtor
+    #region IconButton
     public class IconButton : Button
     {
         public IconButton()
