@@ -76,7 +76,7 @@ namespace dratania
                     // The account is added on the UI thread, and user info is fetched only after
                     // CurrentUser is set, because OnUserInfoCompleted keys the saved data on its
                     // Uid.
-                    Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         App.Accounts.Add(name, password, uid, token, expiresin, remindin, true);
 
@@ -84,19 +84,19 @@ namespace dratania
 
                         _getUserInfo = new UserListAPI(null, OnUserInfoCompleted, "https://api.weibo.com/2/users/show.json", response.RawAsJobject["uid"].ToString());
                         _getUserInfo.Working_default();
-                    }));
+                    });
                     
                 }
                 else if (_getToken.Error.StateCode == APIError.StateAPI.Error)
                 {
-                    Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         tbName.IsEnabled = true;
                         tbPassWord.IsEnabled = true;
                         progressbar.Visibility = Visibility.Collapsed; 
                         MessageBox.Show(_getToken.Error.error_code.Equals("21325") ? "登录用户或密码错误" : _getToken.Error.error);
 
-                    }));
+                    });
                 }
             }
 
@@ -109,14 +109,14 @@ namespace dratania
                 {
                     case "21325":
                     default:
-                        Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+                        Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
                             tbName.IsEnabled = true;
                             tbPassWord.IsEnabled = true;
                             progressbar.Visibility = Visibility.Collapsed;
                             MessageBox.Show(errCode == "21325" ? "登录用户或密码错误" : errCode);
 
-                        }));
+                        });
                         break;
                 }
             }
@@ -131,7 +131,7 @@ namespace dratania
         private void OnUserInfoCompleted(HttpWorkerResponse response)
         {
             FileHelper.SaveDataToSetting("AccountUserInfo" + App.Accounts.CurrentUser.Uid, response.RawAsJtoken);
-            Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 progressbar.Visibility = Visibility.Collapsed;
                 // If a previous account already filled the timeline, the view model is reset and
@@ -145,7 +145,7 @@ namespace dratania
                     }
                 }
                 NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
-            }));
+            });
         }
     }
 }

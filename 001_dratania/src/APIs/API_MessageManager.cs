@@ -240,7 +240,7 @@ namespace dratania.APIs
                             // The oldest id minus one is used so max_id does not return that
                             // message again, e.g. oldest 1005 gives EarlierID 1004; only the first
                             // load sets it, newer batches leave it below the oldest one shown.
-                            long earlierid = ((JContainer)workerresponse.RawAsJarray[((JContainer)workerresponse.RawAsJarray).Count - 1])["id"].ToObject<Int64>() - 1;
+                            long earlierid = ((JContainer)workerresponse.RawAsJarray[workerresponse.RawAsJarray.Count - 1])["id"].ToObject<Int64>() - 1;
                             if (EarlierID == "0")
                                 EarlierID = earlierid.ToString();
                         }
@@ -248,7 +248,7 @@ namespace dratania.APIs
                         {
                             // An earlier page only moves EarlierID; LastID stays on the newest
                             // message already loaded.
-                            long earlierid = ((JContainer)workerresponse.RawAsJarray[((JContainer)workerresponse.RawAsJarray).Count - 1])["id"].ToObject<Int64>() - 1;
+                            long earlierid = ((JContainer)workerresponse.RawAsJarray[workerresponse.RawAsJarray.Count - 1])["id"].ToObject<Int64>() - 1;
                             EarlierID = earlierid.ToString();
                         }
                     }

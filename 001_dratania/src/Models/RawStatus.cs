@@ -679,7 +679,7 @@ namespace dratania.Models
 
         private string createImageName(string raw)
         {
-            string imageName = ((object)raw).ToString().Replace("http://", "");
+            string imageName = raw.Replace("http://", "");
             imageName = imageName.Replace("/", "");
             return imageName;
         }

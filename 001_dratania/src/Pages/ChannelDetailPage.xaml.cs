@@ -137,7 +137,7 @@ namespace dratania.Pages
                         (rawstatus.HasRetweetStatusUI == Visibility.Visible &&
                         rawstatus.retweeted_status.HasPicUI == Visibility.Visible))
                 {
-                    ListBoxItem item = StatusList.ItemContainerGenerator.ContainerFromItem((StatusList as SensoryListBox).SelectedItem) as ListBoxItem;
+                    ListBoxItem item = StatusList.ItemContainerGenerator.ContainerFromItem(StatusList.SelectedItem) as ListBoxItem;
                     Image image = null;
                     if (rawstatus.HasPicUI == Visibility.Visible)
                     {

@@ -244,9 +244,8 @@ namespace dratania.Pages
         private void ImageBrowse_Click(object sender, RoutedEventArgs e)
         {
             // The first visual child of the button is the image that was tapped
-            var parent = VisualTreeHelper.GetChild(sender as DependencyObject, 0) as DependencyObject;
-            var image = parent as Image;
-            RawStatus status = (image as FrameworkElement).DataContext as RawStatus;
+            var image = VisualTreeHelper.GetChild(sender as DependencyObject, 0) as Image;
+            RawStatus status = image.DataContext as RawStatus;
             App.ImageCache = new ImageCache(image.Source, status.id, 25);
             string thumbnail;
             string medium;

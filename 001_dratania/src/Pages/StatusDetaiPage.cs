@@ -111,8 +111,8 @@ namespace dratania.Pages
                 {
                     detailStatus.InitStatusText(_vm.StatusDetail.text, string.Empty);
                     //如果没有转发微博，去除菜单两项复制原微博和复制全文
-                    (statusMenu as Microsoft.Phone.Controls.ContextMenu).Items.RemoveAt(0);
-                    (statusMenu as Microsoft.Phone.Controls.ContextMenu).Items.RemoveAt(1);
+                    statusMenu.Items.RemoveAt(0);
+                    statusMenu.Items.RemoveAt(1);
                 }
             }
         }
@@ -497,8 +497,8 @@ namespace dratania.Pages
                 {
                     detailStatus.InitStatusText(_vm.StatusDetail.text, string.Empty);
                     //如果没有转发微博，去除菜单两项复制原微博和复制全文
-                    (statusMenu as Microsoft.Phone.Controls.ContextMenu).Items.RemoveAt(0);
-                    (statusMenu as Microsoft.Phone.Controls.ContextMenu).Items.RemoveAt(1);
+                    statusMenu.Items.RemoveAt(0);
+                    statusMenu.Items.RemoveAt(1);
                 }
                 // Clearing the selection lets the same repost be chosen again. The re-entrant
                 // SelectionChanged event this raises is ignored by the -1 check.

@@ -120,7 +120,7 @@ namespace dratania.Pages
         {
             if (_vm != null)
             {
-                _vm.InvokeAPI((_pivot.SelectedItem as PivotItem).Name as string);
+                _vm.InvokeAPI((_pivot.SelectedItem as PivotItem).Name);
             }
         }
 

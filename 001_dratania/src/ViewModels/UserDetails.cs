@@ -165,7 +165,7 @@ namespace dratania.ViewModels
 
         private string createImageName(string raw)
         { 
-            var name = raw.ToString().Replace("http://", "");
+            var name = raw.Replace("http://", "");
             name = name.Replace("/", "");
 
             name = UserInfo.id + MIDDOT + name + ".jpg";

@@ -30,7 +30,7 @@ namespace dratania.Models.NetWorker
                 _statusCode = value;
                 // Only exactly 200 counts as success; every other code, including other 2xx codes,
                 // sets Error.
-                if ((int)_statusCode == 200) //Success Mean
+                if (_statusCode == HttpStatusCode.OK) //Success Mean
                 {
                     this.ResponseStatus = ResponseStatus.Completed;
                 }
