@@ -631,9 +631,8 @@ namespace dratania
                     App.ViewModel.RefreshTimeLine(true);
                     // Scrolling to the first status runs right after the refresh call, so it
                     // targets whatever that collection holds at that moment.
-                    ObservableCollection<RawStatus> tmp_rawtatuses = App.ViewModel.FriendsTimeline.Statuses;
                     if (TimeLineList.Items.Count > 0)
-                        TimeLineList.ScrollIntoView(tmp_rawtatuses[0]);
+                        TimeLineList.ScrollIntoView(App.ViewModel.FriendsTimeline.Statuses[0]);
                     break;
                 case 1:
                     //根据不同的tag区分mention,comment,direct
@@ -664,9 +663,8 @@ namespace dratania
             if (_pivot.SelectedIndex == 0)
             {
                 App.ViewModel.RefreshTimeLine(true);
-                ObservableCollection<RawStatus> tmp_rawtatuses = App.ViewModel.FriendsTimeline.Statuses;
                 if (TimeLineList.Items.Count > 0)
-                    TimeLineList.ScrollIntoView(tmp_rawtatuses[0]);
+                    TimeLineList.ScrollIntoView(App.ViewModel.FriendsTimeline.Statuses[0]);
             }
         }
         /// <summary>

@@ -25,16 +25,14 @@ namespace dratania.APIs
             Tasks.Enqueue(taskItem);
             if (Tasks.Count == 1)
             {
-                var a = Tasks.Peek();
-                a.Invoke();
+                Tasks.Peek().Invoke();
             }
         }
 
         public void StartWoking()
         {
             // Throws if the queue is empty, and reruns the head task if it is already running.
-            var a = Tasks.Peek();
-            a.Invoke();
+            Tasks.Peek().Invoke();
         }
 
         public bool Contains(Action item)
@@ -50,8 +48,7 @@ namespace dratania.APIs
             Tasks.Dequeue();
             if (Tasks.Count > 0)
             {
-                var a = Tasks.Peek();
-                a.Invoke();
+                Tasks.Peek().Invoke();
             }
         }
 
@@ -60,8 +57,7 @@ namespace dratania.APIs
             Tasks.Dequeue();
             if (Tasks.Count > 0)
             {
-                var a = Tasks.Peek();
-                a.Invoke();
+                Tasks.Peek().Invoke();
             }
         }
     }

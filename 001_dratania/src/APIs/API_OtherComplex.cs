@@ -44,10 +44,9 @@ namespace dratania.APIs
         }
         public string GetWeiboRawTextContent()
         {
-            string tempstring = NetWorker.Request.RequestBody;
             // This assumes the text is the second &-separated field, e.g. "a=1&status=hi" gives
             // "hi"; the value is returned as stored and is not URL-decoded.
-            string[] strs = tempstring.Split('&');//[1] is text
+            string[] strs = NetWorker.Request.RequestBody.Split('&');//[1] is text
             if (strs.Length > 1)
             {
                 int index = strs[1].IndexOf('=');

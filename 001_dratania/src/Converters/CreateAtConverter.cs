@@ -30,8 +30,7 @@ namespace dratania.Converters
                  }
                  else
                  {
-                     int tmp = now.Minute - _createt.Minute;
-                    _value = tmp.ToString() + "分钟前";
+                    _value = min.ToString() + "分钟前";
                  }
 
              }

@@ -106,8 +106,7 @@ namespace dratania.Models
             }
             // Wraps the text in quotes without escaping it, so embedded quotes pass through. Null
             // input returns null.
-            string start =  "\"" + value.ToString() + "\"";
-            return start;
+            return "\"" + value.ToString() + "\"";
         }
 
         //   注意在 JToken 中  null 与  JSON类的null  是两个不同概念    
@@ -149,8 +148,7 @@ namespace dratania.Models
             ExtendedImage newImage = image.Resample(maxWidth, maxHeight)
                           .Sharpen();
             // Set the source:
-            WriteableBitmap wb = new WriteableBitmap(newImage.ToBitmap(System.Windows.Media.Color.FromArgb(255, 0, 0, 0)));
-            return wb;
+            return new WriteableBitmap(newImage.ToBitmap(System.Windows.Media.Color.FromArgb(255, 0, 0, 0)));
         }
     }
 }

@@ -252,7 +252,7 @@ namespace dratania.Models
                         return image;
                     }
                 }
-                catch (Exception e) { string u = e.Message; return null; }
+                catch (Exception) { return null; }
             }
         }
 
@@ -289,7 +289,7 @@ namespace dratania.Models
                         return image;
                     }
                 }
-                catch (Exception e) { string u = e.Message; return null; }
+                catch (Exception) { return null; }
             }
         }
 

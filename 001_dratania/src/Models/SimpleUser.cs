@@ -272,9 +272,8 @@ namespace dratania.Models
                         }));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var msg = ex.Message;
                 Deployment.Current.Dispatcher.BeginInvoke(() => ProfileImageUI = App.MyTheme.UserImageDefault);
             }
         }

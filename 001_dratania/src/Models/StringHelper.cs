@@ -105,8 +105,7 @@ namespace dratania.Models
 
             if (offset >= 0 && offset <= HANZI_COUNT)
             {
-                string tmpStr = firstLetterArray[offset].ToString();
-                return tmpStr;
+                return firstLetterArray[offset].ToString();
             }
             else
             {

@@ -251,11 +251,9 @@ namespace dratania.Pages
 
         private void pivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            int mode = pivot.SelectedIndex;
-            string key = tbSearch.Text;
             // Switching pivots searches the same text in the new category; the last argument is
             // false here, unlike the Enter key.
-            _vm.Search(mode, key, false);
+            _vm.Search(pivot.SelectedIndex, tbSearch.Text, false);
         }
 
         private void tbSearch_TextChanged(object sender, TextChangedEventArgs e)

@@ -134,9 +134,8 @@ namespace dratania.Pages
                 progressBar.Visibility = Visibility.Visible;
                 _bgWorker.RunWorkerAsync();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string str = ex.Message;
             }
         }
 

@@ -483,7 +483,6 @@ namespace dratania.Models.NetWorker
         // Get raw async response;
         private static void GetRawResponseAsync(IAsyncResult result, Action<HttpWebResponse> callback)
         {
-            HttpWorkerResponse responsehandle = new HttpWorkerResponse();
             HttpWebResponse webresponse = null;
 
             try
