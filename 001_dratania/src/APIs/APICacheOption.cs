@@ -12,11 +12,11 @@ namespace dratania.APIs
 				var souCount = souArray.Count;
 				// Twenty or more new items, or an empty cache, replace the cache with the first
 				// twenty new items.
-				if (souCount >= 20 || desCount == 0)
+				if (souCount >= APIURL.CACHE_DATA_MAXNUM || desCount == 0)
 				{
 					sCountGreaterThanMaxNUM_or_DesArrayEmpty(desArray, souArray);
 				}
-				else if (desCount + souCount <= 20)
+				else if (desCount + souCount <= APIURL.CACHE_DATA_MAXNUM)
 				{
 					TotalLessThanMaxNUM(desArray, souArray);
 				}
@@ -34,7 +34,7 @@ namespace dratania.APIs
 				desArray.RemoveAll();
 			}
 			// Example: 35 new items copy indices 0 to 19.
-			for (int i = 0, n = souArray.Count >= 20 ? 20 : souArray.Count; i < n; i++)
+			for (int i = 0, n = souArray.Count >= APIURL.CACHE_DATA_MAXNUM ? APIURL.CACHE_DATA_MAXNUM : souArray.Count; i < n; i++)
 			{
 				desArray.Add(souArray[i]);
 			}
@@ -58,14 +58,14 @@ namespace dratania.APIs
 				int cnt = souArray.Count;
 				// Example: 15 cached plus 8 new gives 3, which are removed from index 20 to keep
 				// the newest twenty.
-				int removeCnt = cnt + desArray.Count - 20;
+				int removeCnt = cnt + desArray.Count - APIURL.CACHE_DATA_MAXNUM;
 				for (int i = 0; i < cnt; i++)
 				{
 					desArray.Insert(i, souArray[i]);
 				}
 				for (int i = 0; i < removeCnt; i++)
 				{
-					desArray.RemoveAt(20);
+					desArray.RemoveAt(APIURL.CACHE_DATA_MAXNUM);
 				}
 			}
 			catch (Exception)

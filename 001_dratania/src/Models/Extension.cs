@@ -148,7 +148,7 @@ namespace dratania.Models
             ExtendedImage newImage = image.Resample(maxWidth, maxHeight)
                           .Sharpen();
             // Set the source:
-            return new WriteableBitmap(newImage.ToBitmap(System.Windows.Media.Color.FromArgb(255, 0, 0, 0)));
+            return new WriteableBitmap(newImage.ToBitmap(System.Windows.Media.Colors.Black));
         }
     }
 }

@@ -168,7 +168,7 @@ namespace dratania.Pages
         {
             // 140 minus the length measured by stringLength, so the value turns negative once the
             // text runs over the limit.
-            this.remainCount.Text = (140 - StringHelper.stringLength(this.tbContent.Text)).ToString();
+            this.remainCount.Text = (StringHelper.TEXT_COUNT - StringHelper.stringLength(this.tbContent.Text)).ToString();
         }
     }
 }

@@ -254,7 +254,7 @@ namespace dratania.Pages
             int length = emotionStr.Length;
             // An emoticon is added only while the total stays under 140 characters, whatever
             // MaxLength is set to.
-            if (tbContent != null && (tbContent.Text.Length + length) < 140)
+            if (tbContent != null && (tbContent.Text.Length + length) < StringHelper.TEXT_COUNT)
             {
                 EmotionText.Push(emotionStr);
                 tbContent.Text += emotionStr;
