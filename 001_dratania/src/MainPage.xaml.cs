@@ -387,24 +387,24 @@ namespace dratania
             RawStatus tmp_rawSta = (img.DataContext) as RawStatus;
 
             App.ImageCache = new ImageCache(img.Source, tmp_rawSta.id, 25);
-            string MinPicAdress, MidPicAdress, HRPicAdress;
+            string minPicAddress, midPicAddress, hrPicAddress;
             // HasPicUI decides whether the status's own picture addresses or the retweeted
             // status's addresses are sent to the viewer.
             if (tmp_rawSta.HasPicUI == Visibility.Visible)
             {
-                MinPicAdress = tmp_rawSta.thumbnail_pic;
-                MidPicAdress = tmp_rawSta.bmiddle_pic;
-                HRPicAdress = tmp_rawSta.original_pic;
+                minPicAddress = tmp_rawSta.thumbnail_pic;
+                midPicAddress = tmp_rawSta.bmiddle_pic;
+                hrPicAddress = tmp_rawSta.original_pic;
             }
             else
             {
-                MinPicAdress = tmp_rawSta.retweeted_status.thumbnail_pic;
-                MidPicAdress = tmp_rawSta.retweeted_status.bmiddle_pic;
-                HRPicAdress = tmp_rawSta.retweeted_status.original_pic;
+                minPicAddress = tmp_rawSta.retweeted_status.thumbnail_pic;
+                midPicAddress = tmp_rawSta.retweeted_status.bmiddle_pic;
+                hrPicAddress = tmp_rawSta.retweeted_status.original_pic;
             }
             // The three picture addresses are joined into the query string unescaped, under the
             // keys Min, Mid and HR.
-            string url = "/Pages/ImageBrowsePage.xaml?Min=" + MinPicAdress + "&Mid=" + MidPicAdress + "&HR=" + HRPicAdress;
+            string url = "/Pages/ImageBrowsePage.xaml?Min=" + minPicAddress + "&Mid=" + midPicAddress + "&HR=" + hrPicAddress;
             NavigationService.Navigate(new Uri(url, UriKind.Relative));
         }
         private void UserDetails_Click(object sender, RoutedEventArgs e)

@@ -29,7 +29,7 @@ namespace dratania.APIs
             }
         }
 
-        public void StartWoking()
+        public void StartWorking()
         {
             // Throws if the queue is empty, and reruns the head task if it is already running.
             Tasks.Peek().Invoke();

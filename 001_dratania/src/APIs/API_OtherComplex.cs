@@ -287,11 +287,11 @@ namespace dratania.APIs
     /// </summary>
     public class PostFileAPI : API, IPostFile_API, IGetPostContent
     {
-        public PostFileAPI(PerformanceProgressBar progressBar, Action<HttpWorkerResponse> callbackVM, string rootUrl,byte[] fileBytes, string fileParameterName, List<HttpParameter> paramers)
+        public PostFileAPI(PerformanceProgressBar progressBar, Action<HttpWorkerResponse> callbackVM, string rootUrl,byte[] fileBytes, string fileParameterName, List<HttpParameter> parameters)
             : base(progressBar, callbackVM, rootUrl)
         {
             this.NetWorker.Request
-                = HttpWorkerRequest.CreatePostImageRequest(fileBytes, fileParameterName, paramers);
+                = HttpWorkerRequest.CreatePostImageRequest(fileBytes, fileParameterName, parameters);
             FileParameterName = fileParameterName;
         }
         /// <summary>

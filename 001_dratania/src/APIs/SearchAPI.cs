@@ -23,7 +23,7 @@ namespace dratania.APIs
             this.Key = qKey;
             // Pages start at 1.
             _pageIndex = 1;
-            _dataArrayTpye = dataArrayType;
+            _dataArrayType = dataArrayType;
         }
         #region 实现接口 IAPI
         private int _pageIndex;
@@ -38,7 +38,7 @@ namespace dratania.APIs
                 _key = value;
             }
         }
-        private string _dataArrayTpye;
+        private string _dataArrayType;
 
         public string KeyUrl
         {
@@ -114,7 +114,7 @@ namespace dratania.APIs
                 if (Error.GetStateCode(workerresponse.RawAsJobject) != APIError.StateAPI.Error)
                 {
                     // A wrong array name gives null and HasValues throws, so the error path runs.
-                    workerresponse.RawAsJarray = (JArray)workerresponse.RawAsJobject[_dataArrayTpye];
+                    workerresponse.RawAsJarray = (JArray)workerresponse.RawAsJobject[_dataArrayType];
                     if (workerresponse.RawAsJarray.HasValues)
                     {
                         Error.StateCode = APIError.StateAPI.Completed;

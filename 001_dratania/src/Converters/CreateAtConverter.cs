@@ -16,14 +16,14 @@ namespace dratania.Converters
 
             DateTime now = DateTime.Now;
             //Fri Jul 22 23:02:26 +0800 2011
-             DateTime _createt = DateTime.ParseExact(_value, "ddd MMM dd HH:mm:ss zzz yyyy",
+             DateTime createdAt = DateTime.ParseExact(_value, "ddd MMM dd HH:mm:ss zzz yyyy",
                      CultureInfo.InvariantCulture);
 
              // Relative minutes apply only within the same day of year and the same hour, so 10:59
              // and 11:01 fall to the "今天" branch. A zero or negative difference shows "1分钟前".
-             if (now.Date == _createt.Date && now.Hour == _createt.Hour && now.Minute - _createt.Minute < 30)
+             if (now.Date == createdAt.Date && now.Hour == createdAt.Hour && now.Minute - createdAt.Minute < 30)
              {
-                 int min = now.Minute - _createt.Minute;
+                 int min = now.Minute - createdAt.Minute;
                  if (min <= 0)
                  {
                      _value = "1分钟前";
@@ -34,16 +34,16 @@ namespace dratania.Converters
                  }
 
              }
-             else if (now.Date == _createt.Date)
+             else if (now.Date == createdAt.Date)
              {
-                 _value = "今天" + _createt.Hour.ToString() + ":" + string.Format("{0:D2}", _createt.Minute);
+                 _value = "今天" + createdAt.Hour.ToString() + ":" + string.Format("{0:D2}", createdAt.Minute);
              }
              else
              {
 
                  // Older posts show a two-digit year with unpadded month and day, e.g. 2011-07-05
                  // becomes "11-7-5".
-                 _value = _createt.Year.ToString().Substring(2, 2) + "-" + _createt.Month.ToString() + "-" + _createt.Day.ToString();
+                 _value = createdAt.Year.ToString().Substring(2, 2) + "-" + createdAt.Month.ToString() + "-" + createdAt.Day.ToString();
              }
            
             return _value;

@@ -83,7 +83,7 @@ namespace dratania.Models
             // Protect call, so encrypted values cannot be compared directly.
             if (!AccountExist(newAccount))
             {
-                ClearCurrentAccout();
+                ClearCurrentAccount();
                 // A new account goes first and becomes current; flags on the others are cleared
                 // first so only one stays current.
                 AccountsList.Insert(0,newAccount);
@@ -91,7 +91,7 @@ namespace dratania.Models
             }
             else
             {
-                ClearCurrentAccout();
+                ClearCurrentAccount();
                 // For a known uid the newly built account takes the stored one's place and becomes
                 // current, so a new token or password passed here is stored.
                 AccountsList[AccountsList.IndexOf(IdOf(Account.Decode(newAccount.Uid)))] = newAccount;
@@ -113,7 +113,7 @@ namespace dratania.Models
             iso.Save();
         }
 
-        private void ClearCurrentAccout()
+        private void ClearCurrentAccount()
         {
             if (AccountsList.Count > 0)
             {
@@ -157,7 +157,7 @@ namespace dratania.Models
         {
             if (AccountsList.Count == 0)
                 return null;
-            ClearCurrentAccout();
+            ClearCurrentAccount();
             foreach (var item in AccountsList)
             {
                 if (Account.Decode(item.Uid).Equals(id))
@@ -198,8 +198,8 @@ namespace dratania.Models
         private string _name;
         private string _password;
         private string _uid;
-        private string _toKen;
-        private string _toKenSecret;
+        private string _token;
+        private string _tokenSecret;
         private string _remindin;
         private string _expiresin;
 
@@ -244,7 +244,7 @@ namespace dratania.Models
             _uid = Convert.ToBase64String(plainData);
 
             plainData = ProtectedData.Protect(token, null);
-            _toKen = Convert.ToBase64String(plainData);
+            _token = Convert.ToBase64String(plainData);
 
             plainData = ProtectedData.Protect(expiresin, null);
             _expiresin = Convert.ToBase64String(plainData);
@@ -253,7 +253,7 @@ namespace dratania.Models
             _remindin = Convert.ToBase64String(plainData);
 
             // TokenSecret is never set here and stays null.
-            _toKenSecret = null;
+            _tokenSecret = null;
             _isCurrentUser = true;
         }
 
@@ -307,14 +307,14 @@ namespace dratania.Models
 
         public string Token
         {
-            get { return _toKen; }
-            set { _toKen = value; }
+            get { return _token; }
+            set { _token = value; }
         }
 
         public string TokenSecret
         {
-            get { return _toKenSecret; }
-            set { _toKenSecret = value; }
+            get { return _tokenSecret; }
+            set { _tokenSecret = value; }
         }
 
         public string ExpiresIn

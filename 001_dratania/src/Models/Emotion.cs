@@ -17,13 +17,13 @@ namespace dratania.Models
 
 
         public int Postion { get; set; }
-        private string _fileNmae;
+        private string _fileName;
         public string FileName
         {
-            get { return _fileNmae; }
+            get { return _fileName; }
             // The setter prefixes the folder, so assign the bare file name; reading back returns
             // the full path.
-            set { _fileNmae = "/Images/Emotion/" + value; this.NotifyPropertyChanged("FileName"); }
+            set { _fileName = "/Images/Emotion/" + value; this.NotifyPropertyChanged("FileName"); }
         }
         public string Text { get; set; }
 

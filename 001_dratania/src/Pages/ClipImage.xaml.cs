@@ -39,7 +39,7 @@ namespace dratania.Pages {
             _photoTask = new PhotoChooserTask();
             _photoTask.ShowCamera = true;
             _photoTask.Completed +=
-                new EventHandler<PhotoResult>(TakePictrueCompleted);
+                new EventHandler<PhotoResult>(TakePictureCompleted);
             _photoTask.Show();
         }
         #endregion
@@ -102,7 +102,7 @@ namespace dratania.Pages {
         /// <summary>
         /// Only an OK result sets the picture; a cancelled chooser leaves the page unchanged.
         /// </summary>
-        void TakePictrueCompleted(object sender, PhotoResult result) {
+        void TakePictureCompleted(object sender, PhotoResult result) {
             if (result.TaskResult == TaskResult.OK) {
                 MediaImage = new BitmapImage();
                 MediaImage.SetSource(result.ChosenPhoto);

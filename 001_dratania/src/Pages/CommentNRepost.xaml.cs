@@ -66,7 +66,7 @@ namespace dratania.Pages
                             // Pop only after a successful match, so a mismatched tail keeps the
                             // entry for a later attempt.
                             EmotionText.Pop();
-                            updataRemainCount();
+                            updateRemainCount();
                         }
                         return;
                     }
@@ -88,7 +88,7 @@ namespace dratania.Pages
                 // Puts the caret after the inserted text so that consecutive emoticons chain in
                 // order.
                 this.tbContent.SelectionStart = TB_index + EM_name.Length;
-                this.updataRemainCount();
+                this.updateRemainCount();
             }
         }
 
@@ -148,7 +148,7 @@ namespace dratania.Pages
                 (PhoneApplicationService.Current.State).Remove("user");
             }
 
-            updataRemainCount();
+            updateRemainCount();
         }
 
         private void SendMessage_Click(object sender, EventArgs e)
@@ -161,10 +161,10 @@ namespace dratania.Pages
 
         private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            this.updataRemainCount();
+            this.updateRemainCount();
         }
 
-        private void updataRemainCount()
+        private void updateRemainCount()
         {
             // 140 minus the length measured by stringLength, so the value turns negative once the
             // text runs over the limit.

@@ -171,7 +171,7 @@ namespace dratania.Pages
                 // The detail page takes the status from this shared stack, so the push must happen
                 // before Navigate.
                 App.ViewModel.StackRawStatus.Push(select_status);
-                saveSatate(_pivot.SelectedIndex);
+                saveState(_pivot.SelectedIndex);
                 if (lsb.Name == "favoritesList")
                 {
                     // The bare isfavo flag tells the detail page the status came from favourites.
@@ -235,7 +235,7 @@ namespace dratania.Pages
             {
                 App.ViewModel.StackRawUser.Push(userData.GetUser());
             }
-            saveSatate(_pivot.SelectedIndex);
+            saveState(_pivot.SelectedIndex);
             this.NavigationService.Navigate(new Uri("/Pages/UserDetailsPage.xaml", UriKind.Relative));
         }
         #endregion
@@ -265,7 +265,7 @@ namespace dratania.Pages
                 highres = status.retweeted_status.original_pic;
             }
 
-            saveSatate(_pivot.SelectedIndex);
+            saveState(_pivot.SelectedIndex);
             // The URLs are appended without escaping, so a picture URL containing & or # would
             // split the query string.
             var uri = "/Pages/ImageBrowsePage.xaml?Min=" + thumbnail + "&Mid=" + medium + "&HR=" + highres;
@@ -285,7 +285,7 @@ namespace dratania.Pages
             {
                 App.ViewModel.StackRawUser.Push(userdata.GetUser());
             }
-            saveSatate(_pivot.SelectedIndex);
+            saveState(_pivot.SelectedIndex);
             this.NavigationService.Navigate(new Uri("/Pages/UserDetailsPage.xaml", UriKind.Relative));
         }
         #endregion
@@ -298,7 +298,7 @@ namespace dratania.Pages
             {
                 App.ViewModel.StackRawUser.Push(userdata.GetUser());
             }
-            saveSatate(_pivot.SelectedIndex);
+            saveState(_pivot.SelectedIndex);
             this.NavigationService.Navigate(new Uri("/Pages/UserDetailsPage.xaml", UriKind.Relative));
         }
         #endregion
@@ -306,7 +306,7 @@ namespace dratania.Pages
 
         #region helper method
         // 保存离开页面前的视图模型状态,仅仅保存页面
-        private void saveSatate(int pivotIndex)
+        private void saveState(int pivotIndex)
         {
             // Stores the index only; _pivotIndex is never read back in this page.
             _pivotIndex = pivotIndex;

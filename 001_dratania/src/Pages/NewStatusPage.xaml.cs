@@ -24,7 +24,7 @@ namespace dratania.Pages
         /// <summary>
         /// Set after a normal send so leaving the page does not offer to save a draft.
         /// </summary>
-        private bool _isSended;
+        private bool _isSent;
         /// <summary>
         /// Set when the picture button toggles picMenu, so the tap event that follows does not
         /// close the menu straight away.
@@ -37,7 +37,7 @@ namespace dratania.Pages
             EmotionText = new Stack<string>();
             if (_vm == null)
                 _vm = new NewStatusViewModel();
-            _isSended = false;
+            _isSent = false;
             DataContext = _vm;
             ApplicationBar.BackgroundColor = App.MyTheme.AppBarBrush;
             (ApplicationBar.Buttons[0] as ApplicationBarIconButton).IconUri = new Uri("\\Theme\\" + App.MyTheme.Name + "\\button_send.png", UriKind.Relative);
@@ -130,7 +130,7 @@ namespace dratania.Pages
         {
             // A draft is offered only when leaving by Back, with text entered, outside tile mode,
             // and without a send.
-            if (tbContent.Text.Length > 0 && _vm.RawTokenFromTile.Length == 0 && e.NavigationMode == NavigationMode.Back && !_isSended)
+            if (tbContent.Text.Length > 0 && _vm.RawTokenFromTile.Length == 0 && e.NavigationMode == NavigationMode.Back && !_isSent)
             {
                 if (MessageBox.Show("保存到草稿箱吗?", string.Empty, MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
@@ -176,7 +176,7 @@ namespace dratania.Pages
                 // message and goes back.
                 if (_vm.RawTokenFromTile.Length == 0)
                 {
-                    _isSended = true;
+                    _isSent = true;
                     NavigationService.GoBack();
                 }
             }

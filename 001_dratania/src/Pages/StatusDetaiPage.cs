@@ -250,21 +250,21 @@ namespace dratania.Pages
             Models.RawStatus status = (img.DataContext as dratania.ViewModels.StatusDetailViewModel).StatusDetail;
             //先添加imagecache，不然分辨率不会变，只会是低分辨率显示
             App.ImageCache = new Models.ImageCache(img.Source, status.id, 25);
-            string thumnails, middles, originals;
+            string thumbnail, middle, original;
             //先储存内容图
             if(status.HasPicUI == Visibility.Visible)
             {
-                thumnails = status.thumbnail_pic;
-                middles = status.bmiddle_pic;
-                originals = status.original_pic;
+                thumbnail = status.thumbnail_pic;
+                middle = status.bmiddle_pic;
+                original = status.original_pic;
             }
             else
             {
-                thumnails = status.retweeted_status.thumbnail_pic;
-                middles = status.retweeted_status.bmiddle_pic;
-                originals = status.retweeted_status.original_pic;
+                thumbnail = status.retweeted_status.thumbnail_pic;
+                middle = status.retweeted_status.bmiddle_pic;
+                original = status.retweeted_status.original_pic;
             }
-            String url = @"/Pages/ImageBrowsePage.xaml" + "?" + @"Min=" + thumnails + "&" + @"Mid=" + middles + "&" + @"HR=" + originals;
+            String url = @"/Pages/ImageBrowsePage.xaml" + "?" + @"Min=" + thumbnail + "&" + @"Mid=" + middle + "&" + @"HR=" + original;
             NavigationService.Navigate(new Uri(url, UriKind.RelativeOrAbsolute));
         }
 

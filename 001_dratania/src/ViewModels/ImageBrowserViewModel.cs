@@ -159,7 +159,7 @@ namespace dratania.ViewModels
             set
             {
                 this._viewImage = value;
-                NotityPropertyChanged("ViewImage");
+                NotifyPropertyChanged("ViewImage");
             }
             get
             {
@@ -173,7 +173,7 @@ namespace dratania.ViewModels
             set
             {
                 _gifImage = value;
-                NotityPropertyChanged("GifImage");
+                NotifyPropertyChanged("GifImage");
             }
             get
             {
@@ -187,7 +187,7 @@ namespace dratania.ViewModels
             set
             {
                 this._progressValue = value;
-                NotityPropertyChanged("ProgressValue");
+                NotifyPropertyChanged("ProgressValue");
             }
             get
             {
@@ -201,7 +201,7 @@ namespace dratania.ViewModels
             set
             {
                 this._minUrl = value;
-                NotityPropertyChanged("MinUrl");
+                NotifyPropertyChanged("MinUrl");
             }
             get
             {
@@ -215,7 +215,7 @@ namespace dratania.ViewModels
             set
             {
                 this._midUrl = value;
-                NotityPropertyChanged("MidUrl");
+                NotifyPropertyChanged("MidUrl");
             }
             get
             {
@@ -229,7 +229,7 @@ namespace dratania.ViewModels
             set
             {
                 _wapUrl = value;
-                NotityPropertyChanged("WapUrl");
+                NotifyPropertyChanged("WapUrl");
             }
             get
             {
@@ -243,7 +243,7 @@ namespace dratania.ViewModels
             set
             {
                 this._hrUrl = value;
-                NotityPropertyChanged("HrUrl");
+                NotifyPropertyChanged("HrUrl");
             }
             get
             {
@@ -257,7 +257,7 @@ namespace dratania.ViewModels
             set
             {
                 this._progressBar = value;
-                NotityPropertyChanged("ProgressBar");
+                NotifyPropertyChanged("ProgressBar");
             }
             get
             {
@@ -271,7 +271,7 @@ namespace dratania.ViewModels
             set
             {
                 this._indeterminate = value;
-                NotityPropertyChanged("Indeterminate");
+                NotifyPropertyChanged("Indeterminate");
             }
             get
             {
@@ -285,7 +285,7 @@ namespace dratania.ViewModels
             set
             {
                 this._comImageVisibility = value;
-                NotityPropertyChanged("ComImageVisibility");
+                NotifyPropertyChanged("ComImageVisibility");
             }
             get
             {
@@ -299,7 +299,7 @@ namespace dratania.ViewModels
             set
             {
                 this._comImageHitTest = value;
-                NotityPropertyChanged("ComImageHitTest");
+                NotifyPropertyChanged("ComImageHitTest");
             }
             get
             {
@@ -315,7 +315,7 @@ namespace dratania.ViewModels
         #region 属性
 
         public event PropertyChangedEventHandler PropertyChanged;
-        private void NotityPropertyChanged(String info)
+        private void NotifyPropertyChanged(String info)
         {
             if (null != PropertyChanged)
             {

@@ -141,7 +141,7 @@ namespace dratania.ViewModels
             ProgressBarVisibility = Visibility.Collapsed;
             _photoTask = new PhotoChooserTask();
             _photoTask.ShowCamera = true;
-            _photoTask.Completed += TakePictrueCompleted;
+            _photoTask.Completed += TakePictureCompleted;
             // Needs App.MyTheme to be set already; the placeholder image path is built from the
             // theme name.
             CameraButtonImage = new BitmapImage(new Uri("\\Theme\\" + App.MyTheme.Name + "\\compose_toolbar_1.png", UriKind.Relative));
@@ -308,7 +308,7 @@ namespace dratania.ViewModels
             // call.
             _watcher.Stop();
         }
-        void TakePictrueCompleted(object sender, PhotoResult result)
+        void TakePictureCompleted(object sender, PhotoResult result)
         {
             if (result != null && result.TaskResult == TaskResult.OK)
             {

@@ -18,7 +18,7 @@ namespace dratania.ViewModels
         #region Vars
         SearchAPI _searchUsers, _searchStatus;
         UserListAPI _getfriends;
-        SearchUserSuggestion _getSuggeestions;
+        SearchUserSuggestion _getSuggestions;
         MentionedUserList _tmpFriendsList;
         #endregion
         public StatusesList Statuses { get; private set; }
@@ -106,7 +106,7 @@ namespace dratania.ViewModels
             {
                 // The suggestion API exists only in mention mode; SeachPinYin fails if called in
                 // any other state.
-                _getSuggeestions = new SearchUserSuggestion(null, new System.Action<HttpWorkerResponse>(this.OnGetSearchSuggestionsCompleted), "https://api.weibo.com/2/search/suggestions/at_users.json");
+                _getSuggestions = new SearchUserSuggestion(null, new System.Action<HttpWorkerResponse>(this.OnGetSearchSuggestionsCompleted), "https://api.weibo.com/2/search/suggestions/at_users.json");
                 Title1 = LanguageResource.recent_at_title;
                 Title2 = LanguageResource.following_user_title;
                 MentionedListVisibility = Visibility.Visible;
@@ -220,8 +220,8 @@ namespace dratania.ViewModels
         public void SeachPinYin(string key)
         {
             this.SearchResultList.Clear();
-            _getSuggeestions.Key = key;
-            _getSuggeestions.Working_default();
+            _getSuggestions.Key = key;
+            _getSuggestions.Working_default();
             // The typed text itself is always the first result, so it can be mentioned even when
             // nothing matches.
             SimpleUser user = new SimpleUser(key, string.Empty, string.Empty, false);
@@ -273,7 +273,7 @@ namespace dratania.ViewModels
 
         private void OnGetSearchSuggestionsCompleted(HttpWorkerResponse response)
         {
-            if (response.ResponseStatus == ResponseStatus.Completed && this._getSuggeestions.Error.StateCode == APIError.StateAPI.Completed)
+            if (response.ResponseStatus == ResponseStatus.Completed && this._getSuggestions.Error.StateCode == APIError.StateAPI.Completed)
             {
                 Deployment.Current.Dispatcher.BeginInvoke(delegate()
                 {

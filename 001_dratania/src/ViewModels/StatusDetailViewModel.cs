@@ -419,7 +419,7 @@ namespace dratania.ViewModels
         /// <summary>
         /// Every case falls through to break, so this method currently shows nothing.
         /// </summary>
-        private void ShowMessage(HttpWorkerResponse response, String messgeContent)
+        private void ShowMessage(HttpWorkerResponse response, String messageContent)
         {
             switch (response.ResponseStatus)
             {

@@ -420,11 +420,11 @@ namespace dratania.Models.NetWorker
         }
 
         // append http request headers
-        private void AppendHeaders(HttpWebRequest webrequest, HttpWorkerRequest workerequest)
+        private void AppendHeaders(HttpWebRequest webrequest, HttpWorkerRequest workerRequest)
         {
-            if (workerequest.Headers.Count > 0)
+            if (workerRequest.Headers.Count > 0)
             {
-                foreach (HttpHeader header in workerequest.Headers)
+                foreach (HttpHeader header in workerRequest.Headers)
                 {
                     webrequest.Headers[header.Name] = header.Value;
                 }

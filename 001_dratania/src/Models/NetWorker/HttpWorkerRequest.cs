@@ -27,12 +27,12 @@ namespace dratania.Models.NetWorker
             // A POST marked as having a body, but the body is the empty string.
             return new HttpWorkerRequest(Method.Post, true, false, false, string.Empty);
         }
-        public static HttpWorkerRequest CreatePostImageRequest(byte[] imageBytes, string imageParamerName, List<HttpParameter> paramers)
+        public static HttpWorkerRequest CreatePostImageRequest(byte[] imageBytes, string imageParameterName, List<HttpParameter> parameters)
         {
             // HasBody is false because the payload is the image bytes, sent under
-            // imageParamerName. HasParameters is also false, so whether paramers is used depends
+            // imageParameterName. HasParameters is also false, so whether parameters is used depends
             // on the sender.
-            return new HttpWorkerRequest(Method.Post, false, true, false, imageBytes, imageParamerName, paramers);
+            return new HttpWorkerRequest(Method.Post, false, true, false, imageBytes, imageParameterName, parameters);
         }
 
         public HttpWorkerRequest()
@@ -65,8 +65,8 @@ namespace dratania.Models.NetWorker
         /// <param name="method">
         /// The method.
         /// </param>
-        /// <param name="hasBoby">
-        /// The has boby.
+        /// <param name="hasBody">
+        /// The has body.
         /// </param>
         /// <param name="hasFiles">
         /// The has files.
@@ -74,12 +74,12 @@ namespace dratania.Models.NetWorker
         /// <param name="hasParameters">
         /// The has parameters.
         /// </param>
-        public HttpWorkerRequest(Method method, bool hasBoby, bool hasFiles, bool hasParameters)
+        public HttpWorkerRequest(Method method, bool hasBody, bool hasFiles, bool hasParameters)
             : this(method)
         {
             this.HasParameters = hasParameters;
             this.HasFiles = hasFiles;
-            this.HasBody = hasBoby;
+            this.HasBody = hasBody;
         }
 
         /// <summary>
@@ -88,8 +88,8 @@ namespace dratania.Models.NetWorker
         /// <param name="method">
         /// The method.
         /// </param>
-        /// <param name="hasBoby">
-        /// The has boby.
+        /// <param name="hasBody">
+        /// The has body.
         /// </param>
         /// <param name="hasFiles">
         /// The has files.
@@ -100,8 +100,8 @@ namespace dratania.Models.NetWorker
         /// <param name="parameter">
         /// The parameter.
         /// </param>
-        public HttpWorkerRequest(Method method, bool hasBoby, bool hasFiles, bool hasParameters, List<HttpParameter> parameter)
-            : this(method, hasBoby, hasFiles, hasParameters)
+        public HttpWorkerRequest(Method method, bool hasBody, bool hasFiles, bool hasParameters, List<HttpParameter> parameter)
+            : this(method, hasBody, hasFiles, hasParameters)
         {
             this.Parameters = parameter;
         }
@@ -111,8 +111,8 @@ namespace dratania.Models.NetWorker
         /// <param name="method">
         /// The method.
         /// </param>
-        /// <param name="hasBoby">
-        /// The has boby.
+        /// <param name="hasBody">
+        /// The has body.
         /// </param>
         /// <param name="hasFiles">
         /// The has files.
@@ -123,32 +123,32 @@ namespace dratania.Models.NetWorker
         /// <param name="body">
         /// The body.
         /// </param>
-        public HttpWorkerRequest(Method method, bool hasBoby, bool hasFiles, bool hasParameters, string body)
-            : this(method, hasBoby, hasFiles, hasParameters)
+        public HttpWorkerRequest(Method method, bool hasBody, bool hasFiles, bool hasParameters, string body)
+            : this(method, hasBody, hasFiles, hasParameters)
         {
             this.RequestBody = body;
         }
-        public HttpWorkerRequest(Method method, bool hasBoby,
+        public HttpWorkerRequest(Method method, bool hasBody,
             bool hasFiles, bool hasParameters,
             byte[] imageBytes, List<HttpParameter> parameters)
-            : this(method, hasBoby, hasFiles, hasParameters)
+            : this(method, hasBody, hasFiles, hasParameters)
         {
 
             this.FileBody = imageBytes;
             this.Parameters = parameters;
         }
-        public HttpWorkerRequest(Method method, bool hasBoby,
+        public HttpWorkerRequest(Method method, bool hasBody,
             bool hasFiles, bool hasParameters,
-            byte[] imageBytes, string fileParamerName,
+            byte[] imageBytes, string fileParameterName,
             List<HttpParameter> parameters)
-            : this(method, hasBoby, hasFiles, hasParameters)
+            : this(method, hasBody, hasFiles, hasParameters)
         {
 
             // The byte array and parameter list are stored as given, so later changes by the
             // caller are seen by this request.
             this.FileBody = imageBytes;
             this.Parameters = parameters;
-            this.FileParameterName = fileParamerName;
+            this.FileParameterName = fileParameterName;
         }
         /// <summary>
         /// The add header.
