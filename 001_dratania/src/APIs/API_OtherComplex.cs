@@ -313,9 +313,9 @@ namespace dratania.APIs
         {
             // Parameters[1] is taken to be the text field; fewer than two parameters makes the
             // index throw.
-            string temp = this.NetWorker.Request.Parameters[1].Value;
-            if (temp != null && temp.Length > 0)
-                return temp;    //[1] is text
+            string text = this.NetWorker.Request.Parameters[1].Value;
+            if (text != null && text.Length > 0)
+                return text;    //[1] is text
             return String.Empty;
         }
         public byte[] GetWeiboFileData()

@@ -45,8 +45,8 @@ namespace dratania.APIs
                         if (!_rawDataArray.HasValues)
                         {
                             // Array缓存为空，获取EarlierID，微博服务器不会返回id相同的微博，考虑刷新The LastStatus
-                            long tmp = workerresponse.RawAsJarray[workerresponse.RawAsJarray.Count - 1]["id"].ToObject<long>() - 1;
-                            EarlierID = tmp.ToString();
+                            long earlierId = workerresponse.RawAsJarray[workerresponse.RawAsJarray.Count - 1]["id"].ToObject<long>() - 1;
+                            EarlierID = earlierId.ToString();
                         }
                         APICacheOption.UpDateApiCacheArray(_rawDataArray, workerresponse.RawAsJarray);   // 缓存全部JToken 
                     }
@@ -54,8 +54,8 @@ namespace dratania.APIs
                     {
                         // When paging older, the anchor moves to one below this page's oldest id.
                         // Older pages are not cached.
-                        long tmp = workerresponse.RawAsJarray[workerresponse.RawAsJarray.Count - 1]["id"].ToObject<long>() - 1; // --
-                        EarlierID = tmp.ToString();
+                        long earlierId = workerresponse.RawAsJarray[workerresponse.RawAsJarray.Count - 1]["id"].ToObject<long>() - 1; // --
+                        EarlierID = earlierId.ToString();
                     }
                 }
                 else

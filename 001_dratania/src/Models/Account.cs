@@ -94,7 +94,7 @@ namespace dratania.Models
                 ClearCurrentAccount();
                 // For a known uid the newly built account takes the stored one's place and becomes
                 // current, so a new token or password passed here is stored.
-                AccountsList[AccountsList.IndexOf(IdOf(Account.Decode(newAccount.Uid)))] = newAccount;
+                AccountsList[AccountsList.IndexOf(AccountOf(Account.Decode(newAccount.Uid)))] = newAccount;
                 CurrentUser = newAccount;
             }
             // Add always persists; SetCurrentUser and Remove change memory only until Save is
@@ -139,7 +139,7 @@ namespace dratania.Models
             return false;
         }
 
-        private Account IdOf(string id)
+        private Account AccountOf(string id)
         {
             if (AccountsList.Count == 0)
                 return null;

@@ -40,15 +40,15 @@ namespace dratania.Models
             // Each call adds another merged dictionary and never removes the previous ones; later
             // dictionaries take precedence in lookups.
             Application.Current.Resources.MergedDictionaries.Add(resources);
-            var temp = resources["SystemTrayColor"] as Style;
+            var trayStyle = resources["SystemTrayColor"] as Style;
             // Assumes config.xaml defines a Style keyed "SystemTrayColor" whose first setter holds
             // a SolidColorBrush; otherwise this throws.
-            this.SystemTrayColor = ((temp.Setters[0] as Setter).Value as SolidColorBrush).Color;
-            String temp1 = FileHelper.ReadLineString("/dratania;component/Theme/" + themeName + "/config.xaml");
+            this.SystemTrayColor = ((trayStyle.Setters[0] as Setter).Value as SolidColorBrush).Color;
+            String configLine = FileHelper.ReadLineString("/dratania;component/Theme/" + themeName + "/config.xaml");
             // The accent colour is read as a fixed 9-character slice starting at index 24 of the
             // line returned by ReadLineString, so the config file's layout must keep a "#AARRGGBB"
             // value at exactly that offset.
-            String ColorString = temp1.Substring(24, 9);
+            String ColorString = configLine.Substring(24, 9);
             AppBarBrush = GetColorFromHexa(ColorString);
 
             PicComDefault = new BitmapImage(new Uri(@"\Theme\" + themeName + "/timeline_pic.png", UriKind.Relative));
@@ -97,15 +97,15 @@ namespace dratania.Models
             }
             else if (hexaColor == "#FF+0")
             {
-                return null; ;
+                return null;
             }
             else
             {
-                string[] a = hexaColor.Split('+');
-                double d = 255 * double.Parse(a[1]);
-                byte b = Convert.ToByte(d);
-                string c = "#" + b.ToString("x2");
-                hexaColor = a[0].Replace("#FF", c);
+                string[] parts = hexaColor.Split('+');
+                double alpha = 255 * double.Parse(parts[1]);
+                byte alphaByte = Convert.ToByte(alpha);
+                string alphaHex = "#" + alphaByte.ToString("x2");
+                hexaColor = parts[0].Replace("#FF", alphaHex);
                 return new SolidColorBrush(Color.FromArgb(
                             Convert.ToByte(hexaColor.Substring(1, 2), 16),
                             Convert.ToByte(hexaColor.Substring(3, 2), 16),
@@ -133,12 +133,12 @@ namespace dratania.Models
                 // Handles the "#FFRRGGBB+opacity" form. The "#FF" alpha is replaced by 255 times
                 // the opacity, so "#FF112233+0.5" gives 127.5, Convert.ToByte rounds it to 128 and
                 // the result is "#80112233".
-                string[] a = hexaColor.Split('+');
-                double d = 255 * double.Parse(a[1]);
-                byte b = Convert.ToByte(d);
+                string[] parts = hexaColor.Split('+');
+                double alpha = 255 * double.Parse(parts[1]);
+                byte alphaByte = Convert.ToByte(alpha);
                 // Two hex digits always, so an alpha under 16 keeps its leading zero.
-                string c = "#" + b.ToString("x2");
-                hexaColor = a[0].Replace("#FF", c);
+                string alphaHex = "#" + alphaByte.ToString("x2");
+                hexaColor = parts[0].Replace("#FF", alphaHex);
                 return Color.FromArgb(
                             Convert.ToByte(hexaColor.Substring(1, 2), 16),
                             Convert.ToByte(hexaColor.Substring(3, 2), 16),
@@ -180,12 +180,12 @@ namespace dratania.Models
             ResourceDictionary resources = new ResourceDictionary();
             resources.Source = new Uri("/dratania;component/Theme/" + themeName + "/config.xaml", UriKind.Relative);
             Application.Current.Resources.MergedDictionaries.Add(resources);
-            var temp = resources["SystemTrayColor"] as Style;
-            this.SystemTrayColor = ((temp.Setters[0] as Setter).Value as SolidColorBrush).Color;
+            var trayStyle = resources["SystemTrayColor"] as Style;
+            this.SystemTrayColor = ((trayStyle.Setters[0] as Setter).Value as SolidColorBrush).Color;
             PicComDefault = new BitmapImage(new Uri(@"\Theme\" + themeName + "/timeline_pic.png", UriKind.Relative));
             PicComDefault.CreateOptions = BitmapCreateOptions.None;
-            String temp1 = FileHelper.ReadLineString("/dratania;component/Theme/" + themeName + "/config.xaml");
-            String ColorString = temp1.Substring(24, 9);
+            String configLine = FileHelper.ReadLineString("/dratania;component/Theme/" + themeName + "/config.xaml");
+            String ColorString = configLine.Substring(24, 9);
             AppBarBrush = GetColorFromHexa(ColorString);
         }
 

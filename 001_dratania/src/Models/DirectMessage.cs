@@ -14,10 +14,10 @@ namespace dratania.Models
         private DirectMessage _message;
         public DirectMessage Message { get { return _message; } set { _message = value; NotifyPropertyChanged("Message"); } }
         #endregion
-        public DirectMessageUser(JToken user)
+        public DirectMessageUser(JToken item)
         {            
-            User = new RawUser(user["user"]);
-            Message = new DirectMessage(user["direct_message"]);
+            User = new RawUser(item["user"]);
+            Message = new DirectMessage(item["direct_message"]);
         }
 
         public RawUser GetUser()

@@ -95,7 +95,7 @@ namespace dratania.Models
 
         public const string LanguageEnglish = "en-US";
 
-        public static void SaveFile(byte[] fileBytes, string fileFlolder, string fileName)
+        public static void SaveFile(byte[] fileBytes, string fileFolder, string fileName)
         {
             if (fileBytes == null)
                 return;
@@ -103,10 +103,10 @@ namespace dratania.Models
 
             IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication();
 
-            if (!userStore.DirectoryExists(fileFlolder))
-                userStore.CreateDirectory(fileFlolder);
+            if (!userStore.DirectoryExists(fileFolder))
+                userStore.CreateDirectory(fileFolder);
 
-            string path = System.IO.Path.Combine(fileFlolder, fileName);
+            string path = System.IO.Path.Combine(fileFolder, fileName);
 
             using (var fs = userStore.CreateFile(path))
             {
@@ -132,8 +132,8 @@ namespace dratania.Models
                 if (!userStoreForApplication.DirectoryExists(folder))
                     userStoreForApplication.CreateDirectory(folder);
 
-                string path2 = System.IO.Path.Combine(folder, filename); 
-                using (StreamWriter sw = new StreamWriter(new IsolatedStorageFileStream(path2, createMode, userStoreForApplication)))
+                string path = System.IO.Path.Combine(folder, filename); 
+                using (StreamWriter sw = new StreamWriter(new IsolatedStorageFileStream(path, createMode, userStoreForApplication)))
                 {
                     sw.Write(contentText);
                     sw.Close();
@@ -217,23 +217,23 @@ namespace dratania.Models
         /// <summary>
         /// 读取指定的文件名和文件夹的图片
         /// </summary>
-        /// <param name="fileFlolder">文件夹</param>
+        /// <param name="fileFolder">文件夹</param>
         /// <param name="filename">文件名</param>
         /// <returns>获取到的图片</returns>
-        public static BitmapImage ReadImage(string fileFlolder, string filename)
+        public static BitmapImage ReadImage(string fileFolder, string filename)
         {
             lock (locker)
             {
                 IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication();
 
-                string text = System.IO.Path.Combine(fileFlolder, filename);
+                string path = System.IO.Path.Combine(fileFolder, filename);
 
-                if (!userStoreForApplication.DirectoryExists(fileFlolder) || !userStoreForApplication.FileExists(text))
+                if (!userStoreForApplication.DirectoryExists(fileFolder) || !userStoreForApplication.FileExists(path))
                     return null;
                 try
                 {
                     BitmapImage image = new BitmapImage();
-                    using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(text, FileMode.Open, userStoreForApplication))
+                    using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(path, FileMode.Open, userStoreForApplication))
                     {
                         if (!filename.Contains(".gif"))
                         {
@@ -446,18 +446,18 @@ namespace dratania.Models
         /// <param name="path">文件相关路径</param>
         public static void DeleteFolder(string path)
         {
-            IsolatedStorageFile userf = IsolatedStorageFile.GetUserStoreForApplication();
+            IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication();
 
-            if (userf.DirectoryExists(path))
+            if (userStore.DirectoryExists(path))
             {
-                string[] filenames = userf.GetFileNames(System.IO.Path.Combine(path, "*.*"));
+                string[] filenames = userStore.GetFileNames(System.IO.Path.Combine(path, "*.*"));
 
                 foreach (string filename in filenames)
                 {
-                    userf.DeleteFile(System.IO.Path.Combine(path, filename));
+                    userStore.DeleteFile(System.IO.Path.Combine(path, filename));
                 }
             }
-            userf.Dispose();
+            userStore.Dispose();
         }
 
         /// <summary>

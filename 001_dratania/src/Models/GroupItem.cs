@@ -22,13 +22,13 @@ namespace dratania.Models
             return new GroupItem(id, id, groupName, string.Empty, string.Empty);
         }
 
-        public GroupItem(string inid, string inidstr, string inname, string inmode, string invisible)
+        public GroupItem(string id, string idstr, string name, string mode, string visible)
         {
-            this.id = inid;
-            this.idstr = inidstr;
-            this.name = inname;
-            this.mode = inmode;
-            this.visible = invisible;
+            this.id = id;
+            this.idstr = idstr;
+            this.name = name;
+            this.mode = mode;
+            this.visible = visible;
         }
 
         /// <summary>

@@ -306,7 +306,7 @@ namespace dratania.Models
             DownloadImageAPI.RestState();
         }
 
-        private void OnProfileDownLoaded(HttpWorkerResponse response)
+        private void OnThumbnailDownLoaded(HttpWorkerResponse response)
         {
             if (response.ResponseStatus == ResponseStatus.Completed && SimpleDownLoadImage.Error.StateCode == APIError.StateAPI.Completed)
             {
@@ -694,7 +694,7 @@ namespace dratania.Models
 
         /// <summary>
         /// Runs on a thread-pool thread; it reads from the cache when a file exists and otherwise
-        /// starts a download whose result is saved by OnProfileDownLoaded.
+        /// starts a download whose result is saved by OnThumbnailDownLoaded.
         /// </summary>
         public void LoadThumbnailPic(Object ob)
         {
@@ -713,7 +713,7 @@ namespace dratania.Models
 
                 }); return;
             }
-            SimpleDownLoadImage = new DownLoadImageSimpleAPI(OnProfileDownLoaded, this.thumbnail_pic);
+            SimpleDownLoadImage = new DownLoadImageSimpleAPI(OnThumbnailDownLoaded, this.thumbnail_pic);
             SimpleDownLoadImage.Working_default();
         }
 

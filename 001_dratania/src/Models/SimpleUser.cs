@@ -18,14 +18,14 @@ namespace dratania.Models
         /// <summary>
         /// NameUI must not be null, because the loop over its characters would throw.
         /// </summary>
-        public SimpleUser(String name, String id, string url, bool intoverified)
+        public SimpleUser(String name, String id, string url, bool verified)
         {
             // Setting ImgUrl only queues the image load on the dispatcher, so it runs after this
             // constructor has also set PinYin.
             NameUI = name;
             Id = id;
             ImgUrl = url;
-            this.verified = intoverified;
+            this.verified = verified;
             foreach (var item in NameUI)
             {
                 // PinYin starts null. Appending to null in C# yields the text alone, so the first
