@@ -45,10 +45,10 @@ namespace dratania.Pages
 
             remainCount.Text = (tbContent.MaxLength-tbContent.Text.Length).ToString();
 
-            this.Loaded += MainPage_Loaded;
+            this.Loaded += NewStatusPage_Loaded;
         }
 
-        private void MainPage_Loaded(object sender, RoutedEventArgs e)
+        private void NewStatusPage_Loaded(object sender, RoutedEventArgs e)
         {
             // A pinned tile is identified by its query string, so it must match the URI used in
             // ShellTile.Create.
@@ -66,8 +66,8 @@ namespace dratania.Pages
             {
                 // The handler is removed before it is added so that repeat visits never register
                 // it twice.
-                NewStatusViewModel.OnSceneDownLoaded -= NewStatusViewModel_OnSceneDownLoaded;
-                NewStatusViewModel.OnSceneDownLoaded += NewStatusViewModel_OnSceneDownLoaded;
+                NewStatusViewModel.OnStatusSent -= NewStatusViewModel_OnStatusSent;
+                NewStatusViewModel.OnStatusSent += NewStatusViewModel_OnStatusSent;
                 // A non-empty RawTokenFromTile marks tile mode; the send and draft logic below
                 // depend on that.
                 _vm.RawTokenFromTile = new Accounts().CurrentUser.Token;
@@ -113,11 +113,11 @@ namespace dratania.Pages
             }
         }
 
-        void NewStatusViewModel_OnSceneDownLoaded(string msg)
+        void NewStatusViewModel_OnStatusSent(string msg)
         {
             // This is a one-shot handler; the dispatcher is used because the event may come from a
             // background thread.
-            NewStatusViewModel.OnSceneDownLoaded -= NewStatusViewModel_OnSceneDownLoaded;
+            NewStatusViewModel.OnStatusSent -= NewStatusViewModel_OnStatusSent;
             Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     if (MessageBox.Show(msg) == MessageBoxResult.OK)
@@ -145,7 +145,7 @@ namespace dratania.Pages
 
             base.OnNavigatedFrom(e);
             // Unhooking here matches the hookup in the constructor when the page leaves.
-            this.Loaded -= MainPage_Loaded;
+            this.Loaded -= NewStatusPage_Loaded;
         }
 
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)
@@ -282,8 +282,8 @@ namespace dratania.Pages
                         // it; otherwise the text and the stack are left as they are.
                         if (tbContent.Text.Length < lastEmotion.Length)
                             break;
-                        string unknow = tbContent.Text.Substring(tbContent.Text.Length - lastEmotion.Length, lastEmotion.Length);
-                        if (lastEmotion == unknow)
+                        string tail = tbContent.Text.Substring(tbContent.Text.Length - lastEmotion.Length, lastEmotion.Length);
+                        if (lastEmotion == tail)
                         {
                             tbContent.Text = tbContent.Text.Remove(tbContent.Text.Length - lastEmotion.Length, lastEmotion.Length);
                             EmotionText.Pop();

@@ -40,36 +40,36 @@ namespace dratania.ViewModels
         /// Backing delegate for PropertyChanged, kept by hand so that adding and removing handlers
         /// are lock-free.
         /// </summary>
-        private PropertyChangedEventHandler cp;
+        private PropertyChangedEventHandler _propertyChanged;
 
         // Events
         public event PropertyChangedEventHandler PropertyChanged
         {
             add
             {
-                PropertyChangedEventHandler handler2;
-                // Compare-and-swap loop: if another thread changes cp between the read and the
-                // swap, the combine is retried on the new value.
-                PropertyChangedEventHandler cp = this.cp;
+                PropertyChangedEventHandler expected;
+                // Compare-and-swap loop: if another thread changes _propertyChanged between the read
+                // and the swap, the combine is retried on the new value.
+                PropertyChangedEventHandler current = this._propertyChanged;
                 do
                 {
-                    handler2 = cp;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Combine(handler2, value);
-                    cp = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.cp, handler3, handler2);
+                    expected = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Combine(expected, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._propertyChanged, updated, expected);
                 }
-                while (cp != handler2);
+                while (current != expected);
             }
             remove
             {
-                PropertyChangedEventHandler handler2;
-                PropertyChangedEventHandler cp = this.cp;
+                PropertyChangedEventHandler expected;
+                PropertyChangedEventHandler current = this._propertyChanged;
                 do
                 {
-                    handler2 = cp;
-                    PropertyChangedEventHandler handler3 = (PropertyChangedEventHandler)Delegate.Remove(handler2, value);
-                    cp = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.cp, handler3, handler2);
+                    expected = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Remove(expected, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this._propertyChanged, updated, expected);
                 }
-                while (cp != handler2);
+                while (current != expected);
             }
         }
 
@@ -232,7 +232,7 @@ namespace dratania.ViewModels
 
         private void NotifyPropertyChanged(string propertyName)
         {
-            PropertyChangedEventHandler handler = this.cp;
+            PropertyChangedEventHandler handler = this._propertyChanged;
             if (handler != null)
             {
                 handler(this, new PropertyChangedEventArgs(propertyName));

@@ -77,11 +77,11 @@ namespace dratania.ViewModels
 
         public void SendDM(string content)
         {
-            var contextParam = Extension.UrlEncode(content);
+            var encodedContent = Extension.UrlEncode(content);
 
             // The text is URL-encoded but the token and uid are not, so they must not contain
             // reserved form characters.
-            _sendDM.PostData = "access_token=" + Account.Decode(App.Accounts.CurrentUser.Token) + "&text=" + contextParam + "&uid=" + User.Id;
+            _sendDM.PostData = "access_token=" + Account.Decode(App.Accounts.CurrentUser.Token) + "&text=" + encodedContent + "&uid=" + User.Id;
             _sendDM.Working_default();
         }
 

@@ -32,12 +32,12 @@ namespace dratania.ViewModels
         }
 
         /// <summary>
-        /// min, mid and o are the small, medium and original URLs; mid must be non-null because
-        /// WapUrl is derived from it.
+        /// min, mid and original are the small, medium and original URLs; mid must be non-null
+        /// because WapUrl is derived from it.
         /// </summary>
-        public void Init(String min,String mid,String o)
+        public void Init(String min,String mid,String original)
         {
-            HrUrl = o;
+            HrUrl = original;
             MidUrl = mid;
             MinUrl = min;
             // The mobile-network long-image variant is formed by substituting one path segment of

@@ -56,7 +56,7 @@ namespace dratania.ViewModels
         #endregion
         public List<Emotion> ImgEmotions { get; private set; }
         public List<Emotion> StrEmotions { get; private set; }
-        public static event OnSendedStatus OnSceneDownLoaded
+        public static event OnSendedStatus OnStatusSent
         {
             add { sendedStatusHandler += value; }
             remove { sendedStatusHandler -= value; }
@@ -347,9 +347,9 @@ namespace dratania.ViewModels
                 {
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
-                        foreach (JToken push in response.RawAsJarray)
+                        foreach (JToken location in response.RawAsJarray)
                         {
-                            Locations.Add(new LocationByJiePang(push));
+                            Locations.Add(new LocationByJiePang(location));
                         }
                         ProgressBarVisibility = Visibility.Collapsed;
                     });

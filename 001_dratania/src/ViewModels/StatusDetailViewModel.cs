@@ -300,10 +300,10 @@ namespace dratania.ViewModels
                         MSGPrompt.isShowed = true;
                         //update comments and statusdetail'comment_count
                         this.StatusDetail.comments_count = (Int32.Parse(this.StatusDetail.comments_count) - 1).ToString();
-                        Comment d2 = new Comment(response.RawAsJobject);
+                        Comment deletedComment = new Comment(response.RawAsJobject);
                         // The removed id comes from the server's response body, not from the cid
                         // that was sent.
-                        Comments.Remove(d2.Id);
+                        Comments.Remove(deletedComment.Id);
                     });
                 }
             }
@@ -320,11 +320,11 @@ namespace dratania.ViewModels
                     MSGPrompt.isShowed = true;
                     //update repost list
                     this.StatusDetail.reposts_count = (Int32.Parse(this.StatusDetail.reposts_count) + 1).ToString();
-                    RawStatus s = new RawStatus(response.RawAsJobject, Reposts.CachePath);
-                    Reposts.InsertToHead(s);
+                    RawStatus repost = new RawStatus(response.RawAsJobject, Reposts.CachePath);
+                    Reposts.InsertToHead(repost);
                     // The new repost becomes the newest known id, so the next newer-page fetch
                     // starts after it and does not return it a second time.
-                    _getRepost.LastID = s.id;
+                    _getRepost.LastID = repost.id;
                 });
             }
             else

@@ -18,7 +18,7 @@ namespace dratania.ViewModels
         /// Separator placed between the user id and the URL-derived part of a cached avatar file
         /// name.
         /// </summary>
-        public const char MIDDOT = '#';
+        public const char NAME_SEPARATOR = '#';
         private RawUser _userinfo;
         private BitmapImage _thumbnailPicUI;
         private string _cachePath;
@@ -168,7 +168,7 @@ namespace dratania.ViewModels
             var name = raw.Replace("http://", "");
             name = name.Replace("/", "");
 
-            name = UserInfo.id + MIDDOT + name + ".jpg";
+            name = UserInfo.id + NAME_SEPARATOR + name + ".jpg";
 
             return name;
         }

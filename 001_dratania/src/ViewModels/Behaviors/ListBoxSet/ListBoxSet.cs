@@ -179,8 +179,8 @@ namespace dratania.ViewModels.Behaviors.ListBoxSet
         {
             // 160 pixels of vertical drag is the threshold. A short bounce against the edge is
             // ignored; only a longer pull triggers a refresh or a load of more items.
-            var d = Math.Abs(e.TotalManipulation.Translation.Y);
-            if (_isBouncy && d > 160)
+            var dragDistance = Math.Abs(e.TotalManipulation.Translation.Y);
+            if (_isBouncy && dragDistance > 160)
             {
                 if (_state == "CompressionTop" && Top_CallBackVM != null)
                 {
