@@ -432,25 +432,25 @@ namespace dratania
         {
             // Menu items are matched by their localized text, so these comparisons follow
             // LanguageResource. Two items with the same title would both navigate.
-            string tag = (sender as ApplicationBarMenuItem).Text;
-            if (tag == LanguageResource.search_title)
+            string title = (sender as ApplicationBarMenuItem).Text;
+            if (title == LanguageResource.search_title)
             {
                 NavigationService.Navigate(new Uri("/Pages/SearchPage.xaml?Mode=0", UriKind.Relative));
             }
-            if (tag == LanguageResource.account_title)
+            if (title == LanguageResource.account_title)
             {
                 NavigationService.Navigate(new Uri("/Pages/AccountManager.xaml", UriKind.Relative));
             }
-            if (tag == LanguageResource.draft_title)
+            if (title == LanguageResource.draft_title)
             {
                 NavigationService.Navigate(new Uri("/Pages/DraftPage.xaml", UriKind.Relative));
             }
-            if (tag == LanguageResource.feedback_title)
+            if (title == LanguageResource.feedback_title)
             {
                 // The feedback fragment opens the new post page in feedback mode.
                 NavigationService.Navigate(new Uri("/Pages/NewStatusPage.xaml#feedback", UriKind.Relative));
             }
-            if (tag == LanguageResource.setting_title)
+            if (title == LanguageResource.setting_title)
             {
                 NavigationService.Navigate(new Uri("/Pages/SettingPage.xaml", UriKind.Relative));
             }

@@ -14,22 +14,22 @@ namespace dratania.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A null value throws here, so bindings must supply a value.
-            string userProfile= value.ToString();
+            string gender= value.ToString();
             // Only the lowercase codes "m" and "f" are recognised; any other value, including an
             // empty string, shows as unspecified.
-            switch (userProfile)
+            switch (gender)
             {
                 case "m":
-                    userProfile = "男";
+                    gender = "男";
                     break;
                 case "f":
-                    userProfile = "女";
+                    gender = "女";
                     break;
                 default:
-                    userProfile = "保密";
+                    gender = "保密";
                     break;
             }
-            return userProfile;
+            return gender;
         }
 
         /// <summary>

@@ -13,14 +13,14 @@ namespace dratania.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             //解析来源
-            string url = value.ToString();
+            string source = value.ToString();
             // Example: "<a href='x'>Web</a>" gives "Web"; a text with no tag is kept as it is.
-            int start = url.IndexOf('>') + 1;
-            int end = url.LastIndexOf('<');
+            int start = source.IndexOf('>') + 1;
+            int end = source.LastIndexOf('<');
             if (end >= start)
-                url = url.Substring(start, end - start);
+                source = source.Substring(start, end - start);
 
-            return url;
+            return source;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -9,8 +9,8 @@ namespace dratania.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // The value must be a non-null bool; any other type throws on the cast.
-            bool str = (bool)value;
-            return str ? Visibility.Visible : Visibility.Collapsed;
+            bool isVip = (bool)value;
+            return isVip ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -9,8 +9,8 @@ namespace dratania.Converters
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Requires an Int32; a null value or a long throws at the unbox.
-            Int32 Type = (Int32)value;
-            switch (Type)
+            Int32 verifiedType = (Int32)value;
+            switch (verifiedType)
             {
                 // Values 1 through 7 share the V17 style, 220 has its own, and -1 and any unlisted
                 // value fall back to V_1.

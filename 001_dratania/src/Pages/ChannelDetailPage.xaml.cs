@@ -57,7 +57,7 @@ namespace dratania.Pages
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            string menuitem = (sender as Microsoft.Phone.Controls.MenuItem).Header.ToString();
+            string header = (sender as Microsoft.Phone.Controls.MenuItem).Header.ToString();
 
             ListBoxItem currentItem = StatusList.ItemContainerGenerator.ContainerFromItem((sender as Microsoft.Phone.Controls.MenuItem).DataContext) as ListBoxItem;
             if (currentItem != null)
@@ -67,9 +67,9 @@ namespace dratania.Pages
                 {
                     // Menu items are matched by their header text, so these cases must equal the
                     // menu labels exactly.
-                    switch (menuitem)
+                    switch (header)
                     {
-                        case "收藏": App.ViewModel.ContextMenu(menuitem, rawstatus); break;
+                        case "收藏": App.ViewModel.ContextMenu(header, rawstatus); break;
                         case "转发":
                             App.ViewModel.StackRawStatus.Push(rawstatus);
                             // Repost and comment push the post unconditionally and pass the shared

@@ -42,18 +42,18 @@ namespace dratania.Pages
             if (this.Channels.SelectedIndex != -1)
             {
                 ChannelItem currentItem = this.Channels.SelectedValue as ChannelItem;
-                string str = currentItem.type;
-                if (str != null)
+                string type = currentItem.type;
+                if (type != null)
                 {
                     // The weibo, repost and comment types open the detail page, topic opens a
                     // search, web opens the browser, and other types only clear the selection.
-                    if (!(str == "weibo" || str == "repost" || str == "comment"))
+                    if (!(type == "weibo" || type == "repost" || type == "comment"))
                     {
-                        if (str == "topic")
+                        if (type == "topic")
                         {
                             base.NavigationService.Navigate(new Uri("/Pages/SearchPage.xaml?Mode=2&Qkey=" + currentItem.name.UrlEncode(), UriKind.Relative));
                         }
-                        else if (str == "web")
+                        else if (type == "web")
                         {
                             // The description must hold an absolute URI, or the Uri constructor
                             // throws.

@@ -59,8 +59,8 @@ namespace dratania.Pages
                         string emotionname = EmotionText.Peek();
                         // Tail of the text with the same length as the last emoticon, e.g. text
                         // "hi[smile]" and tag "[smile]" gives "[smile]".
-                        string illgal = this.tbContent.Text.Substring(this.tbContent.Text.Length - emotionname.Length, emotionname.Length);
-                        if (emotionname == illgal)
+                        string tail = this.tbContent.Text.Substring(this.tbContent.Text.Length - emotionname.Length, emotionname.Length);
+                        if (emotionname == tail)
                         {
                             this.tbContent.Text = this.tbContent.Text.Remove(this.tbContent.Text.Length - emotionname.Length, emotionname.Length);
                             // Pop only after a successful match, so a mismatched tail keeps the

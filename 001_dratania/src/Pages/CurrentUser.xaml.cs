@@ -92,10 +92,10 @@ namespace dratania.Pages
             {
                 // Throws KeyNotFoundException if the page is opened without an Index parameter,
                 // since the indexer is used rather than TryGetValue.
-                string lq = this.NavigationContext.QueryString["Index"];
+                string index = this.NavigationContext.QueryString["Index"];
                 // Each case sets Index to empty after use; an empty or unknown value leaves the
                 // pivot on its current item.
-                switch (lq)
+                switch (index)
                 {
                     case "friends":
                         _pivot.SelectedIndex = 0;

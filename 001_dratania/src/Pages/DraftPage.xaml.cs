@@ -33,8 +33,8 @@ namespace dratania.Pages
             {
                 // The selected item is copied into a new Draft before being handed to the next
                 // page through application state.
-                Draft MyDraft = new Draft(DraftList.SelectedValue as Draft);
-                PhoneApplicationService.Current.State["draft"] = MyDraft;
+                Draft draft = new Draft(DraftList.SelectedValue as Draft);
+                PhoneApplicationService.Current.State["draft"] = draft;
                 this.NavigationService.Navigate(new Uri("/Pages/NewStatusPage.xaml", UriKind.Relative));
 
                 // Clearing the selection lets the same draft be tapped again; this re-raises
@@ -47,9 +47,9 @@ namespace dratania.Pages
         {
             // The menu item's DataContext is the bound draft, so its list container is looked up
             // to reach the DraftItem shown inside it.
-            var menu_item = (DraftList.ItemContainerGenerator.ContainerFromItem((sender as MenuItem).DataContext)) as ListBoxItem;
-            DraftItem MenuDraft = menu_item.Content as DraftItem;
-            _vm.Delete(MenuDraft);
+            var container = (DraftList.ItemContainerGenerator.ContainerFromItem((sender as MenuItem).DataContext)) as ListBoxItem;
+            DraftItem draftItem = container.Content as DraftItem;
+            _vm.Delete(draftItem);
         }
 
 

@@ -14,16 +14,16 @@ namespace dratania.Pages
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // Each theme button carries its theme name in Tag.
-            string click = (sender as System.Windows.Controls.Button).Tag as string;
-            if (click != App.MyTheme.Name)
+            string themeName = (sender as System.Windows.Controls.Button).Tag as string;
+            if (themeName != App.MyTheme.Name)
             {
                 // The back stack is emptied before the theme changes, so no earlier page built
                 // with the old theme can be returned to.
                 while (this.NavigationService.CanGoBack)
                     this.NavigationService.RemoveBackEntry();
 
-                App.MyTheme.SetTheme(click);
-                setMark(click);
+                App.MyTheme.SetTheme(themeName);
+                setMark(themeName);
                 this.NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
             }
             else
